@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+
+using ZenlaLix.Connect.Core.Formats.Metrel;
+using ZenlaLix.Connect.Core.Helpers;
+using ZenlaLix.Connect.Core.Interfaces;
+using ZenlaLix.Connect.Core.Models;
+using ZenlaLix.Dal.Models;
+
+namespace ZenlaLix.Connect.Core.Devices.Metrel
+{
+    public abstract class BasePAT : BaseDevice, ISerialDevice
+    {
+        public override string Manufacturer => "Metrel";
+
+        public abstract int BaudRate { get; }
+
+        public int Parity => 0;
+
+        public int ReadTimeout => 10;
+
+        public int WriteTimeout => 300;
+
+        public override IEnumerable<IFormat> Formats => new IFormat[]
+        {
+            new MetrelPadfxFormat(Desc),
+            new MetrelPadfxESManagerFormat()
+        };
+
+        public override IWritableFormat UploadFormat => Formats.OfType<MetrelPadfxFormat>().Single();
+
+        public override CommunicationsInterface CommunicationsInterface => CommunicationsInterface.SERIAL;
+
+        public bool DtrEnable => false;
+
+        protected BasePAT(CustomerDeviceSettings settings = null) : base(settings)
+        {
+        }
+
+        public abstract MemoryStream ReadStream(Stream inputStream, Stream outputStream,
+            System.Threading.CancellationToken cancellationToken = default,
+            EventHandler<StreamReadProgressEventArgs> streamReadProgressEvent = null);
+
+        protected static void SendMWH(Stream baseStream)
+        {
+            SendBytes(baseStream, "MWH\r\n".GetBytes());
+        }
+
+        protected static void SendMNU(Stream baseStream)
+        {
+            SendBytes(baseStream, "MNU\r\n".GetBytes());
+        }
+
+        protected static void SendMR1(int number, Stream baseStream)
+        {
+            SendBytes(baseStream, $"MR1;{number}\r\n".GetBytes());
+        }
+
+        protected static void SendBytes(Stream baseStream, byte[] bytes)
+        {
+            baseStream.Write(bytes, 0, bytes.Length);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ZenlaLix.ConnectWin.GUI.Interfaces
+{
+    public interface ISwitchable
+    {
+        void UtilizeState(object state);
+    }
+}

@@ -1,0 +1,48 @@
+using System.Diagnostics;
+using System.Reflection;
+
+namespace ZenlaLix.Dal.Infrastructure
+{
+	public interface IDb
+	{
+		int? CurrentUserId { get; set; }
+		string CurrentUserDescription { get; set; }
+		ZenlaLixEntities Get();
+	}
+
+	public class Db : IDb
+	{
+
+		public Db(string CurrentUserDescription = null, int? CurrentUserId = null)
+		{
+			this.CurrentUserDescription = CurrentUserDescription;
+			this.CurrentUserId = CurrentUserId;
+		}
+
+		public ZenlaLixEntities Get()
+		{
+			#region Test Code
+
+			string MthdName(MethodBase mb)
+			{
+				return mb?.DeclaringType?.FullName + "." + mb.Name;
+			}
+
+			var str = new StackTrace();
+			var mth = str.GetFrame(1)?.GetMethod();
+			Trace.WriteLine("Db.Get() - " + MthdName(mth));
+
+			#endregion
+
+			return new ZenlaLixEntities
+			{
+				CurrentUserId = CurrentUserId,
+				CurrentUserDescription = CurrentUserDescription
+			};
+		}
+
+		public int? CurrentUserId { get; set; }
+		public string CurrentUserDescription { get; set; }
+
+	}
+}

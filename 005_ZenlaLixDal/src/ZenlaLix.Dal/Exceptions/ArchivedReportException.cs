@@ -1,0 +1,9 @@
+using System;
+
+namespace ZenlaLix.Dal.Exceptions
+{
+    public class ArchivedReportException : Exception
+    {
+        public ArchivedReportException() : base() { }
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+namespace ZenlaLix.Dal
+{
+    public class SearchAssetTotalCount_Result
+    {
+        public Nullable<int> Id
+        {
+            get; set;
+        }
+        public Nullable<int> TotalCount
+        {
+            get; set;
+        }
+    }
+}
