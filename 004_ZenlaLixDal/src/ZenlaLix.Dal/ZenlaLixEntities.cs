@@ -152,7 +152,7 @@ namespace ZenlaLix.Dal
         public virtual DbSet<AssetQuarantine> AssetQuarantines { get; set; }
         public virtual DbSet<UserHierarchyAccess> UserHierarchyAccesses { get; set; }
         public virtual DbSet<FileDecommissionReason> FileDecommissionReasons { get; set; }
-        public virtual DbSet<ZenlaLix.Dal.Models.File> Files { get; set; }
+        public virtual DbSet<ZenlaLix.Dal.File> Files { get; set; }
         public virtual DbSet<vw_FileList> vw_FileList { get; set; }
         public virtual DbSet<UserHierarchyManager> UserHierarchyManagers { get; set; }
         public virtual DbSet<CustomerReportSchedule> CustomerReportSchedules { get; set; }

@@ -15,4 +15,15 @@ namespace ZenlaLix.Dal
             return BitConverter.ToInt64(BitConverter.GetBytes((number << positions) | wrapped), 0);
         }
     }
+
+    static class HashingExtensions
+    {
+        public static int ShiftAndWrap(this int value, int positions)
+        {
+            positions = positions & 0x1F;
+            uint number = unchecked((uint)value);
+            uint wrapped = number >> (32 - positions);
+            return unchecked((int)((number << positions) | wrapped));
+        }
+    }
 }

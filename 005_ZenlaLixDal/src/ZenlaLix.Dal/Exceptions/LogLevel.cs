@@ -1,0 +1,12 @@
+namespace ZenlaLix.Dal.Exceptions
+{
+    public enum LogLevel
+    {
+        Info,
+        Warn,
+        Warning,
+        Error,
+        Exception,
+        Fatal
+    }
+}

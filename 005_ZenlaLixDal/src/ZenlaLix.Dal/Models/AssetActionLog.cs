@@ -1,0 +1,9 @@
+using System;
+
+namespace ZenlaLix.Dal
+{
+    public class AssetActionLog
+    {
+        public int Id { get; set; }
+    }
+}

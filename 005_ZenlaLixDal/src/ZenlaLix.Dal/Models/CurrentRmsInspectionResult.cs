@@ -1,0 +1,9 @@
+using System;
+
+namespace ZenlaLix.Dal
+{
+    public class CurrentRmsInspectionResult
+    {
+        public int Id { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace ZenlaLix.Dal
+{
+    public class CustomerAssetClassesOverride
+    {
+        public int Id { get; set; }
+        public int CustomerId { get; set; }
+        public int ClassId { get; set; }
+    }
+}

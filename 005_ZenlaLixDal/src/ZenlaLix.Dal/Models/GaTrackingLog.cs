@@ -1,0 +1,9 @@
+using System;
+
+namespace ZenlaLix.Dal
+{
+    public class GaTrackingLog
+    {
+        public int Id { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace ZenlaLix.Dal
+{
+    public class HireHopAsset
+    {
+        public int Id { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ZenlaLix.Dal
+{
+    /// <summary>
+    /// The kind of access a <see cref="UserAccessHistory" /> records, stored by name.
+    /// </summary>
+    public enum UserAccessTypes
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace ZenlaLix.Dal
+{
+    public class UserPasswordReset
+    {
+        public int Id { get; set; }
+        public int UserId { get; set; }
+    }
+}

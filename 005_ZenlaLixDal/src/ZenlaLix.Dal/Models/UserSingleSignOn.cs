@@ -1,0 +1,10 @@
+using System;
+
+namespace ZenlaLix.Dal
+{
+    public class UserSingleSignOn
+    {
+        public int Id { get; set; }
+        public int UserId { get; set; }
+    }
+}

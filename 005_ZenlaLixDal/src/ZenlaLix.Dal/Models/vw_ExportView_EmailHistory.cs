@@ -1,0 +1,8 @@
+using System;
+
+namespace ZenlaLix.Dal
+{
+    public class vw_ExportView_EmailHistory
+    {
+    }
+}
