@@ -115,7 +115,7 @@ namespace ZenlaLix.Dal
         string IHierarchyNode.Identifier {
             get {
                 // NB: this includes the date.
-                return (HashOfTestWithoutResultsOnly() & HashOfResults()).ToString();
+                return (HashOfTestWithoutResultsOnly() ^ HashOfResults()).ToString();
                 
             }
         }
