@@ -7,10 +7,10 @@ namespace ZenlaLix.Connect.Core.Models
     /// </summary>
     public class TestDetail
     {
-        public TestDetail(string testType, TestStatus status, string result, string unit, string limit = null)
+        public TestDetail(string testType, TestStatus status, string value, string unit = "", string limit = null)
         {
             TestType = testType;
-            Result = result;
+            Result = value;
             Unit = unit;
             Status = status;
             FullOrVisual = FullOrVisual.Full;
@@ -27,7 +27,7 @@ namespace ZenlaLix.Connect.Core.Models
             Limit = null;
         }
 
-        public TestDetail(TestType testType, TestStatus status, string result, string unit, string limit = null) : this(testType.ToString(), status, result, unit, limit)
+        public TestDetail(TestType testType, TestStatus status, string value, string unit = "", string limit = null) : this(testType.ToString(), status, value, unit, limit)
         {
         }
 

@@ -109,7 +109,7 @@ namespace ZenlaLix.Connect.Core.Formats
             {
                 case "Client":
                     var tClient = model as Client;
-                    AddItem(tClient, clients, tClient.Name ?? "", null);
+                    AddItem(tClient, clients, tClient.Name ?? "", (ICollection<Client>)null);
                     break;
 
                 case "Site":

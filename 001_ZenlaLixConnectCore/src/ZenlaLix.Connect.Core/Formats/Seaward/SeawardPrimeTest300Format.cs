@@ -98,7 +98,7 @@ namespace ZenlaLix.Connect.Core.Formats.Seaward
 
             // don't know yet
             var unk = stream.ReadByte("84, sometimes 83?");
-            var result = ReadCoreRecord(stream, endOfRecord, useBytesForFailedReField: false);
+            var result = ReadCoreRecord(stream, endOfRecord, hasVisualRetestPeriod: false);
 
             // read up to record footer.
             stream.ReadByte("Footer byte 1"); // "C4", "A4", etc.

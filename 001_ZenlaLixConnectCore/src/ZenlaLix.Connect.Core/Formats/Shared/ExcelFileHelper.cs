@@ -120,7 +120,7 @@ namespace ZenlaLix.Connect.Core.Formats.Shared
         /// the Excel format</returns>
         public static object[,] GetCellsFromXlsxSheet(FileInfo file, string[] worksheetNames = null)
         {
-            if (!File.Exists(file.FullName))
+            if (!System.IO.File.Exists(file.FullName))
                 throw new FriendlyException("File not found.", LogLevel.Error);
 
             using var xlPackage = new ExcelPackage(file);
