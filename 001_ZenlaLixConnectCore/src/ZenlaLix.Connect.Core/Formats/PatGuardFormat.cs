@@ -257,7 +257,7 @@ namespace ZenlaLix.Connect.Core.Formats
                         // A bit complicated because we need to handle the case of there being more tham one default image
                         // - store the others in Files!
                         byte[]? image = (format.HasImages && reader["ImageData"] != DBNull.Value ? ((byte[])reader["ImageData"]) : null);
-                        bool? isDefault = reader["Default"] as bool?;
+                        bool? isDefault = format.HasImages ? reader["Default"] as bool? : null;
                         var assKey = reader["Asset Key"].ToString();
                         if (assets.TryGetValue(assKey, out var existingAsset))
                         {
@@ -414,7 +414,7 @@ namespace ZenlaLix.Connect.Core.Formats
 
                         // A test may have several photos: default ones set the test image, the others go to Files
                         byte[]? image = format.HasImages && reader["ImageData"] != DBNull.Value ? ((byte[])reader["ImageData"]) : null;
-                        bool? isDefault = reader["Default"] as bool?;
+                        bool? isDefault = format.HasImages ? reader["Default"] as bool? : null;
                         var testId = reader["Test ID"].ToString();
                         if (tests.TryGetValue(testId, out var existingTest))
                         {
