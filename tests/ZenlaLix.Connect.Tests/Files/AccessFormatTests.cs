@@ -104,5 +104,49 @@ namespace ZenlaLix.Connect.Tests.Files
             else
                 Assert.True(site.Image == null && kettle.Image == null && !kettle.Files.Any() && !test.Files.Any());
         }
+
+        [Fact]
+        public void MeggerPowersuite_ReadsContactsAssetsAndEachTestTypesResults()
+        {
+            var contact = "CREATE TABLE Contacts (ContactNumber INTEGER, ContactParent INTEGER, ContactType TEXT, ContactName TEXT, ContactAddress1 TEXT, ContactAddress2 TEXT, ContactAddress3 TEXT, ContactAddress4 TEXT, ContactPostcode TEXT, ContactTelephoneWork TEXT, ContactTelephoneHome TEXT, ContactTelephoneMobile TEXT, ContactFax TEXT, ContactEmail TEXT, ContactNotes MEMO)";
+            var results = "(ResultNumber INTEGER, AssetNumber INTEGER, TestNumber INTEGER, TestDate DATETIME, TestTime DATETIME, TestInterval TEXT, TestIntervalUnit TEXT, UserIdentity TEXT";
+            var file = AccessDatabase(
+                contact,
+                "INSERT INTO Contacts (ContactNumber, ContactParent, ContactType, ContactName, ContactAddress1, ContactPostcode, ContactTelephoneWork) VALUES (1, 0, 'Client', 'Acme', '1 High St', 'AB1', '0123'), (2, 1, 'Location', 'Head Office', NULL, NULL, NULL), (3, 2, 'LOCATION', 'Floor 2', NULL, NULL, '0456'), (4, 1, 'SUPPLIER', 'Parts Ltd', NULL, NULL, NULL)",
+                "CREATE TABLE AssetTypes (AssetTypeNumber INTEGER, AssetTypeDescription TEXT, TestType1 INTEGER, TestType2 INTEGER, TestType3 INTEGER, TestType4 INTEGER, TestType5 INTEGER, TestType6 INTEGER, TestType7 INTEGER, TestType8 INTEGER, TestType9 INTEGER, TestType10 INTEGER)",
+                "INSERT INTO AssetTypes VALUES (1, 'Appliance', 1, 2, 3, 0, 0, 0, 0, 0, 0, 0)",
+                "CREATE TABLE TestTypes (TestTypeNumber INTEGER, TestTypeDescription TEXT, ExtendedDescriptionTable TEXT, ResultsTable TEXT, DefaultTestInterval TEXT, TestIntervalUnit TEXT)",
+                "INSERT INTO TestTypes VALUES (1, 'PAT', 'PATDescription', 'PAT Results', '12', 'M'), (2, 'Visual', NULL, '', NULL, NULL), (3, 'RCD', 'PATRCDDescription', 'RCDResults', '1', 'Y')",
+                "CREATE TABLE Assets (AssetNumber INTEGER, ContactNumber INTEGER, AssetRoom TEXT, AssetIdentity TEXT, AssetDescription TEXT, AssetManufacturer TEXT, AssetSerialNumber TEXT, Notes MEMO, AssetTypeNumber INTEGER)",
+                // One under a named site, one under the client itself, one of a deleted contact, one of an unknown type.
+                "INSERT INTO Assets VALUES (1, 3, 'Kitchen', 'A1', 'Kettle', 'Swan', 'S1', NULL, 1), (2, 1, NULL, 'A2', 'Drill', NULL, NULL, 'Red', 1), (3, 9, 'Hall', 'A3', NULL, NULL, NULL, NULL, 1), (4, 1, NULL, 'A4', NULL, NULL, NULL, NULL, 7)",
+                "CREATE TABLE PATDescription (AssetNumber INTEGER, Class INTEGER, FuseRating TEXT, Voltage TEXT)",
+                "INSERT INTO PATDescription VALUES (1, 1, '13', '230'), (2, 2, NULL, NULL)",
+                "CREATE TABLE PATRCDDescription (AssetNumber INTEGER, RCDRating TEXT)",
+                "INSERT INTO PATRCDDescription VALUES (2, '30mA')",
+                $"CREATE TABLE [PAT Results] {results}, EarthBondResult TEXT, EarthBondTestCurrent TEXT, EarthBondPFSFlag TEXT, InsulationResult1 TEXT, InsulationPFSFlag1 TEXT, Polarity TEXT, Notes MEMO)",
+                // Newest first; a second test of the same kind at the same time is left out; one without a date is not a test.
+                "INSERT INTO [PAT Results] VALUES (2, 1, 1, '2024-03-01 00:00:00', '1899-12-30 09:30:00', '12', 'M', 'Tom', '0.05', '25A', 'P', '>299', 'P', 'OK', 'x'), (1, 1, 2, '2024-03-01 00:00:00', '1899-12-30 09:30:00', '6', 'M', 'Ann', '9', NULL, 'F', NULL, NULL, NULL, NULL), (3, 1, 3, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL), (4, 2, 1, '2024-02-01 00:00:00', NULL, '2', 'W', NULL, '0.1', NULL, 'S', NULL, NULL, NULL, NULL)",
+                $"CREATE TABLE RCDResults {results}, TripTimeResult TEXT, TripTimeDescription TEXT, TripTimePFSFlag TEXT)",
+                "INSERT INTO RCDResults VALUES (1, 1, 1, '2024-03-02 00:00:00', NULL, '1', 'Y', 'Tom', '21', 'x1', 'Fail')");
+
+            var data = Parse("MeggerPowersuiteFormat", file);
+
+            Assert.Equal(new[] { "Acme/Head Office / Floor 2/Kitchen/A1", "Acme///A2", "Acme///A4" }, Paths(data));
+            Assert.Equal(("1 High St\r\n\r\n\r\n\r\nAB1", "0123"), (data.Clients[0].Address, data.Clients[0].Phone));
+            Assert.Equal("0456", data.Clients[0].Sites.First(s => s.Name != null && s.Name.EndsWith("Floor 2")).Telephone);
+            var kettle = Asset(data, "A1");
+            Assert.Equal(("Kettle", "Swan", 1, 13.0, "Voltage: 230V"), (kettle.Description, kettle.Make, kettle.ClassId, kettle.Fuse, kettle.Notes));
+            Assert.Equal("12 months", Retest(kettle));
+            Assert.Equal(new[] { "PAT 2024-03-01 09:30 Tom", "RCD 2024-03-02 00:00 Tom" }, kettle.Tests.Select(t => $"{t.Name} {t.Date:yyyy-MM-dd HH:mm} {t.Person}"));
+            Assert.Equal(new[] { "Earth bond=0.05:P", "Insulation=>299:P", "Polarity=OK:I" }, Results(kettle.Tests.First()));
+            Assert.Equal("25A", kettle.Tests.First().TestResults.First().Output);
+            Assert.Equal(new[] { "Trip time (x1)=21:F" }, Results(kettle.Tests.Last()));
+
+            var drill = Asset(data, "A2");
+            Assert.Equal((2, "Red\r\nRCD Rating: 30mA", "2 weeks"), (drill.ClassId, drill.Notes, Retest(drill)));
+            Assert.Equal(new[] { "Earth bond=0.1:S" }, Results(drill.Tests.Single()));
+            Assert.Empty(Asset(data, "A4").Tests);
+        }
     }
 }

@@ -32,7 +32,7 @@ namespace ZenlaLix.Connect.Tests.Files
 
         /// <summary>The retest periods as "period unit / visual period unit".</summary>
         public static string Retest(Asset asset)
-            => $"{asset.RetestPeriod} {Unit(asset.RetestPeriodUnitId)} / {asset.RetestPeriodVisual} {Unit(asset.RetestPeriodVisualUnitId)}".Trim();
+            => $"{asset.RetestPeriod} {Unit(asset.RetestPeriodUnitId)}" + (asset.RetestPeriodVisual == null ? "" : $" / {asset.RetestPeriodVisual} {Unit(asset.RetestPeriodVisualUnitId)}");
 
         private static string Unit(int? id) => id switch
         {

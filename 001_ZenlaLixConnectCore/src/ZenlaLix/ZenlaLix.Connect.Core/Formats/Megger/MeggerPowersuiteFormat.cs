@@ -86,7 +86,6 @@ namespace ZenlaLix.Connect.Core.Formats.Megger
                 var testTypeDict = new Dictionary<int, TestTypeInfo>();
                 conn.EachTableRow("TestTypes", (reader) =>
                 {
-                    while (reader.Read())
                     {
                         int.TryParse(DBExtensions.GetNullableString(reader, "DefaultTestInterval"), out int defaultTestInterval);
                         testTypeDict.Add((int)reader["TestTypeNumber"], new TestTypeInfo
