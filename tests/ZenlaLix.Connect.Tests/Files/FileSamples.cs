@@ -28,7 +28,7 @@ namespace ZenlaLix.Connect.Tests.Files
 
         /// <summary>A test's results as "description=result unit:status".</summary>
         public static string[] Results(Test test)
-            => test.TestResults.Select(r => $"{r.Description}={r.Result}{(r.Unit == null ? "" : " " + r.Unit)}:{r.StatusId}").ToArray();
+            => test.TestResults.Select(r => $"{r.Description}={r.Result}{(string.IsNullOrEmpty(r.Unit) ? "" : " " + r.Unit)}:{r.StatusId}").ToArray();
 
         /// <summary>The retest periods as "period unit / visual period unit".</summary>
         public static string Retest(Asset asset)

@@ -34,6 +34,8 @@ namespace ZenlaLix.Connect.Core.Formats
             {
                 int row = 0;
                 csv.Configuration.HasHeaderRecord = true;
+                csv.Read();
+                csv.ReadHeader();
                 while (csv.Read())
                 {
                     row++;
