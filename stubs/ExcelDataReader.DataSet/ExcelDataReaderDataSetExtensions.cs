@@ -45,17 +45,30 @@ namespace ExcelDataReader
                 if (!reader.Read()) return table;
                 for (int i = 0; i < reader.FieldCount; i++)
                 {
+                    // An empty name stays Column<i>; a repeated one gets _1, _2 ...
                     var name = Convert.ToString(reader.GetValue(i));
-                    if (!string.IsNullOrEmpty(name) && !table.Columns.Contains(name))
-                        table.Columns[i].ColumnName = name;
+                    var unique = name;
+                    for (int n = 1; table.Columns.Contains(unique); n++)
+                        unique = name + "_" + n;
+                    if (!string.IsNullOrEmpty(name))
+                        table.Columns[i].ColumnName = unique;
                 }
             }
 
+            // Empty rows are kept only where a row with data follows them.
+            var emptyRows = 0;
             while (reader.Read())
             {
                 var values = new object[reader.FieldCount];
                 for (int i = 0; i < values.Length; i++)
                     values[i] = reader.GetValue(i) ?? DBNull.Value;
+                if (Array.TrueForAll(values, v => v == DBNull.Value))
+                {
+                    emptyRows++;
+                    continue;
+                }
+                for (; emptyRows > 0; emptyRows--)
+                    table.Rows.Add(table.NewRow());
                 table.Rows.Add(values);
             }
             return table;
