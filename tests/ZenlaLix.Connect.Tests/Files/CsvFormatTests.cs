@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Linq;
 using Xunit;
 using static ZenlaLix.Connect.Tests.Files.FileSamples;
@@ -9,13 +8,8 @@ namespace ZenlaLix.Connect.Tests.Files
     /// <summary>
     /// The CSV export formats, one sample each.
     /// </summary>
-    public sealed class CsvFormatTests : IDisposable
+    public sealed class CsvFormatTests : InvariantCultureTests
     {
-        // The formats parse and print numbers with the current culture.
-        private readonly CultureInfo _culture = CultureInfo.CurrentCulture;
-        public CsvFormatTests() => CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-        public void Dispose() => CultureInfo.CurrentCulture = _culture;
-
         private static string Lines(params string[] lines) => string.Join("\r\n", lines);
 
         [Fact]

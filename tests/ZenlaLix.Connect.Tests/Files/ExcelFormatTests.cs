@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Linq;
 using Xunit;
 using static ZenlaLix.Connect.Tests.Files.FileSamples;
@@ -9,12 +8,8 @@ namespace ZenlaLix.Connect.Tests.Files
     /// <summary>
     /// The Excel export formats, one workbook each, built here.
     /// </summary>
-    public sealed class ExcelFormatTests : IDisposable
+    public sealed class ExcelFormatTests : InvariantCultureTests
     {
-        private readonly CultureInfo _culture = CultureInfo.CurrentCulture;
-        public ExcelFormatTests() => CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-        public void Dispose() => CultureInfo.CurrentCulture = _culture;
-
         private static object[] Row(params object[] cells) => cells;
 
         [Theory]

@@ -1,5 +1,6 @@
 using System;
 using System.Data.SQLite;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -116,5 +117,15 @@ namespace ZenlaLix.Connect.Tests.Files
             Record(0x0A);                                         // EOF
             return stream.ToArray();
         }
+    }
+
+    /// <summary>
+    /// Runs a class's tests in the invariant culture: the formats parse and print numbers in the current one.
+    /// </summary>
+    public abstract class InvariantCultureTests : IDisposable
+    {
+        private readonly CultureInfo _culture = CultureInfo.CurrentCulture;
+        protected InvariantCultureTests() => CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        public void Dispose() => CultureInfo.CurrentCulture = _culture;
     }
 }
