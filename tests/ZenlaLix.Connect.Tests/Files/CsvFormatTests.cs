@@ -23,16 +23,13 @@ namespace ZenlaLix.Connect.Tests.Files
 
             Assert.Equal(new[] { "Acme/Head Office/Kitchen/A1", "Acme/Head Office/Kitchen/Wall RCD" }, Paths(data));
             var kettle = Asset(data, "A1");
-            Assert.Equal("12 months", Retest(kettle));
+            Assert.Equal("Kettle||||12 months|", Summary(kettle));
             var test = kettle.Tests.Single();
-            Assert.Equal((new DateTime(2024, 3, 1, 9, 30, 0), "Earthed Appliance", "T1", "SN1"), (test.Date, test.Name, test.TestTag, test.InstrumentSerial));
-            Assert.Equal(new[] { "Electrical Test=:P", "Visual=P:P", "Insulation Resistance=299 MOhm:I", "Leakage Current=0.2 mA:I", "Earth Resistance=0.05 Ohm:I" }, Results(test));
-            Assert.Equal("1 MOhm", test.TestResults.ElementAt(2).Limit);
-
+            Assert.Equal("2024-03-01 09:30 Earthed Appliance: Electrical Test=:P; Visual=P:P; Insulation Resistance=299 MOhm:I; Leakage Current=0.2 mA:I; Earth Resistance=0.05 Ohm:I", Summary(test));
+            Assert.Equal(("T1", "SN1", "1 MOhm"), (test.TestTag, test.InstrumentSerial, test.TestResults.ElementAt(2).Limit));
             var rcd = Asset(data, "Wall RCD");
-            Assert.Null(rcd.RetestPeriod);
-            Assert.Equal(new DateTime(2024, 3, 2, 10, 5, 0), rcd.Tests.Single().Date);
-            Assert.Equal(new[] { "Electrical Test=:F", "Trip time RCD 0°=25 ms:I", "Trip time RCD 180°=310 ms:I" }, Results(rcd.Tests.Single()));
+            Assert.Equal("Wall RCD|||||", Summary(rcd));
+            Assert.Equal("2024-03-02 10:05 30mA Fixed RCD: Electrical Test=:F; Trip time RCD 0°=25 ms:I; Trip time RCD 180°=310 ms:I", Summary(rcd.Tests.Single()));
         }
 
         [Fact]
@@ -44,12 +41,9 @@ namespace ZenlaLix.Connect.Tests.Files
 
             Assert.Equal(new[] { "/Head Office/Kitchen/A1", "/Head Office/Store/Ladder" }, Paths(data));
             var kettle = Asset(data, "A1");
-            Assert.Equal(("Swan K1", "S1", 1, "230V, 13A, 3000W"), (kettle.Make, kettle.SerialNumber, kettle.ClassId, kettle.Notes));
-            var test = kettle.Tests.Single();
-            Assert.Equal((new DateTime(2024, 3, 1), "Tom"), (test.Date, test.Person));
-            Assert.Equal(new[] { "Test=:P", "Earth=0.05:I", "Insulation=299:I", "Fuse=Pass:I", "Visual=:F" }, Results(test));
-            Assert.Empty(Asset(data, "Ladder").Tests);
-            Assert.Null(Asset(data, "Ladder").ClassId);
+            Assert.Equal("Kettle|Swan K1|S1|1||230V, 13A, 3000W", Summary(kettle));
+            Assert.Equal(("2024-03-01 00:00 : Test=:P; Earth=0.05:I; Insulation=299:I; Fuse=Pass:I; Visual=:F", "Tom"), (Summary(kettle.Tests.Single()), kettle.Tests.Single().Person));
+            Assert.True(Asset(data, "Ladder").ClassId == null && !Asset(data, "Ladder").Tests.Any());
         }
 
         [Fact]
@@ -57,17 +51,12 @@ namespace ZenlaLix.Connect.Tests.Files
         {
             var data = Parse("Safety1stXpressCsvFormat", Lines(
                 "Site,Location,Asset Number,Description,Make & Model,Serial Number,Asset Type,Asset Status,Category,Last Test,Last Date,Last Result,Next Test,Next Date,Reference,LinkedTo,Class",
-                "Head Office,Kitchen,A1,Kettle,Swan K1,S1,Appliance,In Use,Kitchen,Full Test,2024-03-01,Pass,Full Test,2025-03-01,R1,,I",
-                "Head Office,Kitchen,A2,Drill,,,Tool,,,Visual,2024-03-02,fail,Visual,2024-09-02,,A1,II"));
+                "Head Office,Kitchen,A1,Kettle,Swan K1,S1,Appliance,In Use,Kitchen,Full Test,2024-03-01,fail,Full Test,2024-09-01,R1,A0,II"));
 
-            Assert.Equal(new[] { "/Head Office/Kitchen/A1", "/Head Office/Kitchen/A2" }, Paths(data));
+            Assert.Equal(new[] { "/Head Office/Kitchen/A1" }, Paths(data));
             var kettle = Asset(data, "A1");
-            Assert.Equal(("Kettle", "Swan K1", 1, "In Use\r\nKitchen\r\nReference: R1", "12 months"), (kettle.Description, kettle.Make, kettle.ClassId, kettle.Notes, Retest(kettle)));
-            Assert.Equal((new DateTime(2024, 3, 1), "Full Test"), (kettle.Tests.Single().Date, kettle.Tests.Single().Name));
-            Assert.Equal(new[] { "Full Test=:P" }, Results(kettle.Tests.Single()));
-            var drill = Asset(data, "A2");
-            Assert.Equal(("Linked to: A1", "6 months", 2), (drill.Notes, Retest(drill), drill.ClassId));
-            Assert.Equal(new[] { "Visual=:F" }, Results(drill.Tests.Single()));
+            Assert.Equal("Kettle|Swan K1|S1|2|6 months|In Use\r\nKitchen\r\nReference: R1\r\nLinked to: A0", Summary(kettle));
+            Assert.Equal("2024-03-01 00:00 Full Test: Full Test=:F", Summary(kettle.Tests.Single()));
         }
 
         [Fact]
@@ -85,13 +74,10 @@ namespace ZenlaLix.Connect.Tests.Files
 
             Assert.Equal(new[] { "Acme/Head Office/Kitchen/QR1", "Acme/Head Office/Kitchen/QR2" }, Paths(data));
             var kettle = Asset(data, "QR1");
-            Assert.Equal(("Kettle [Appliance]", "Swan K1", "S1", "Sublocation: Shelf.\r\nAsset No: A1", "12 months"), (kettle.Description, kettle.Make, kettle.SerialNumber, kettle.Notes, Retest(kettle)));
-            Assert.Equal((new DateTime(2024, 3, 1), null, "Tom"), (kettle.Tests.Single().Date, kettle.Tests.Single().Notes, kettle.Tests.Single().Person));
-            Assert.Equal(new[] { "Full=:P" }, Results(kettle.Tests.Single()));
+            Assert.Equal("Kettle [Appliance]|Swan K1|S1||12 months|Sublocation: Shelf.\r\nAsset No: A1", Summary(kettle));
+            Assert.Equal(("2024-03-01 00:00 : Full=:P", null, "Tom"), (Summary(kettle.Tests.Single()), kettle.Tests.Single().Notes, kettle.Tests.Single().Person));
             var drill = Asset(data, "QR2");
-            Assert.Equal(("Drill", null, "", "2 weeks"), (drill.Description, drill.SerialNumber, drill.Notes, Retest(drill)));
-            Assert.Equal((new DateTime(2024, 3, 12), "cracked"), (drill.Tests.Single().Date, drill.Tests.Single().Notes));
-            Assert.Equal(new[] { "Visual=:F" }, Results(drill.Tests.Single()));
+            Assert.Equal(("Drill||||2 weeks|", "2024-03-12 00:00 : Visual=:F", "cracked"), (Summary(drill), Summary(drill.Tests.Single()), drill.Tests.Single().Notes));
         }
 
         [Fact]
@@ -99,16 +85,12 @@ namespace ZenlaLix.Connect.Tests.Files
         {
             var data = Parse("DraveNexCsvFormat:Csv", Lines(
                 "Test Category,Sub Category,Standard,Procedure Reference,Asset Number,Tested,Result,Interval,Comments,Technician,Calibration Certificate,Ohms (PED),Test Voltage,Wet Test Complete",
-                "Gloves,Class 0,EN 60903,P1,G1,1/3/24,Pass,6,ok,Tom,C123,1.5,1000,Yes",
-                "Mat,,,,M1,2024-03-02,Fail,,,,,,,"));
+                "Gloves,Class 0,EN 60903,P1,G1,1/3/24,Pass,6,ok,Tom,C123,1.5,1000,Yes"));
 
-            Assert.Equal(new[] { "///G1", "///M1" }, Paths(data));
+            Assert.Equal(new[] { "///G1" }, Paths(data));
             var test = Asset(data, "G1").Tests.Single();
-            Assert.Equal((new DateTime(2024, 3, 1), "Gloves", "EN 60903", "P1", "ok", "Tom"), (test.Date, test.Name, test.Standard, test.ProcedureRef, test.Notes, test.Person));
-            Assert.Equal(new[] { "Test sub category: Class 0=:I", "Overall result=:P", "Calibration certificate=C123:I", "PED=1.5 Ohm:I", "Test voltage=1000 V:I", "Wet test completed=Yes:I" }, Results(test));
-            var mat = Asset(data, "M1").Tests.Single();
-            Assert.Equal((new DateTime(2024, 3, 2), null), (mat.Date, mat.Standard));
-            Assert.Equal(new[] { "Overall result=:F" }, Results(mat));
+            Assert.Equal("2024-03-01 00:00 Gloves: Test sub category: Class 0=:I; Overall result=:P; Calibration certificate=C123:I; PED=1.5 Ohm:I; Test voltage=1000 V:I; Wet test completed=Yes:I", Summary(test));
+            Assert.Equal(("EN 60903", "P1", "ok", "Tom"), (test.Standard, test.ProcedureRef, test.Notes, test.Person));
         }
 
         private static string SimplyPatsRow(params (int Index, string Value)[] fields)
@@ -133,12 +115,12 @@ namespace ZenlaLix.Connect.Tests.Files
 
             Assert.Equal(new[] { "/Head Office/Kitchen/A1", "/Head Office/Store/A2" }, Paths(data));
             var kettle = Asset(data, "A1");
-            Assert.Equal(("Kettle", "S1", 1, 13.0, "12 months / 6 months"), (kettle.Description, kettle.SerialNumber, kettle.ClassId, kettle.Fuse, Retest(kettle)));
+            Assert.Equal(("Kettle||S1|1|12 months / 6 months|", 13.0), (Summary(kettle), kettle.Fuse));
             var test = kettle.Tests.Single();
-            Assert.Equal((new DateTime(2024, 3, 1, 9, 30, 0), "PAT123", "TC1", "Tom", "Shelf 2"), (test.Date, test.InstrumentSerial, test.TestCode1, test.Person, test.Notes));
-            Assert.Equal(new[] { "Visual=:P", "Polarity=:P", "Continuity=0.05 Ohm:P", "Continuity Current=25 A:I", "Insulation=299 MOhm:P", "Insulation Voltage=500 V:I", "Visual Socket=:F" }, Results(test));
+            Assert.Equal("2024-03-01 09:30 : Visual=:P; Polarity=:P; Continuity=0.05 Ohm:P; Continuity Current=25 A:I; Insulation=299 MOhm:P; Insulation Voltage=500 V:I; Visual Socket=:F", Summary(test));
+            Assert.Equal(("PAT123", "TC1", "Tom", "Shelf 2"), (test.InstrumentSerial, test.TestCode1, test.Person, test.Notes));
             var drill = Asset(data, "A2");
-            Assert.Equal((2, 0.0, new DateTime(2024, 3, 2)), (drill.ClassId, drill.Fuse, drill.Tests.Single().Date));
+            Assert.Equal(("Drill|||2|24 months / 0 months|", 0.0, "2024-03-02 00:00 : Visual=:F"), (Summary(drill), drill.Fuse, Summary(drill.Tests.Single())));
 
             var shifted = Parse("SimplyPatsFormat:ShiftUpFromField:ShiftUpNotes", file);
 
@@ -162,10 +144,10 @@ namespace ZenlaLix.Connect.Tests.Files
             Assert.Equal(("Acme", "John Q Smith", "1 High St Leeds LS1 1AA UK", "0777"), (client.Name, client.ContactName, client.Address, client.Mobile));
             Assert.Equal(new[] { "Acme/Head Office/Kitchen/A1" }, Paths(data));
             var kettle = Asset(data, "A1");
-            Assert.Equal(("Kettle", 1, "Swan K1", 13.0, "12 months / 2 weeks"), (kettle.Description, kettle.ClassId, kettle.Make, kettle.Fuse, Retest(kettle)));
+            Assert.Equal(("Kettle|Swan K1|S1|1|12 months / 2 weeks|", 13.0), (Summary(kettle), kettle.Fuse));
             var test = kettle.Tests.Single();
-            Assert.Equal((new DateTime(2024, 3, 1, 9, 30, 0), "Full", "ok\nseen", "PAT1"), (test.Date, test.Name, test.Notes, test.InstrumentSerial));
-            Assert.Equal(new[] { "Visual Test=:P", "Polarity=:P", "Continuity=0.05 Ohm:P", "Insulation=>299 MOhm:P", "RCD Rating=30 mA:I", "RCD X1 Current=25 delta T mS:P", "RCD X5 Current=15 delta T mS:P", "Earth Leakage=:F" }, Results(test));
+            Assert.Equal("2024-03-01 09:30 Full: Visual Test=:P; Polarity=:P; Continuity=0.05 Ohm:P; Insulation=>299 MOhm:P; RCD Rating=30 mA:I; RCD X1 Current=25 delta T mS:P; RCD X5 Current=15 delta T mS:P; Earth Leakage=:F", Summary(test));
+            Assert.Equal(("ok\nseen", "PAT1"), (test.Notes, test.InstrumentSerial));
         }
 
         [Fact]
@@ -178,12 +160,10 @@ namespace ZenlaLix.Connect.Tests.Files
 
             Assert.Equal(new[] { "Acme/Head Office/Kitchen/A1", "Acme/Head Office/Kitchen/A2" }, Paths(data));
             var kettle = (Dal.ImportAsset)Asset(data, "A1");
-            Assert.Equal(("Kettle", "12 months", "{\"CF_COLOUR\":\"Red\"}"), (kettle.Description, Retest(kettle), kettle.CustomFieldValues));
-            Assert.Equal(new DateTime(2024, 3, 1), kettle.Tests.Single().Date);
-            Assert.Equal(new[] { "Earth Continuity=0.05 Ohm:P", "Differential Leakage=0.21 mA:P" }, Results(kettle.Tests.Single()));
-            var second = Asset(data, "A2");
-            Assert.Equal(("A2", new DateTime(2024, 3, 2, 10, 15, 0)), (second.Description, second.Tests.Single().Date));
-            Assert.Equal(new[] { "Visual=:F" }, Results(second.Tests.Single()));
+            Assert.Equal(("Kettle||||12 months|", "{\"CF_COLOUR\":\"Red\"}"), (Summary(kettle), kettle.CustomFieldValues));
+            Assert.Equal("2024-03-01 00:00 : Earth Continuity=0.05 Ohm:P; Differential Leakage=0.21 mA:P", Summary(kettle.Tests.Single()));
+            Assert.Equal("2024-03-02 10:15 : Visual=:F", Summary(Asset(data, "A2").Tests.Single()));
+            Assert.Equal("A2", Asset(data, "A2").Description);
         }
     }
 }

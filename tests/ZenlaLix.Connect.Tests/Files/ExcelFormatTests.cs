@@ -26,8 +26,8 @@ namespace ZenlaLix.Connect.Tests.Files
             var data = Parse("DraveNexCsvFormat:" + kind, kind == "Xls" ? Xls(rows) : Xlsx(("Sheet1", rows)));
 
             var test = Asset(data, "G1").Tests.Single();
-            Assert.Equal((new DateTime(2024, 3, 1, 14, 5, 0), "Gloves", "EN 60903", null, "ok, dry", "Tom"), (test.Date, test.Name, test.Standard, test.ProcedureRef, test.Notes, test.Person));
-            Assert.Equal(new[] { "Test sub category: Class 0=:I", "Overall result=:P", "PED=1.5 Ohm:I", "Wet test completed=Yes:I" }, Results(test));
+            Assert.Equal("2024-03-01 14:05 Gloves: Test sub category: Class 0=:I; Overall result=:P; PED=1.5 Ohm:I; Wet test completed=Yes:I", Summary(test));
+            Assert.Equal(("EN 60903", null, "ok, dry", "Tom"), (test.Standard, test.ProcedureRef, test.Notes, test.Person));
         }
 
         [Fact]
@@ -48,16 +48,11 @@ namespace ZenlaLix.Connect.Tests.Files
 
             Assert.Equal(new[] { "Acme/Head Office/Kitchen/A1", "Acme/Head Office/Store/A2" }, Paths(data));
             var kettle = (Dal.ImportAsset)Asset(data, "A1");
-            Assert.Equal(("Kettle", "Class I", "Appliance", "Swan", "K1", "S1"), (kettle.Description, kettle.AssetClass.Description, kettle.CustomerAssetType.Name, kettle.Make, kettle.Model, kettle.SerialNumber));
-            Assert.Equal(("12 months / 6 months", new DateTime(2023, 3, 15)), (Retest(kettle), kettle.EndOfLifeDate));
-            var test = kettle.Tests.Single();
-            Assert.Equal((new DateTime(2024, 3, 1), "Tom"), (test.Date, test.Person));
-            Assert.Equal(new[] { "Earth=0.05 Ohm:P", "Flash=2.1 mA:F" }, Results(test));
+            Assert.Equal(("Kettle|Swan|S1||12 months / 6 months|", "K1", "Class I", "Appliance", new DateTime(2023, 3, 15)), (Summary(kettle), kettle.Model, kettle.AssetClass.Description, kettle.CustomerAssetType.Name, kettle.EndOfLifeDate));
+            Assert.Equal(("2024-03-01 00:00 : Earth=0.05 Ohm:P; Flash=2.1 mA:F", "Tom"), (Summary(kettle.Tests.Single()), kettle.Tests.Single().Person));
             Assert.Equal(("OLD-1", "A1"), (data.AssetIdChanges.Single().OldAssetId, data.AssetIdChanges.Single().NewAssetId));
-
             var store = Asset(data, "A2");
-            Assert.Equal(("A2", new DateTime(2024, 3, 1)), (store.Description, store.Tests.Single().Date));
-            Assert.Equal(new[] { "Full=:F" }, Results(store.Tests.Single()));
+            Assert.Equal(("A2", "2024-03-01 00:00 : Full=:F"), (store.Description, Summary(store.Tests.Single())));
         }
 
         [Fact]
@@ -76,10 +71,8 @@ namespace ZenlaLix.Connect.Tests.Files
             Assert.Equal(new[] { "Acme/Head Office/Kitchen/A1", "/Annex/Hall/A2" }, Paths(data));
             Assert.Equal(("0123", "AB1 2CD"), (data.Clients[0].Phone, data.Clients[0].Sites.Single().Postcode));
             var kettle = Asset(data, "A1");
-            Assert.Equal(("Kettle", "12 months", "Class I", "Appliance"), (kettle.Description, Retest(kettle), kettle.AssetClass.Description, kettle.CustomerAssetType.Name));
-            var test = kettle.Tests.Single();
-            Assert.Equal((new DateTime(2024, 3, 1, 9, 30, 0), "Full", "Tom"), (test.Date, test.Name, test.Person));
-            Assert.Equal(new[] { "Earth=0.05 Ohm:P", "Visual=:P" }, Results(test));
+            Assert.Equal(("Kettle||||12 months|", "Class I", "Appliance"), (Summary(kettle), kettle.AssetClass.Description, kettle.CustomerAssetType.Name));
+            Assert.Equal(("2024-03-01 09:30 Full: Earth=0.05 Ohm:P; Visual=:P", "Tom"), (Summary(kettle.Tests.Single()), kettle.Tests.Single().Person));
         }
 
         [Fact]
@@ -107,11 +100,10 @@ namespace ZenlaLix.Connect.Tests.Files
 
             Assert.Equal(new[] { "Acme/Head Office/Kitchen / Shelf/A1", "Acme/Default/Default/A2" }, Paths(data));
             var kettle = Asset(data, "A1");
-            Assert.Equal(("Kettle", "Swan", 1, "12 months", "Year of manufacture: 2019\r\n\r\nwhite"), (kettle.Description, kettle.Make, kettle.ClassId, Retest(kettle), kettle.Notes));
+            Assert.Equal("Kettle|Swan||1|12 months|Year of manufacture: 2019\r\n\r\nwhite", Summary(kettle));
             var test = kettle.Tests.Single();
-            Assert.Equal((new DateTime(2024, 3, 1), "PAT-820", "Tom"), (test.Date, test.InstrumentType, test.Person));
-            Assert.Equal(new[] { "Visual=:P", "Overall result=:P", "RISO=>299:I", "RPE=0.05:I" }, Results(test));
-            Assert.Equal(new[] { "Visual=:F", "Overall result=:F" }, Results(Asset(data, "A2").Tests.Single()));
+            Assert.Equal(("2024-03-01 00:00 : Visual=:P; Overall result=:P; RISO=>299:I; RPE=0.05:I", "PAT-820", "Tom"), (Summary(test), test.InstrumentType, test.Person));
+            Assert.Equal("2024-03-02 00:00 : Visual=:F; Overall result=:F", Summary(Asset(data, "A2").Tests.Single()));
         }
 
         [Theory]
@@ -139,15 +131,13 @@ namespace ZenlaLix.Connect.Tests.Files
 
             Assert.Equal(new[] { kettlePath, drillPath }, Paths(data));
             var kettle = Asset(data, "A1");
-            Assert.Equal(("Kettle Appliance Class I", "Swan K1", 1, "Current tag number: 123", "12 months"), (kettle.Description, kettle.Make, kettle.ClassId, kettle.Notes, Retest(kettle)));
+            Assert.Equal("Kettle Appliance Class I|Swan K1|S1|1|12 months|Current tag number: 123", Summary(kettle));
             var test = kettle.Tests.Single();
-            Assert.Equal((new DateTime(2024, 3, 1, 9, 30, 0), "TAG1", "SN1", "Tom", "Apollo"), (test.Date, test.TestTag, test.InstrumentSerial, test.Person, test.InstrumentType));
-            Assert.Equal(new[] { "Test Status=Passed:P", "Visual Test=:P", "Electrical Test=:P" }, Results(test));
-
+            Assert.Equal("2024-03-01 09:30 : Test Status=Passed:P; Visual Test=:P; Electrical Test=:P", Summary(test));
+            Assert.Equal(("TAG1", "SN1", "Tom", "Apollo"), (test.TestTag, test.InstrumentSerial, test.Person, test.InstrumentType));
             var drill = Asset(data, "[No id] " + drillId);
-            Assert.Equal((2, null), (drill.ClassId, drill.RetestPeriod));
-            Assert.Equal(new DateTime(2024, 3, 2), drill.Tests.Single().Date);
-            Assert.Equal(new[] { "Test Status=Failed:F", "Visual Test=:P", "Electrical Test=:F", "Cord worn=:I" }, Results(drill.Tests.Single()));
+            Assert.Equal("Drill Tool Class II|Swan K1|S1|2||", Summary(drill));
+            Assert.Equal("2024-03-02 00:00 : Test Status=Failed:F; Visual Test=:P; Electrical Test=:F; Cord worn=:I", Summary(drill.Tests.Single()));
         }
     }
 }

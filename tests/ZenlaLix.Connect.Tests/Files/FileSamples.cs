@@ -28,13 +28,16 @@ namespace ZenlaLix.Connect.Tests.Files
         public static Asset Asset(PatDataset data, string assetId)
             => data.Clients.SelectMany(c => c.Sites).SelectMany(s => s.Locations).SelectMany(l => l.Assets).Single(a => a.AssetId == assetId);
 
-        /// <summary>A test's results as "description=result unit:status".</summary>
-        public static string[] Results(Test test)
-            => test.TestResults.Select(r => $"{r.Description}={r.Result}{(string.IsNullOrEmpty(r.Unit) ? "" : " " + r.Unit)}:{r.StatusId}").ToArray();
+        /// <summary>"description|make|serial|class|retest|notes".</summary>
+        public static string Summary(Asset a) => $"{a.Description}|{a.Make}|{a.SerialNumber}|{a.ClassId}|{Retest(a)}|{a.Notes}";
+
+        /// <summary>"date name: description=result unit:status; ...".</summary>
+        public static string Summary(Test test)
+            => $"{test.Date:yyyy-MM-dd HH:mm} {test.Name}: " + string.Join("; ", test.TestResults.Select(r => $"{r.Description}={r.Result}{(string.IsNullOrEmpty(r.Unit) ? "" : " " + r.Unit)}:{r.StatusId}"));
 
         /// <summary>The retest periods as "period unit / visual period unit".</summary>
         public static string Retest(Asset asset)
-            => $"{asset.RetestPeriod} {Unit(asset.RetestPeriodUnitId)}" + (asset.RetestPeriodVisual == null ? "" : $" / {asset.RetestPeriodVisual} {Unit(asset.RetestPeriodVisualUnitId)}");
+            => $"{asset.RetestPeriod} {Unit(asset.RetestPeriodUnitId)}".Trim() + (asset.RetestPeriodVisual == null ? "" : $" / {asset.RetestPeriodVisual} {Unit(asset.RetestPeriodVisualUnitId)}");
 
         private static string Unit(int? id) => id switch
         {

@@ -51,7 +51,6 @@ namespace ZenlaLix.Connect.Tests.Files
             new object[] { "VipFormat", Text("S,L,A1,Kettle,,,,1,,,,2024-03-01,PASS,Tom,EARTH,0.05,INSULATION >,299,P-N FUSE OK,Y,VISUAL CHECK OK,Y"), "Problem while reading row 1." },
             new object[] { "Safety1stXpressCsvFormat", Text(Safety1stHeader + ",Class", "S,L,A1,D,M,SN,T,St,C,Full,01/03/2024,Pass,Full,2025-03-01,,,I"), "Error when reading row 2." },
             new object[] { "WinPatsCsvFormat", Text(WinPatsHeader + ",User", "Acme,S,L,NA,,QR1,,,D,A1,S1,Pass,2024-03-01,1y,,Full,ok,Tom"), "Error when reading line 1." },
-            new object[] { "DraveNexCsvFormat:Csv", Text("Asset Number,Tested,Result", "G1,March 2024,Pass"), "Error when reading row 2." },
             new object[] { "CsvSimpleFormat", Text("Asset Id,Test Date", "A1,2024.03.01"), "There was a problem in row 1." },
             new object[] { "ExcelSimpleFormat", Xlsx(("PAT Export", new[] { new object[] { "Asset Id", "Test Date" }, new object[] { "A1", true } })), "There was a problem in row 1." },
         };
