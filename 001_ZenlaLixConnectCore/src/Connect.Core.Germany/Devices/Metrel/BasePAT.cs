@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 
+using ZenlaLix.Connect.Core.Extensions;
 using ZenlaLix.Connect.Core.Formats.Metrel;
 using ZenlaLix.Connect.Core.Helpers;
 using ZenlaLix.Connect.Core.Interfaces;
@@ -36,7 +37,7 @@ namespace ZenlaLix.Connect.Core.Devices.Metrel
 
         public bool DtrEnable => false;
 
-        protected BasePAT(CustomerDeviceSettings settings = null) : base(settings)
+        protected BasePAT(CustomerDeviceSettings settings = null) : base()
         {
         }
 

@@ -17,6 +17,7 @@ using System.Xml.Linq;
 using Humanizer;
 using Measurement = ZenlaLix.Connect.Core.Formats.Metrel.Xml.Measurement;
 using Result = ZenlaLix.Connect.Core.Formats.Metrel.Xml.Result;
+using DateTime = System.DateTime;
 
 namespace ZenlaLix.Connect.Core.Formats.Metrel
 {

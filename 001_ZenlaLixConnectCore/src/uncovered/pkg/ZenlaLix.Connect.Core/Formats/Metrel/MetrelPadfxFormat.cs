@@ -58,7 +58,7 @@ namespace ZenlaLix.Connect.Core.Formats.Metrel
         {
             var filename = Path.Combine(directory, Path.ChangeExtension(fileNameBase, FileExtension));
             var padfXmlDoc = BuildAndroidPadfXmlDoc(dataset);
-            using (var fileStream = File.Create(filename))
+            using (var fileStream = System.IO.File.Create(filename))
             {
                 WritePadfx(padfXmlDoc, fileStream);
                 return filename;
