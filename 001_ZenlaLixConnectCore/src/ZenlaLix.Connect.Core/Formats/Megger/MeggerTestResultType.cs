@@ -1,19 +1,19 @@
 namespace ZenlaLix.Connect.Core.Formats.Megger
 {
     /// <summary>
-    /// The test types of the PAT4xx database's IndividualTestIndex column; a result's description is the humanized name.
+    /// The test types of the PAT4xx database's IndividualTestIndex column (the ids of its IndividualTest table, 1 to 9,
+    /// in the order of the tester's CSV export); a result's description is the humanized name, as the CSV format names it.
     /// </summary>
     public enum MeggerTestResultType
     {
         Visual = 1,
-        EarthBond = 2,
-        Insulation = 3,
-        SubstituteLeakage = 4,
-        TouchCurrent = 5,
-        Polarity = 6,
-        DifferentialLeakage = 7,
-        RcdTripTime = 8,
-        IecLeadTest = 9,
-        Fuse = 10
+        Bond = 2,
+        Continuity = 3,
+        Insulation = 4,
+        Leakage = 5,
+        Load = 6,
+        Flash = 7,
+        Polarity = 8,
+        RCD = 9
     }
 }
