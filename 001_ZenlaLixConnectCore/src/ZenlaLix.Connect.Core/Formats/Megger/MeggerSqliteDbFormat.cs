@@ -76,7 +76,16 @@ namespace ZenlaLix.Connect.Core.Formats.Megger
 
         public Stream WriteStream(PatDataset dataset)
         {
-            throw new NotImplementedException();
+            var directory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(directory);
+            try
+            {
+                return new MemoryStream(System.IO.File.ReadAllBytes(Write(dataset, directory, "megger")));
+            }
+            finally
+            {
+                Directory.Delete(directory, true);
+            }
         }
 
         private static string LoadVARatingToNotes(long loadAVRating)
@@ -487,7 +496,7 @@ namespace ZenlaLix.Connect.Core.Formats.Megger
                 foreach (var test in testGroup.MeggerGroupTests)
                 {
                     con.ExecuteNonQuery($@"INSERT INTO IndividualTestSpecification (Duration, IndividualTestIndex, Repetition, Subtype, TestGroupIndex, TestLimit) VALUES($duration, $individualtestindex, $repetition, $subtype, $testgroupindex, $testlimit)",
-                        new SQLiteParameter("$testGroupIndex", testGroupIdIterator),
+                        new SQLiteParameter("$testgroupindex", testGroupIdIterator),
                         new SQLiteParameter("$duration", test.Duration),
                         new SQLiteParameter("$individualtestindex", test.TestType),
                         new SQLiteParameter("$repetition", test.Repetition),
