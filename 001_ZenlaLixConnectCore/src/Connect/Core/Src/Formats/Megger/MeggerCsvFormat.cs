@@ -99,7 +99,7 @@ namespace ZenlaLix.Connect.Core.Formats.Megger
                             visualRetestFrequencyUnitId = 1;
                             break;
                         case "W":
-                            visualRetestFrequencyUnitId = 1;
+                            visualRetestFrequencyUnitId = 2;
                             break;
                     }
 
