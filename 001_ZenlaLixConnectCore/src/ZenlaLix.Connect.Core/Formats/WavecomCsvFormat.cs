@@ -29,6 +29,7 @@ namespace ZenlaLix.Connect.Core.Formats
             using StreamReader fileStreamReader = new StreamReader(stream);
             string header = fileStreamReader.ReadLine();
             stream.Seek(0, SeekOrigin.Begin);
+            fileStreamReader.DiscardBufferedData();
 
             if (header.Contains(":"))
                 return ReadFormatOne(fileStreamReader);
