@@ -116,7 +116,11 @@ namespace ZenlaLix.Connect.Core.Formats
                     {
                         location.Site = null;
                         foreach (var asset in location.Assets)
+                        {
                             asset.Location = null;
+                            foreach (var test in asset.Tests)
+                                test.Asset = null;
+                        }
                     }
                 }
             }
