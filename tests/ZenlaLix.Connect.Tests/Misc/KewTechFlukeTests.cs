@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -7,13 +6,8 @@ using static ZenlaLix.Connect.Tests.Misc.MiscSamples;
 
 namespace ZenlaLix.Connect.Tests.Misc
 {
-    public sealed class KewTechFlukeTests : IDisposable
+    public sealed class KewTechFlukeTests : InvariantCultureTests
     {
-        // The formats print numbers with the current culture.
-        private readonly CultureInfo _culture = CultureInfo.CurrentCulture;
-        public KewTechFlukeTests() => CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-        public void Dispose() => CultureInfo.CurrentCulture = _culture;
-
         // KT download: value in columns 5-12, unit in 13-16, status in 17.
         private static readonly string[] KewTech =
         {

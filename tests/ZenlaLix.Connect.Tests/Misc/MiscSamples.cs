@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -30,5 +31,13 @@ namespace ZenlaLix.Connect.Tests.Misc
         public static string[] Paths(PatDataset data) =>
             (from c in data.Clients from s in c.Sites from l in s.Locations from a in l.Assets
              select $"{c.Name}/{s.Name}/{l.Name}/{a.AssetId}").ToArray();
+    }
+
+    /// <summary>The formats print and parse numbers with the current culture: the tests run in the invariant one.</summary>
+    public abstract class InvariantCultureTests : IDisposable
+    {
+        private readonly CultureInfo _culture = CultureInfo.CurrentCulture;
+        protected InvariantCultureTests() => CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        public void Dispose() => CultureInfo.CurrentCulture = _culture;
     }
 }

@@ -1,21 +1,15 @@
 using System;
 using System.Data.SQLite;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
 using Xunit;
-using ZenlaLix.Dal.Exceptions;
 using static ZenlaLix.Connect.Tests.Misc.MiscSamples;
 
 namespace ZenlaLix.Connect.Tests.Misc
 {
-    public sealed class SonelTests : IDisposable
+    public sealed class SonelTests : InvariantCultureTests
     {
-        private readonly CultureInfo _culture = CultureInfo.CurrentCulture;
-        public SonelTests() => CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-        public void Dispose() => CultureInfo.CurrentCulture = _culture;
-
         private const string Id = "PAT-806 ";
         private const string SerialFingerprint = "SonelSerialFormat:DeviceIdentificationLength:8, MemoryResultLength:262";
 

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Linq;
 using Xunit;
 using ZenlaLix.Dal.Exceptions;
@@ -7,12 +6,8 @@ using static ZenlaLix.Connect.Tests.Misc.MiscSamples;
 
 namespace ZenlaLix.Connect.Tests.Misc
 {
-    public sealed class WavecomTests : IDisposable
+    public sealed class WavecomTests : InvariantCultureTests
     {
-        private readonly CultureInfo _culture = CultureInfo.CurrentCulture;
-        public WavecomTests() => CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-        public void Dispose() => CultureInfo.CurrentCulture = _culture;
-
         private const string Fingerprint = "WavecomFormat:SmartPAT";
 
         // Tab-separated download: serial, sites (16 slots), users (6 slots), then one DLS row an asset with its tests.
