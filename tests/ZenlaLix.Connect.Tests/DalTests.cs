@@ -99,9 +99,10 @@ namespace ZenlaLix.Connect.Tests
             var clients = new List<Client>();
             HierarchyHelper.AddTestToHierarchy(clients, T("PF"), "A1", null, "L", "S", "C");
             HierarchyHelper.AddTestToHierarchy(clients, T("P"), "A2", null, "L", "S", "C");
+            clients[0].Sites.First().Locations.First().Assets.First().Repairs.Add(new Repair());
             var data = new PatDataset("d", clients);
 
-            Assert.Equal(new[] { 1, 1, 1, 2, 2, 3 }, data.GetItemCounts().Values);
+            Assert.Equal(new[] { 1, 1, 1, 2, 2, 3, 1 }, data.GetItemCounts().Values);
             Assert.Equal("1 Clients / 1 Sites / 1 Locations / 2 Assets / 2 Tests / 3 Test Results", data.GetSummaryDescription(" / "));
         }
 

@@ -329,7 +329,7 @@ namespace ZenlaLix.Dal
 
         private void AddItemCounts(IHierarchyNode item, Dictionary<string, int> counts)
         {
-            counts[item.TypeName]++;
+            counts[item.TypeName] = (counts.TryGetValue(item.TypeName, out var count) ? count : 0) + 1;
             foreach (var childType in item.ChildTypes)
             {
                 foreach (var childNode in item.Children(childType))
