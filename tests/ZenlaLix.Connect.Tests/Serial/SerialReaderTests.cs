@@ -29,6 +29,7 @@ namespace ZenlaLix.Connect.Tests.Serial
         [InlineData("SEAWARD_EUROPA_PLUS", "raw", "EuropaPlus.bin", false)]
         [InlineData("SEAWARD_PRIMETEST_300", "prime", "PrimeTest300.bin", false)]
         [InlineData("MEGGER_PAT4", "pat4", "Pat4DV.txt", true)]
+        [InlineData("METREL_DELTAPAT", "metrel", "DeltaPAT.txt", false)]
         public void ComReader_ReadsTheTestersDownloadAsItsFile(string deviceId, string protocol, string sample, bool parses)
         {
             var device = Device(deviceId);
