@@ -2,7 +2,6 @@ namespace ZenlaLix.ConnectWin.GUI.ConnectServiceReference {
     
     
     [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.ServiceModel.MessageContractAttribute(IsWrapped=true, WrapperName="UploadResponse", WrapperNamespace="http://ZenlaLix.WebService")]
     public partial class UploadResponse {
         
@@ -22,7 +21,6 @@ namespace ZenlaLix.ConnectWin.GUI.ConnectServiceReference {
     }
 
     [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.ServiceModel.MessageContractAttribute(IsWrapped=true, WrapperName="Upload", WrapperNamespace="http://ZenlaLix.WebService")]
     public partial class UploadRequest {
         

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace ZenlaLix.ConnectWin.GUI
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,26 @@
+using System.Windows;
+using System.Windows.Input;
+
+namespace ZenlaLix.ConnectWin.GUI.Helpers
+{
+    /// <summary>
+    /// Sets the program's cursor from any thread.
+    /// </summary>
+    public static class CursorHelper
+    {
+        public static void SetWait()
+        {
+            Set(Cursors.Wait);
+        }
+
+        public static void SetArrow()
+        {
+            Set(Cursors.Arrow);
+        }
+
+        private static void Set(Cursor cursor)
+        {
+            Application.Current.Dispatcher.Invoke(() => Mouse.OverrideCursor = cursor);
+        }
+    }
+}
