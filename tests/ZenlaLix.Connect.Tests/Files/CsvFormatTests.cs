@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Xunit;
+using ZenlaLix.Connect.Tests.Misc;
 using static ZenlaLix.Connect.Tests.Files.FileSamples;
 
 namespace ZenlaLix.Connect.Tests.Files

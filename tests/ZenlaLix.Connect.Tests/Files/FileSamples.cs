@@ -1,11 +1,10 @@
 using System;
 using System.Data.SQLite;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
 using OfficeOpenXml;
-using ZenlaLix.Connect.Core;
+using ZenlaLix.Connect.Tests.Misc;
 using ZenlaLix.Dal;
 
 namespace ZenlaLix.Connect.Tests.Files
@@ -15,18 +14,13 @@ namespace ZenlaLix.Connect.Tests.Files
     /// </summary>
     internal static class FileSamples
     {
-        public static PatDataset Parse(string fingerprint, byte[] file)
-            => DevicesAndFormatsManager.GetFormatFromFingerprint(fingerprint).ParseStream(new MemoryStream(file));
+        public static PatDataset Parse(string fingerprint, byte[] file) => MiscSamples.ParseWithFingerprint(fingerprint, new MemoryStream(file));
 
         public static PatDataset Parse(string fingerprint, string text) => Parse(fingerprint, Encoding.UTF8.GetBytes(text));
 
-        /// <summary>Each asset as "client/site/location/asset id".</summary>
-        public static string[] Paths(PatDataset data)
-            => (from c in data.Clients from s in c.Sites from l in s.Locations from a in l.Assets
-                select $"{c.Name}/{s.Name}/{l.Name}/{a.AssetId}").ToArray();
+        public static string[] Paths(PatDataset data) => MiscSamples.Paths(data);
 
-        public static Asset Asset(PatDataset data, string assetId)
-            => data.Clients.SelectMany(c => c.Sites).SelectMany(s => s.Locations).SelectMany(l => l.Assets).Single(a => a.AssetId == assetId);
+        public static Asset Asset(PatDataset data, string assetId) => MiscSamples.Assets(data).Single(a => a.AssetId == assetId);
 
         /// <summary>"description|make|serial|class|retest|notes".</summary>
         public static string Summary(Asset a) => $"{a.Description}|{a.Make}|{a.SerialNumber}|{a.ClassId}|{Retest(a)}|{a.Notes}";
@@ -120,15 +114,5 @@ namespace ZenlaLix.Connect.Tests.Files
             Record(0x0A);                                         // EOF
             return stream.ToArray();
         }
-    }
-
-    /// <summary>
-    /// Runs a class's tests in the invariant culture: the formats parse and print numbers in the current one.
-    /// </summary>
-    public abstract class InvariantCultureTests : IDisposable
-    {
-        private readonly CultureInfo _culture = CultureInfo.CurrentCulture;
-        protected InvariantCultureTests() => CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-        public void Dispose() => CultureInfo.CurrentCulture = _culture;
     }
 }
