@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using Xunit;
 using ZenlaLix.Dal;
@@ -10,12 +9,9 @@ using DalFile = ZenlaLix.Dal.File;
 
 namespace ZenlaLix.Connect.Tests
 {
-    public sealed class DalTests : IDisposable
+    // Measurement parses and prints numbers with the current culture.
+    public sealed class DalTests : Misc.InvariantCultureTests
     {
-        // Measurement parses and prints numbers with the current culture.
-        private readonly CultureInfo _culture = CultureInfo.CurrentCulture;
-        public DalTests() => CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-        public void Dispose() => CultureInfo.CurrentCulture = _culture;
 
         private static Guid G(int n) => new Guid(n, 0, 0, new byte[8]);
 
