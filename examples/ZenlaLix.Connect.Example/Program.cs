@@ -11,6 +11,7 @@ using ZenlaLix.Dal;
 //   no arguments:          lists the devices
 //   DEVICE_ID FILE         reads an export file
 //   DEVICE_ID PORT         reads the tester over a serial port (a /dev device or a link to one; COMn on Windows)
+//   FINGERPRINT FILE       reads an export file in a format no device lists (e.g. TrioFormat, SimplyPatsCsvFormat:KewTech)
 namespace ZenlaLix.Connect.Example
 {
     public static class Program
@@ -26,21 +27,32 @@ namespace ZenlaLix.Connect.Example
             }
 
             var device = devices.FirstOrDefault(d => string.Equals(d.Id, args[0], StringComparison.OrdinalIgnoreCase));
+            IFormat format = null;
             if (device == null)
             {
-                Console.Error.WriteLine($"No device has the id \"{args[0]}\".");
-                return 2;
+                try
+                {
+                    format = DevicesAndFormatsManager.GetFormatFromFingerprint(args[0]);
+                }
+                catch (Exception ex) when (ex is InvalidOperationException || ex is ArgumentOutOfRangeException)
+                {
+                    Console.Error.WriteLine($"No device has the id, and no format the fingerprint, \"{args[0]}\".");
+                    return 2;
+                }
             }
 
             try
             {
                 var stream = Read(device, args[1]);
-                var format = device.GetFormat(stream) ?? device.Formats.First();
+                format = format ?? device.GetFormat(stream) ?? device.Formats.First();
                 stream.Position = 0;
                 var dataset = format.ParseStream(stream);
                 Print(dataset);
-                var payload = UploadStream.Compress(UploadStream.PrepareXml(dataset.Clients));
-                Console.WriteLine($"Upload payload: {payload.Length} bytes compressed");
+                if (device != null)
+                {
+                    var payload = UploadStream.Compress(UploadStream.PrepareXml(dataset.Clients));
+                    Console.WriteLine($"Upload payload: {payload.Length} bytes compressed");
+                }
                 return 0;
             }
             catch (Exception ex)
@@ -56,7 +68,7 @@ namespace ZenlaLix.Connect.Example
         {
             var target = System.IO.File.ResolveLinkTarget(path, true)?.FullName ?? path;
             bool isPort = target.StartsWith("/dev/") || path.StartsWith("COM", StringComparison.OrdinalIgnoreCase);
-            if (!isPort)
+            if (!isPort || device == null)
             {
                 var fileReader = new FileReader(device, path);
                 fileReader.ReadStreamAsync();
