@@ -50,6 +50,18 @@ namespace ZenlaLix.Connect.Tests
         }
 
         [Fact]
+        public void HandleDuplicateDescendants_KeepsOneCopyOfTheResultsOfIdenticalTests()
+        {
+            var asset = A(1, "A1", T("PPF"), T("PPF"));
+            var data = new PatDataset("d", new List<Client> { C(1, "C", S(1, "S", L(1, "L", asset))) });
+
+            data.HandleDuplicateDescendants();
+
+            Assert.Equal("PPF", string.Concat(asset.Tests.Single().TestResults.Select(r => r.StatusId)));
+            Assert.Equal(3, data.GetItemCounts()["TestResult"]);
+        }
+
+        [Fact]
         public void HandleDuplicateDescendants_GroupsNullIdentifiersTogether()
         {
             var data = new PatDataset("d", new List<Client> { C(5, null), C(4, null), C(3, "NULL") });

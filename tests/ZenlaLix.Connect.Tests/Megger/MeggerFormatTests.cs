@@ -98,7 +98,7 @@ namespace ZenlaLix.Connect.Tests.Megger
             Assert.Equal(("PAT450", "101234", "IT", "JS", "Lid loose"), (first.InstrumentType, first.InstrumentSerial, first.TestCode1, first.Person, first.Notes));
             Assert.Equal(new[]
             {
-                "Bond|P|.05|Ohms|0.10|", "Bond|P|.07|Ohms|0.10|", "Bond Current|I|25|Ohms||",
+                "Bond|P|.05|Ohms|0.10|", "Bond|P|.07|Ohms|0.10|", "Bond Current|I|25|A||",
                 "Insulation|P|>299|MOhms|1.00|", "Insulation Voltage|I|500|V||",
                 "Touch Leakage|P|.12|mA|0.25|", "Touch Leakage Voltage|I|230|V||",
                 "Load|P|1.2|KVa|3.00|", "Polarity|P||||",
@@ -106,7 +106,7 @@ namespace ZenlaLix.Connect.Tests.Megger
                 "Visual Environment|P||||", "Visual Suitability|P||||", "Visual Other|F||||", "Visual Check|P||||"
             }, first.TestResults.Select(R));
             // Skipped and empty results are left out.
-            Assert.Equal(new[] { "Bond|F|.9|Ohms|0.10|", "Bond Current|I|25|Ohms||", "Polarity|P||||" }, asset.Tests.Last().TestResults.Select(R));
+            Assert.Equal(new[] { "Bond|F|.9|Ohms|0.10|", "Bond Current|I|25|A||", "Polarity|P||||" }, asset.Tests.Last().TestResults.Select(R));
         }
 
         [Fact]

@@ -284,7 +284,8 @@ namespace ZenlaLix.Dal
                         var orderedDuplicates = group.OrderBy(d => d.Id);
                         var first = orderedDuplicates.First();
                         var rest = orderedDuplicates.Skip(1).ToList();
-                        foreach (var duplicate in rest)
+                        // identical tests (their identifier holds their results) are one test: the kept one keeps only its own results
+                        foreach (var duplicate in rest.Where(d => !(d is Test)))
                         {
                             foreach (var childDescendantType in duplicate.ChildTypes)
                                 first.AddChildren(duplicate.Children(childDescendantType));

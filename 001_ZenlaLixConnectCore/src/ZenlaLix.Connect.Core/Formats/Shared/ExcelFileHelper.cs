@@ -170,6 +170,8 @@ namespace ZenlaLix.Connect.Core.Formats.Shared
         /// the Excel format</returns>
         public static DataTable GetDataTableFromXlsSheet(Stream stream, string worksheetName, ExcelDataSetConfiguration dataSetConfig)
         {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+
             DataSet dataSet;
             using (IExcelDataReader excelReader = ExcelReaderFactory.CreateReader(stream))
                 dataSet = excelReader.AsDataSet(dataSetConfig);

@@ -135,7 +135,7 @@ namespace ZenlaLix.Connect.Core.Formats.Megger
                 if (HasResult(record.BondResult8)) AddTestDetail(test, TestType.PAT410_Bond, record.BondResult8.ToUpper() == "PASS", record.BondMeasurement8, "Ohms", record.BondPassband, 2);
                 if (HasResult(record.BondResult9)) AddTestDetail(test, TestType.PAT410_Bond, record.BondResult9.ToUpper() == "PASS", record.BondMeasurement9, "Ohms", record.BondPassband, 2);
                 if (HasResult(record.BondResult10)) AddTestDetail(test, TestType.PAT410_Bond, record.BondResult10.ToUpper() == "PASS", record.BondMeasurement10, "Ohms", record.BondPassband, 2);
-                if (!String.IsNullOrWhiteSpace(record.BondTestCurrent)) AddTestDetailInformation(test, TestType.PAT410_BondCurrent, record.BondTestCurrent, "Ohms");
+                if (!String.IsNullOrWhiteSpace(record.BondTestCurrent)) AddTestDetailInformation(test, TestType.PAT410_BondCurrent, record.BondTestCurrent, "A");
 
 
                 //Insulation
