@@ -9,8 +9,9 @@
 #   pat4   Megger PAT4: waits for "S", then answers each "\r" with the download's next line ("~" is the last).
 #   prime  Seaward PrimeTest 300/350: sends the STX..ETX records one at a time, each after the ACK
 #          (STX ACK record-number ETX) of the one before.
-#   metrel Metrel DeltaPAT/GammaPAT: answers "MWH" with the download's first line, "MNU" with its second and
-#          "MR1;n" with its n-th result, which ends "SER\r" (past the last one: "SER\r").
+#   metrel Metrel DeltaPAT/GammaPAT: the download is the tester's answers, each a record ending "SER\r": answers
+#          "MWH" with the first (its "I" header), "MNU" with the second and "MR1;n" with the (n+2)-th, a result
+#          (past the last one: "SER\r").
 # Prints "ready" once the port is open, then keeps it open until its standard input closes.
 import os
 import re
@@ -49,15 +50,14 @@ def play(fd, protocol, download):
             if ack != bytes([0x02, 0x06, record.lstrip(b"\x02")[0], 0x03]):
                 raise ValueError("wrong ACK %r" % ack)
     elif protocol == "metrel":
-        header, menu, results = download.split(b"\n", 2)
-        results = re.findall(rb".*?SER\r", results, re.S)
+        header, menu, *results = re.findall(rb".*?SER\r", download, re.S)
         answer = b""
         while answer != b"SER\r":
             command = read_line(fd, b"\r\n")[:-2]
             if command == b"MWH":
-                answer = header + b"\n"
+                answer = header
             elif command == b"MNU":
-                answer = menu + b"\n"
+                answer = menu
             else:
                 number = int(command.split(b";")[1])
                 answer = results[number - 1] if number <= len(results) else b"SER\r"

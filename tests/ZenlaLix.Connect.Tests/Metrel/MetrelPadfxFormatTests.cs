@@ -50,6 +50,23 @@ namespace ZenlaLix.Connect.Tests.Metrel
         }
 
         [Fact]
+        public void DeltaPAT_PicksTheFormatOfEachKindOfFile()
+        {
+            var device = DevicesAndFormatsManager.Devices(null).OfType<DeltaPAT>().Single();
+            Assert.IsType<MetrelPadfxESManagerFormat>(device.GetFormat(Zip(("DataSource.padf", "<Database />"))));
+            var padfx = Zip(("rawInstrumentData_1.txt", Header + Kettle));
+            Assert.IsType<MetrelPadfxFormat>(device.GetFormat(padfx));
+
+            // A serial download holds the same records unzipped, its lines ending "\r".
+            var download = new MemoryStream(System.Text.Encoding.ASCII.GetBytes((Header + "N;2\r\nSER\r\n" + Kettle).Replace("\r\n", "\r")));
+            var format = device.GetFormat(download);
+            Assert.IsType<MetrelSerialFormat>(format);
+            var test = format.ParseStream(download).Clients.Single().Sites.Single().Locations.Single().Assets.Single().Tests.Single();
+            var fromPadfx = device.GetFormat(padfx).ParseStream(padfx).Clients.Single().Sites.Single().Locations.Single().Assets.Single().Tests.Single();
+            Assert.Equal((fromPadfx.InstrumentType, fromPadfx.Person, fromPadfx.Date, Results(fromPadfx)), (test.InstrumentType, test.Person, test.Date, Results(test)));
+        }
+
+        [Fact]
         public void Write_MakesAPadfxForTheTesterThatReadsBackTheSame()
         {
             Asset A(string id, string description, int months, string notes, DateTime date, string person)

@@ -24,12 +24,12 @@ namespace ZenlaLix.Connect.Tests.Serial
 
         // One row a family of ReadStream: raw bytes until the read timeout, acknowledged records, command and answer.
         // KewTech reads as the raw family but turns DTR on, which a pty refuses (ENOTTY).
-        // Metrel (DeltaPAT/GammaPAT) plays as "metrel": a download of its MWH line, MNU line and results ending "SER\r".
+        // Metrel (DeltaPAT/GammaPAT) plays as "metrel": its answers to MWH, MNU and MR1;n, each a record ending "SER\r".
         [Theory]
         [InlineData("SEAWARD_EUROPA_PLUS", "raw", "EuropaPlus.bin", false)]
         [InlineData("SEAWARD_PRIMETEST_300", "prime", "PrimeTest300.bin", false)]
         [InlineData("MEGGER_PAT4", "pat4", "Pat4DV.txt", true)]
-        [InlineData("METREL_DELTAPAT", "metrel", "DeltaPAT.txt", false)]
+        [InlineData("METREL_DELTAPAT", "metrel", "DeltaPAT.txt", true)]
         public void ComReader_ReadsTheTestersDownloadAsItsFile(string deviceId, string protocol, string sample, bool parses)
         {
             var device = Device(deviceId);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using ICSharpCode.SharpZipLib.Zip;
 
 using ZenlaLix.Connect.Core.Extensions;
 using ZenlaLix.Connect.Core.Formats.Metrel;
@@ -28,10 +29,27 @@ namespace ZenlaLix.Connect.Core.Devices.Metrel
         public override IEnumerable<IFormat> Formats => new IFormat[]
         {
             new MetrelPadfxFormat(Desc),
-            new MetrelPadfxESManagerFormat()
+            new MetrelPadfxESManagerFormat(),
+            new MetrelSerialFormat(Desc)
         };
 
         public override IWritableFormat UploadFormat => Formats.OfType<MetrelPadfxFormat>().Single();
+
+        /// <summary>
+        /// A download is text; an export is a zip: ES Manager's (and what UploadFormat writes) holds a .padf database,
+        /// the tester's own its rawInstrumentData_N.txt files.
+        /// </summary>
+        public override IFormat GetFormat(Stream stream)
+        {
+            if (!(stream is MemoryStream memoryStream && memoryStream.IsZip()))
+                return Formats.OfType<MetrelSerialFormat>().Single();
+
+            bool holdsPadf;
+            using (var zip = new ZipFile(stream) { IsStreamOwner = false })
+                holdsPadf = zip.Cast<ZipEntry>().Any(e => e.Name.EndsWith(".padf"));
+            stream.Position = 0;
+            return holdsPadf ? Formats.OfType<MetrelPadfxESManagerFormat>().Single() : Formats.OfType<MetrelPadfxFormat>().Single();
+        }
 
         public override CommunicationsInterface CommunicationsInterface => CommunicationsInterface.SERIAL;
 

@@ -8,7 +8,7 @@ using ZenlaLix.Dal;
 namespace ZenlaLix.Connect.Core.Formats.Metrel
 {
     /// <summary>
-    /// The records of Metrel's instrument data (rawInstrumentData_N.txt in a .padfx) and their mapping to the hierarchy.
+    /// The records of Metrel's instrument data (rawInstrumentData_N.txt in a .padfx, or the tester's serial download) and their mapping to the hierarchy.
     /// </summary>
     public static class Metrel
     {
@@ -16,6 +16,8 @@ namespace ZenlaLix.Connect.Core.Formats.Metrel
         {
             /// <summary>A text file from a .padfx zip.</summary>
             FromCompressed,
+            /// <summary>The tester's answers to MWH, MNU and MR1;n on its serial port.</summary>
+            FromSerial,
         }
 
         /// <summary>
@@ -30,6 +32,9 @@ namespace ZenlaLix.Connect.Core.Formats.Metrel
                 {
                     case TextStreamType.FromCompressed:
                         NewLine = "\r\n";
+                        break;
+                    case TextStreamType.FromSerial:
+                        NewLine = "\r";
                         break;
                     default:
                         throw new ArgumentOutOfRangeException(nameof(streamType));
