@@ -115,7 +115,8 @@ namespace ZenlaLix.Connect.Tests.Files
                 // Newest first; a second test of the same kind at the same time is left out; one without a date is not a test.
                 "INSERT INTO [PAT Results] VALUES (2, 1, 1, '2024-03-01 00:00:00', '1899-12-30 09:30:00', '12', 'M', 'Tom', '0.05', '25A', 'P', '>299', 'P', 'OK', 'x'), (1, 1, 2, '2024-03-01 00:00:00', '1899-12-30 09:30:00', '6', 'M', 'Ann', '9', NULL, 'F', NULL, NULL, NULL, NULL), (3, 1, 3, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL), (4, 2, 1, '2024-02-01 00:00:00', NULL, '2', 'W', NULL, '0.1', NULL, 'S', NULL, NULL, NULL, NULL)",
                 $"CREATE TABLE RCDResults {results}, TripTimeResult, TripTimeDescription, TripTimePFSFlag)",
-                "INSERT INTO RCDResults VALUES (1, 1, 1, '2024-03-02 00:00:00', NULL, '1', 'Y', 'Tom', '21', 'x1', 'Fail')");
+                // The drill's: one in days, one with no interval of its own, which takes its test type's (1 year).
+                "INSERT INTO RCDResults VALUES (1, 1, 1, '2024-03-02 00:00:00', NULL, '1', 'Y', 'Tom', '21', 'x1', 'Fail'), (2, 2, 1, '2024-02-02 00:00:00', NULL, NULL, NULL, NULL, '25', NULL, 'P'), (3, 2, 2, '2024-02-03 00:00:00', NULL, '10', NULL, NULL, NULL, NULL, NULL)");
 
             var data = Parse("MeggerPowersuiteFormat", file);
 
@@ -126,8 +127,8 @@ namespace ZenlaLix.Connect.Tests.Files
             Assert.Equal(new[] { "2024-03-01 09:30 PAT: Earth bond=0.05:P; Insulation=>299:P; Polarity=OK:I", "2024-03-02 00:00 RCD: Trip time (x1)=21:F" }, kettle.Tests.Select(Summary));
             Assert.Equal(("25A", "Tom"), (kettle.Tests.First().TestResults.First().Output, kettle.Tests.First().Person));
             var drill = Asset(data, "A2");
-            Assert.Equal("Drill|||2|2 weeks|Red\r\nRCD Rating: 30mA", Summary(drill));
-            Assert.Equal("2024-02-01 00:00 PAT: Earth bond=0.1:S", Summary(drill.Tests.Single()));
+            Assert.Equal("Drill|||2|10 days|Red\r\nRCD Rating: 30mA", Summary(drill));
+            Assert.Equal(new[] { "2024-02-01 00:00 PAT: Earth bond=0.1:S", "2024-02-03 00:00 RCD: ", "2024-02-02 00:00 RCD: Trip time=25:P" }, drill.Tests.Select(Summary));
             Assert.Empty(Asset(data, "A4").Tests);
         }
     }

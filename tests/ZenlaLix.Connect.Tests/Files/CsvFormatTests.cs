@@ -110,11 +110,11 @@ namespace ZenlaLix.Connect.Tests.Files
                 SimplyPatsRow((0, "Kettle"), (1, "A1"), (2, "#2024-03-01 09:30:00#"), (3, "12"), (4, "Tom"), (5, "PAT123"), (6, "Head Office"), (7, "Kitchen"), (8, "TC1"),
                     (10, "P"), (11, "y"), (12, "0.05"), (13, "0.1"), (14, "25A"), (15, "P"), (16, "299"), (17, "1"), (18, "500"), (19, "P"), (20, "0.9"), (23, "S"),
                     (50, "Shelf 2"), (51, "S1"), (52, "I"), (53, "13"), (65, "6"), (68, "N")),
-                SimplyPatsRow((0, "Drill"), (1, "A2"), (2, "#2024-03-02#"), (3, "24"), (6, "Head Office"), (7, "Store"), (10, "F"), (50, "Bin"), (52, "II"), (53, "NA"), (65, "0")));
+                SimplyPatsRow((0, "Drill"), (1, "A2"), (2, "#2024-03-02#"), (3, "24"), (6, "Annex"), (7, "Kitchen"), (10, "F"), (50, "Bin"), (52, "II"), (53, "NA"), (65, "0")));
 
             var data = Parse("SimplyPatsFormat:ShiftUpFromField:", file);
 
-            Assert.Equal(new[] { "/Head Office/Kitchen/A1", "/Head Office/Store/A2" }, Paths(data));
+            Assert.Equal(new[] { "/Head Office/Kitchen/A1", "/Annex/Kitchen/A2" }, Paths(data));
             var kettle = Asset(data, "A1");
             Assert.Equal(("Kettle||S1|1|12 months / 6 months|", 13.0), (Summary(kettle), kettle.Fuse));
             var test = kettle.Tests.Single();
@@ -125,7 +125,7 @@ namespace ZenlaLix.Connect.Tests.Files
 
             var shifted = Parse("SimplyPatsFormat:ShiftUpFromField:ShiftUpNotes", file);
 
-            Assert.Equal(new[] { "Head Office/Kitchen/Shelf 2/A1", "Head Office/Store/Bin/A2" }, Paths(shifted));
+            Assert.Equal(new[] { "Head Office/Kitchen/Shelf 2/A1", "Annex/Kitchen/Bin/A2" }, Paths(shifted));
         }
 
         [Theory]

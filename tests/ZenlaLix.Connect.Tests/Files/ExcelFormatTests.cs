@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using OfficeOpenXml;
 using Xunit;
 using ZenlaLix.Connect.Tests.Misc;
 using static ZenlaLix.Connect.Tests.Files.FileSamples;
@@ -57,17 +59,38 @@ namespace ZenlaLix.Connect.Tests.Files
         }
 
         [Fact]
+        public void ExcelSimple_KeepsAFailedVisualBeforeItsDate_AndReadsAResultGroupWithoutAValue()
+        {
+            var date = new DateTime(2024, 3, 1);
+            var file = Xlsx(("PAT Export", new[]
+            {
+                Row("Asset Id", null, "Last Visual Only Result", "Last Formal Visual Test Date", "Last Formal Visual Inspection Only Result", "Last Formal Visual Inspection Date", "Earth Value", "Earth Unit", "Earth Result"),
+                Row("A1", null, "Failed", date),
+                Row("A2", null, null, null, "Failed", date),
+                Row("A3", null, null, date, null, null, null, "Ohm", "Fail"),
+            }));
+
+            var data = Parse("ExcelSimpleFormat", file);
+
+            Assert.Equal(new[] { "2024-03-01 00:00 : Visual=:F", "2024-03-01 00:00 : Visual=:F", "2024-03-01 00:00 : Earth= Ohm:F" },
+                new[] { "A1", "A2", "A3" }.Select(id => Summary(Asset(data, id).Tests.Single())));
+        }
+
+        [Fact]
         public void ExcelTemplate_ReadsEachLevelFromItsOwnSheet()
         {
             var file = Xlsx(
                 ("Clients", new[] { Row("Name", "Phone"), Row("Acme", "0123") }),
                 ("Sites", new[] { Row("ClientName", "Name", "Postcode"), Row("Acme", "Head Office", "AB1 2CD") }),
                 ("Locations", new[] { Row("ClientName", "SiteName", "Name"), Row("Acme", "Head Office", "Kitchen") }),
-                ("Assets", new[] { Row("ClientName", "SiteName", "LocationName", "AssetId", "Description", "RetestPeriod", "Class", "AssetType"), Row("Acme", "Head Office", "Kitchen", "A1", "Kettle", 12.0, "Class I", "Appliance"), Row(null, "Annex", "Hall", "A2") }),
+                ("Assets", new[] { Row("ClientName", "SiteName", "LocationName", "AssetId", "Description", "RetestPeriod", "Class", "AssetType"), Row(null, "Annex", "Hall", "A2"), Row(), Row("Acme", "Head Office", "Kitchen", "A1", "Kettle", 12.0, "Class I", "Appliance") }),
                 ("Tests", new[] { Row("ClientName", "SiteName", "LocationName", "AssetId", "Id", "Date", "Name", "Person"), Row("Acme", "Head Office", "Kitchen", "A1", "T1", new DateTime(2024, 3, 1, 9, 30, 0), "Full", "Tom") }),
                 ("TestResults", new[] { Row("TestId", "Description", "Result", "Unit", "StatusId"), Row("T1", "Earth", "0.05", "Ohm", "P"), Row("T1", "Visual", null, null, "P") }));
 
-            var data = Parse("ExcelTemplateFormat", file);
+            using var package = new ExcelPackage(new MemoryStream(file));
+            package.Workbook.Worksheets["Clients"].Cells["C1"].Style.Font.Bold = true; // a header cell with a format and no value
+
+            var data = Parse("ExcelTemplateFormat", package.GetAsByteArray());
 
             Assert.Equal(new[] { "Acme/Head Office/Kitchen/A1", "/Annex/Hall/A2" }, Paths(data));
             Assert.Equal(("0123", "AB1 2CD"), (data.Clients[0].Phone, data.Clients[0].Sites.Single().Postcode));

@@ -115,13 +115,13 @@ namespace ZenlaLix.Connect.Tests.Megger
             var tester = new FakePat4(
                 "C,1,Acme Ltd,1 High Street,Town,AB1 2CD",
                 "S,1,1,0,Head Office,2 Mill Lane,Town,AB1 3EF",
-                // group IT: 230V class I, tests visual, continuity, bond, insulation, operation, polarity; limit codes 1, 3, 1, 7, 3
-                "G,IT,2,Kettles,123,1,3,1,7,3",
+                // group IT: 230V class I, tests visual, continuity, polarity, bond, insulation, operation, leakage; limit codes 1, 3, 1, 7, 3
+                "G,IT,2,Kettles,127,1,3,1,7,3",
                 "U,1,JS",
                 "P,PRE",
                 "D,10,1,A001,IT,SN9,Kettle,Kitchen,0,0,12,0,160",
                 "A,10,050324,1430,1,24,254,0.05,0.07,-,>,1.2,4.1,0,0",
-                "A,10,060325,0905,1,0,-,-,-,-,-,-,-,0,4",
+                "A,10,060325,0905,1,0,-,-,-,-,-,>,>,0,4",
                 "~");
             var device = new Pat4DV();
             var stream = device.ReadStream(tester, tester);
@@ -146,8 +146,10 @@ namespace ZenlaLix.Connect.Tests.Megger
                 "Visual - Environment OK?|F||||", "Visual - Mains Lead OK?|P||||", "Visual - Mains Plug OK?|P||||", "Visual - On/Off Switch OK?|P||||",
                 "Visual - Case OK?|P||||", "Visual - Everything Else OK?|P||||", "Visual - Suitability OK?|P||||", "Visual - Supply Socket OK?|P||||", "Visual|F||||"
             }, test.TestResults.Select(R));
-            // "-" marks a test not made.
-            Assert.Equal(new[] { "Polarity|F||||" }, asset.Tests.Last().TestResults.Select(R));
+            // "-" marks a test not made, ">" a reading out of range.
+            Assert.Equal(new[] { "Polarity|F||||", "Load|F|>3000|KVA|3000|", "Leakage|F|>|mA|3.50|" }, asset.Tests.Last().TestResults.Select(R));
+            var polarityAndInsulation = new Core.Models.Megger.GroupInfo("G,IT,2,Kettles,20,1,3,1,7,3".Split(','));
+            Assert.Equal((true, true, false), (polarityAndInsulation.HasTestPolarity, polarityAndInsulation.HasTestInsulation, polarityAndInsulation.HasTestEarthLeak));
         }
 
         [Fact]

@@ -17,7 +17,7 @@ namespace ZenlaLix.Connect.Tests.Metrel
 <SO Id='a'><OID>42</OID><N>Kettle 1</N><PID>l</PID>
  <Ps><P Id='194'><V>PC-001</V></P><P Id='195'><V>Kettle</V></P><P Id='212'><V>Kitchen</V></P><P Id='215'><V>12</V></P><P Id='261'><V>15.03.2024 10:30:00</V></P></Ps>
  <Ms><M><MID>1</MID><IGuId>g1</IGuId><S>0</S><MPs><P Id='5'><V>10 A</V></P></MPs>
-   <Ls><P Id='1'><V>0.30 Ohm</V></P><P Id='4'><V>5 s</V></P></Ls><Rs><R Id='1'><V>0.05 Ohm</V><S>0</S></R></Rs></M>
+   <Ls><P Id='1'><V>0.30 Ohm</V></P><P Id='4'><V>5 s</V></P></Ls><Rs><R Id='1'><V>0.05 Ohm</V><S>0</S></R><R Id='1'><S>0</S></R></Rs></M>
   <M><MID>2</MID><IGuId>g1</IGuId><S>2</S><Ls><P Id='2'><V>1.00 MOhm</V></P></Ls><Rs><R Id='2'><V>0.80 MOhm</V><S>2</S></R></Rs></M>
   <IT><IID>1</IID><S>0</S><DT>15.03.2024 10:35:00</DT></IT></Ms>
  <As><A>photos/a.jpg</A><A>note.txt</A></As><C>Lid loose</C></SO>
@@ -41,7 +41,7 @@ namespace ZenlaLix.Connect.Tests.Metrel
             var test = asset.Tests.Single();
             Assert.Equal((new DateTime(2024, 3, 15, 10, 35, 0), "Continuity, Insulation resistance", "GammaPAT MI 3360", "12345678", "J. Smith", "Fuse 13A", "JPEG"),
                 (test.Date, test.Name, test.InstrumentType, test.InstrumentSerial, test.Person, test.Notes, System.Text.Encoding.UTF8.GetString(test.Image)));
-            Assert.Equal("Continuity - Test duration:I::5 s | Continuity - R PE:P:0.05Ohm:0.30 Ohm | Insulation resistance - R ISO:F:0.80MOhm:1.00 MOhm | " +
+            Assert.Equal("Continuity - Test duration:I::5 s | Continuity - R PE:P:0.05Ohm:0.30 Ohm | Continuity - R PE:S:Ohm:0.30 Ohm | Insulation resistance - R ISO:F:0.80MOhm:1.00 MOhm | " +
                 "Visual inspection:P:: | Continuity - Test current:I:10 A:", Results(test));
         }
 
@@ -68,7 +68,8 @@ namespace ZenlaLix.Connect.Tests.Metrel
 <SO Id='s'><OID>37</OID><N>HQ</N><PID>r</PID><Ps/></SO><SO Id='f'><OID>37</OID><N>Floor 1</N><PID>s</PID><Ps/></SO>
 <SO Id='l'><OID>37</OID><N>Node</N><PID>f</PID><Ps/><C>Kitchen</C></SO><SO Id='x'><OID>37</OID><N>Lost</N><PID>none</PID><Ps/></SO>
 <SO Id='a1'><OID>42</OID><N>PC-001</N><PID>l</PID><Ps><P Id='261'><V>15.03.2024</V></P></Ps></SO>
-<SO Id='a2'><OID>43</OID><N>PC-001</N><PID>l</PID><Ps><P Id='261'><V>15.03.2025</V></P><P Id='259'><V>J. Smith</V></P></Ps></SO></Data></Database>");
+<SO Id='a2'><OID>43</OID><N>PC-001</N><PID>l</PID><Ps><P Id='261'><V>15.03.2025</V></P><P Id='259'><V>J. Smith</V></P></Ps></SO>
+<SO Id='a3'><OID>42</OID><N>PC-001</N><PID>l</PID><Ps/></SO></Data></Database>");
 
             var site = data.Clients.Single().Sites.Single();
             Assert.Equal("HQ", site.Name);

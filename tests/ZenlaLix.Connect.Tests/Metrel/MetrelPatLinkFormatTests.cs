@@ -12,7 +12,7 @@ namespace ZenlaLix.Connect.Tests.Metrel
     public class MetrelPatLinkFormatTests
     {
         private const string Csv = "Project,Building,Tag,Name,Status,User,Test date,Retest date,Location,Activity,Comment,Repair,Visual,Earth bond,Insulation,LN cross,Make,Serial #\r\n" +
-            "Acme,HQ,PC-001,Kettle,Pass,J. Smith,2024-03-15T10:30:00,2025-03-15T00:00:00+01:00,Kitchen,PAT,Lid loose,,Pass,0.05ohm   Pass,>299Mohm   Pass,,Bosch,SN1\r\n" +
+            "Acme,HQ,PC-001,Kettle,Pass,J. Smith,2024-03-15T10:30:00,2025-03-15T00:00:00+01:00,Kitchen,PAT,Lid loose,,Pass,0.05ohm   Pass,>299Mohm   Pass,---,Bosch,SN1\r\n" +
             "Acme,HQ,PC-001,Kettle,Fail,J. Smith,2024-09-15T10:30:00.000,,Kitchen,PAT,,,Fail,Skip,0.50Mohm   Fail,LN cross   Pass,Bosch,SN1\r\n";
 
         private static PatDataset Parse(string text) =>
@@ -29,7 +29,7 @@ namespace ZenlaLix.Connect.Tests.Metrel
             Assert.Equal(("PC-001", "Kettle", "Bosch", "SN1", 12, 1), (asset.AssetId, asset.Description, asset.Make, asset.SerialNumber, asset.RetestPeriod, asset.RetestPeriodUnitId));
             Assert.Equal(new[]
             {
-                "2024-03-15 10:30 J. Smith PAT Lid loose: Visual P | Earth bond P 0.05ohm | Insulation P 299Mohm",
+                "2024-03-15 10:30 J. Smith PAT Lid loose: Visual P | Earth bond P 0.05ohm | Insulation P 299Mohm | LN cross S ---",
                 "2024-09-15 10:30 J. Smith PAT : Visual F | Earth bond S | Insulation F 0.50Mohm | LN cross P",
             }, asset.Tests.Select(t => $"{t.Date:yyyy-MM-dd HH:mm} {t.Person} {t.Name} {t.Notes}: " +
                 string.Join(" | ", t.TestResults.Select(r => $"{r.Description} {r.StatusId} {r.Result}{r.Unit}".Trim()))));

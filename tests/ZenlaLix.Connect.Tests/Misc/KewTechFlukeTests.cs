@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -41,6 +42,9 @@ namespace ZenlaLix.Connect.Tests.Misc
             var second = asset.Tests.Last();
             Assert.Equal(new DateTime(2019, 3, 13), second.Date);
             Assert.Equal(new[] { "Load F 2.3 kVA", "Touch Leakage P 0 mA" }, Results(second));
+
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            Assert.Equal(Results(first), Results(Assets(ParseWithDevice("KEWTECH_KT77", Text(KewTech))).Single().Tests.First()));
         }
 
         [Theory]

@@ -17,7 +17,7 @@ namespace ZenlaLix.Connect.Tests.Misc
             "GSL\tHead Office\tWarehouse" + string.Concat(Enumerable.Repeat("\t$", 14)),
             "GUL\tJB\tAnn\t$\t$\t$\t$", "GFV\t2.1",
             "DLS 0\t1\tA001\tKitchen\tKettle\tAcme\tK2\tSN1\t0\tChipped\t12\t0\t0\t05/03/2024 09:15:30 0 1 0 0"
-                + "#TNT_EARTH 125 150#TNT_INSULATION 200 100 500V#TNT_POLARITY 2 0#TNT_POWER_TEST 2301 1250 1000#TNT_RCD_TRIP_TM_30 185 30",
+                + "#TNT_EARTH 125 150#TNT_INSULATION 200 100 500V#TNT_POLARITY 2 0#TNT_POWER_TEST 2301 1250 1000#TNT_RCD_TRIP_TM_30 350 30",
             "DLS 1\t2\tB002\tStore\tLadder\t\t\t\t0\t\t6\t0\t0\t06/03/2024 10:00:00 0 0 0 1",
             "DLS 1\t3\t$\t\t\t\t\t\t0\t\t0\t0\t0",
             "end",
@@ -35,7 +35,7 @@ namespace ZenlaLix.Connect.Tests.Misc
             Assert.Equal((new DateTime(2024, 3, 5, 9, 15, 30), "SmartPAT", "7001234", "JB"), (test.Date, test.InstrumentType, test.InstrumentSerial, test.Person));
             Assert.Equal(new[] { "Visual P", "Earth P 1.25 Ohm 1.5", "Insulation 500V P 200 KOhm 100", "Polarity P",
                 "Power Measurement Voltage I 230.1 V", "Power Measurement Current I 1.25 A", "Power Measurement Factor I 1 PF",
-                "RCD Trip Time P 18.5 mS 300", "RCD Trip Current I 30 mA" }, Results(test));
+                "RCD Trip Time P 35 mS 300", "RCD Trip Current I 30 mA" }, Results(test));
             var ladder = Assets(data).Last();
             Assert.Equal(("", "Ann"), (ladder.Make, ladder.Tests.Single().Person));
             Assert.Equal(new[] { "Visual F" }, Results(ladder.Tests.Single()));

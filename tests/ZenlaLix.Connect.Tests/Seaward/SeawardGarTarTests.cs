@@ -82,6 +82,26 @@ namespace ZenlaLix.Connect.Tests.Seaward
             }
         }
 
+        [Fact]
+        public void Apollo_GarKeepsNotesOfSeveralLinesApart()
+        {
+            var kettle = NewAsset("A1", "Kettle", 12, RetestPeriodUnitEnum.Months, 6, RetestPeriodUnitEnum.Weeks, new Test { Date = Tested, Notes = "Cord worn\r\nPlug cracked" });
+            var directory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(directory);
+            try
+            {
+                var apollo = new Apollo();
+                using var stream = System.IO.File.OpenRead(apollo.UploadFormat.Write(new PatDataset(new List<Client> { new Client { Sites = { new Site { Locations = { new Location { Assets = { kettle } } } } } } }), directory, "upload"));
+                var read = apollo.GetFormat(stream).ParseStream(stream);
+
+                Assert.Equal("Cord worn\r\nPlug cracked", read.Clients.Single().Sites.Single().Locations.Single().Assets.Single().Tests.Single().Notes);
+            }
+            finally
+            {
+                Directory.Delete(directory, true);
+            }
+        }
+
         private static byte[] KettleRecord(byte[] details) => SssRecord(Bytes(
             TestHead(0x01, "A1", "Kettle", "Main", "Office", Date7, "Acme\nK2\nSN9\nCord worn", 0x02, 12, "Class I"),
             (byte)0x86, new byte[15], new byte[] { 0, 0 }, details, (byte)0xFF), 1);

@@ -66,6 +66,19 @@ namespace ZenlaLix.Connect.Tests.Serial
         }
 
         [Fact]
+        public void StreamHelpers_StopAtTheEndOfTheData_AndPeekKeepsThePosition()
+        {
+            var bytes = new byte[] { 65, 66, 67 };
+            var data = new Core.Helpers.DataStream(new byte[100]) { Position = 50 };
+
+            data.Peek();
+
+            Assert.Equal(bytes, Core.Helpers.CommonStream.ReadUntil(new MemoryStream(bytes), "\r"));
+            Assert.Equal(bytes, Core.Helpers.CommonStream.ReadUntilBytes(new MemoryStream(bytes), new byte[] { 13 }, new byte[] { 3 }));
+            Assert.Equal(50, data.Position);
+        }
+
+        [Fact]
         public void Open_ThrowsForAPortThatDoesNotExist()
         {
             var reader = new COMReader(Device("SEAWARD_EUROPA_PLUS"), "/dev/ttyZenlaLixNone");

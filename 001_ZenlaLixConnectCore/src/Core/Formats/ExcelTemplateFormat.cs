@@ -91,7 +91,7 @@ namespace ZenlaLix.Connect.Core.Formats
                         {
                             break;
                         }
-                        AddToHierarchy(model, parentage);
+                        if (dataFound) AddToHierarchy(model, parentage);
                     }
                     catch (System.Exception ex)
                     {
@@ -397,7 +397,7 @@ namespace ZenlaLix.Connect.Core.Formats
             var headerRowDict = new Dictionary<int, string>();
             foreach (var cell in worksheet.Cells["1:1"])
             {
-                if (string.IsNullOrEmpty(cell.Value.ToString()))
+                if (string.IsNullOrEmpty(cell.Value?.ToString()))
                 {
                     break;
                 }

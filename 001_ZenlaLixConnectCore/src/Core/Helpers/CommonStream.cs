@@ -32,6 +32,7 @@ namespace ZenlaLix.Connect.Core.Helpers
                 {
                     break;
                 }
+                if (next_byte == -1) break;
 
                 collection.Add(Convert.ToByte(next_byte));
                 var data = Encoding.UTF8.GetString(collection.ToArray(), 0, collection.Count);
@@ -63,6 +64,7 @@ namespace ZenlaLix.Connect.Core.Helpers
                 {
                     break;
                 }
+                if (next_byte == -1) break;
 
                 collection.Add(Convert.ToByte(next_byte));
 
@@ -230,6 +232,7 @@ namespace ZenlaLix.Connect.Core.Helpers
             var forwardBytes = Math.Min(Length - 1 - Position, pages * BytesPerPage);
             Position -= backBytes;
             var back = ReadBytes(backBytes);
+            var forward = ReadBytes(forwardBytes);
             Position -= forwardBytes;
         }
     }

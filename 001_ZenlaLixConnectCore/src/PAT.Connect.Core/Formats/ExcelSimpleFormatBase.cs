@@ -211,13 +211,13 @@ namespace ZenlaLix.Connect.Core.Formats
                     {
                         var cellValue = cells[r, c];
 
-                        if (cellValue != null)
+                        if (cellValue != null || (_testResultFieldGroups.TryGetValue(headerRows[c], out var group) && Enumerable.Range(c, group.Headers.Length).Any(i => cells[r, i] != null)))
                         {
                             var colName = headerRows[c];
 
                             try
                             {
-                                var valueString = cellValue.ToString().Trim();
+                                var valueString = cellValue?.ToString().Trim();
 
                                 TestResultFieldsGroup testResultGroup;
 
@@ -279,7 +279,7 @@ namespace ZenlaLix.Connect.Core.Formats
                                             // If the field exists and the data hasn't been populated by the full inspection, do so here
                                             if (!string.IsNullOrWhiteSpace(valueString) && !data.TestDate.HasValue)
                                             {
-                                                data.VisualPassFail = data.PassFail ?? "Passed";
+                                                data.VisualPassFail = data.VisualPassFail ?? data.PassFail ?? "Passed";
                                                 data.TestDate = ParseAsDateTime(cellValue, "Test Date");
                                                 data.TestResultDesc = "Visual";
                                             }
@@ -299,7 +299,7 @@ namespace ZenlaLix.Connect.Core.Formats
                                             // If the field exists and the data hasn't been populated by the full inspection, do so here
                                             if (!string.IsNullOrWhiteSpace(valueString) && !data.TestDate.HasValue)
                                             {
-                                                data.VisualPassFail = valueString;
+                                                data.VisualPassFail = data.VisualPassFail ?? data.PassFail ?? "Passed";
                                                 data.TestDate = ParseAsDateTime(cellValue, "Test Date");
                                                 data.TestResultDesc = "Visual";
                                             }
@@ -494,7 +494,7 @@ namespace ZenlaLix.Connect.Core.Formats
                 try
                 {
                     var headerRaw = cells[0, c];
-                    var header = headerRaw != null ? headerRaw.ToString().ToUpperInvariant() : null;
+                    var header = headerRaw != null ? headerRaw.ToString().ToUpperInvariant() : "";
 
                     headerRows.Add(c, header);
 
@@ -583,7 +583,7 @@ namespace ZenlaLix.Connect.Core.Formats
 
         private static TestResult PatGuardUserTestParser(object[,] cells, int rowNum, int colNum)
         {
-            return PatGuardTestParserHelper(cells, rowNum, colNum + 1, cells[rowNum, colNum].ToString().Trim());
+            return PatGuardTestParserHelper(cells, rowNum, colNum + 1, cells[rowNum, colNum]?.ToString().Trim());
         }
 
         private static TestResult PatGuardTestParserHelper(object[,] cells, int rowNum, int colNum, string descriptionVal)

@@ -226,8 +226,10 @@ namespace ZenlaLix.Connect.Core.Formats
                     return ">50";
                 else if (testType == TestType.Continuity)
                     return ">9.99";
-                else if (testType == TestType.Operation)
+                else if (testType == TestType.Operation || testType == TestType.Load)
                     return ">3000";
+                else if (testType == TestType.Leakage)
+                    return ">";
                 else
                     throw new ArgumentOutOfRangeException("Unrecognised description.");
             }

@@ -332,7 +332,7 @@ namespace ZenlaLix.Connect.Core.Formats
                         unit = "mS";
                         result = FormatResult(i[1], 1);
                         limit = "300";
-                        pass = PassFail(i[1], limit, "upper");
+                        pass = PassFail(result, limit, "upper");
 
                         AddTestDetail(test, "RCD Trip Time", pass, result, unit, limit);
 

@@ -14,6 +14,7 @@ namespace ZenlaLix.Connect.Core.Models.Megger
 		public bool HasTestEarthBond { get; private set; }
 		public bool HasTestInsulation { get; private set; }
 		public bool HasTestOperation { get; private set; }
+		public bool HasTestEarthLeak { get; private set; }
 		public bool HasTestFlash { get; private set; }
 		public int EarthBondLoadAmps { get; private set; }
 		public float EarthBondLimitMaxOhm { get; private set; }
@@ -34,11 +35,11 @@ namespace ZenlaLix.Connect.Core.Models.Megger
 			byte testsSelected = byte.Parse(groupRow[4]);
 			HasTestVisual = testsSelected.Bit(0);
 			HasTestEarthCont = testsSelected.Bit(1);
-			HasTestPolarity = testsSelected.Bit(6);
+			HasTestPolarity = testsSelected.Bit(2);
 			HasTestEarthBond = testsSelected.Bit(3);
 			HasTestInsulation = testsSelected.Bit(4);
 			HasTestOperation = testsSelected.Bit(5);
-			HasTestInsulation = testsSelected.Bit(6);
+			HasTestEarthLeak = testsSelected.Bit(6);
 			HasTestFlash = testsSelected.Bit(7);
 
 			EarthBondLimitMaxOhm = GetEarthBondLimitMaxOhm(groupRow[5]);

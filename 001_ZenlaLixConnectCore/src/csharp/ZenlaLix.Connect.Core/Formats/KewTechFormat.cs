@@ -224,12 +224,12 @@ namespace ZenlaLix.Connect.Core.Formats
         {
             string correctedResult = "";
             string rawResult = result;
-            if (float.TryParse(rawResult, out var floatResult))
+            if (float.TryParse(rawResult, NumberStyles.Float, CultureInfo.InvariantCulture, out var floatResult))
             {
                 if (floatResult == 0)
                     correctedResult = "0";
                 else
-                    correctedResult = float.Parse(rawResult).ToString("#.####");
+                    correctedResult = floatResult.ToString("#.####", CultureInfo.InvariantCulture);
             }
             else
                 correctedResult = rawResult;

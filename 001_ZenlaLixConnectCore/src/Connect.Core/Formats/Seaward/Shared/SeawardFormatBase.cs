@@ -149,7 +149,7 @@ namespace ZenlaLix.Connect.Core.Formats.Seaward.Shared
 		{
 			mapping = mapping ?? new SeawardCommentMappingSettings();
 			string field = "";
-			string[] notes = test.Notes?.Split('\n');
+			string[] notes = test.Notes?.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
 			for (int i = 0; i < 4; i++)
 			{
 				if (mapping.DescriptionFromCommentFieldIndex == i) field += Truncate(test.Description, 31) + "\n";

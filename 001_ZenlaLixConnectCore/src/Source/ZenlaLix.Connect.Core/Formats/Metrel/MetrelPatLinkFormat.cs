@@ -287,7 +287,7 @@ namespace ZenlaLix.Connect.Core.Formats.Metrel
                     else
                     {
                         measurement = ParseMeasurement(split[0]);
-                        if (measurement == null) { code = "Skip"; } else { code = "Pass"; } // If the unit is not recognised, I can't really tell whether the test was passed, or just skipped.
+                        if (measurement?.Unit == null) { code = "Skip"; } else { code = "Pass"; } // If the unit is not recognised, I can't really tell whether the test was passed, or just skipped.
                     }
                 }
                 else

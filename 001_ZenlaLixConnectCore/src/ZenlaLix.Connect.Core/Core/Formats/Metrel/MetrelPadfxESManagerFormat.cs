@@ -155,7 +155,7 @@ namespace ZenlaLix.Connect.Core.Formats.Metrel
                         if (existingAsset.RetestPeriod is null) existingAsset.RetestPeriod = asset.RetestPeriod;
                         if (existingAsset.RetestPeriodUnit is null) existingAsset.RetestPeriodUnit = asset.RetestPeriodUnit;
                         if (existingAsset.Description is null) existingAsset.Description = asset.Description;
-                        existingAsset.Tests.Add(asset.Tests.First());
+                        if (asset.Tests.Any()) existingAsset.Tests.Add(asset.Tests.First());
                     }
                     else
                         treePath.Assets.Add(asset);
@@ -514,7 +514,7 @@ namespace ZenlaLix.Connect.Core.Formats.Metrel
                     var unit = resultInfo.Unit?.Name;
                     var limit = measurement.Limits?.List?.FirstOrDefault(l => Ion.Sdk.Ddr.DataDisplayInfos.MeasurementResultLimitInfoList.FirstOrDefault(li => li.Id == l.Id)?.Unit?.Name == unit)?.Value?.Val;
 
-                    if (unit == "Ohm" && val.EndsWith("MOhm"))
+                    if (unit == "Ohm" && val?.EndsWith("MOhm") == true)
                         unit = "MOhm";
 
                     if (resultInfo.Name == "Visual_inspection_result")

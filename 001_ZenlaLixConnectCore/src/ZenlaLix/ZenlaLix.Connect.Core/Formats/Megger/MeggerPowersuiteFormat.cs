@@ -217,6 +217,8 @@ namespace ZenlaLix.Connect.Core.Formats.Megger
             // Apparently able to be 0 when this is supposed to override the TestType default.
             int.TryParse(DBExtensions.GetNullableString(reader, "TestInterval"), out int testInterval);
             var testIntervalUnit = DBExtensions.GetNullableString(reader, "TestIntervalUnit");
+            if (testInterval == 0 && testType.DefaultTestInterval is int defaultTestInterval)
+                (testInterval, testIntervalUnit) = (defaultTestInterval, testType.TestIntervalUnit);
             var userIdentity = DBExtensions.GetNullableString(reader, "UserIdentity");
             var testNumber = DBExtensions.GetNullable<int>(reader, "TestNumber");
 
@@ -281,7 +283,7 @@ namespace ZenlaLix.Connect.Core.Formats.Megger
             return unit switch
             {
                 null => null,
-                RetestPeriodUnitEnum.Days => null,
+                RetestPeriodUnitEnum.Days => period,
                 RetestPeriodUnitEnum.Weeks => period * 7,
                 RetestPeriodUnitEnum.Months => period * 30,
                 _ => throw new NotImplementedException($"Unknown unit: \"{unit}\"."),

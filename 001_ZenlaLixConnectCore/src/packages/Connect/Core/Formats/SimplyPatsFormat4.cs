@@ -64,7 +64,7 @@ namespace ZenlaLix.Connect.Core.Formats
             }
 
             var site = ReadSite(record);
-            var siteKey = site.Name ?? "";
+            var siteKey = clientKey + KeyDelimiter + (site.Name ?? "");
             if (!sites.ContainsKey(siteKey))
             {
                 sites.Add(siteKey, site);
@@ -88,7 +88,7 @@ namespace ZenlaLix.Connect.Core.Formats
             }
 
             var asset = ReadAsset(record);
-            var assetKey = record.AppId + KeyDelimiter + record.AppDescription + KeyDelimiter + site.Name + KeyDelimiter +
+            var assetKey = record.AppId + KeyDelimiter + record.AppDescription + KeyDelimiter + siteKey + KeyDelimiter +
                            location.Name + KeyDelimiter + record.AppSerial;
             if (!assets.ContainsKey(assetKey))
             {

@@ -186,6 +186,7 @@ namespace ZenlaLix.Connect.Core.Formats.Metrel.Xml
         [XmlElement("V")]
         public List<Value> V { get; set; } = new List<Value>();
 
+        [XmlIgnore]
         public Value Value
         {
             get

@@ -232,11 +232,9 @@ namespace ZenlaLix.Connect.Core.Formats.Metrel
         {
             var xml = BuildAndroidPadfXmlDoc(dataset);
 
-            using (MemoryStream padfxStream = new MemoryStream())
-            {
-                xml.Save(padfxStream);
-                return padfxStream;
-            }
+            var padfxStream = new MemoryStream();
+            xml.Save(padfxStream);
+            return padfxStream;
         }
 
         private static void WritePadfx(XDocument padfXmlDoc, Stream targetStream)
