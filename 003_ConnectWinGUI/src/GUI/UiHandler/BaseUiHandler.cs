@@ -145,16 +145,6 @@ namespace ZenlaLix.ConnectWin.GUI.UiHandler
                     continue;
                 }
 
-                //Save the login if requested
-                if (dialog.Remember)
-                {
-                    Properties.Settings.Default.Username = username;
-                    Properties.Settings.Default.Password = password;
-                    Program.SettingsPage.SetUsername(username);
-                    Program.SettingsPage.SetPassword(password);
-                    Properties.Settings.Default.Save();
-                }
-
                 ConnectionTestResult result = null;
                 string resultMessage = null;
 
@@ -179,6 +169,15 @@ namespace ZenlaLix.ConnectWin.GUI.UiHandler
                     password = null;
                     resultMessage = result?.ErrorMessage ?? testConnectionTask.Exception?.Message ?? "Unknown error";
                     MessageBox.Show(resultMessage, "Error");
+                }
+                //Save the login if requested, once it is valid
+                else if (dialog.Remember)
+                {
+                    Properties.Settings.Default.Username = username;
+                    Properties.Settings.Default.Password = password;
+                    Program.SettingsPage.SetUsername(username);
+                    Program.SettingsPage.SetPassword(password);
+                    Properties.Settings.Default.Save();
                 }
 
                 result = null;
