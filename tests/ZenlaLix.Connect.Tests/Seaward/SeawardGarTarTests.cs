@@ -10,6 +10,7 @@ using ZenlaLix.Connect.Core;
 using ZenlaLix.Connect.Core.Devices.Seaward;
 using ZenlaLix.Connect.Core.Formats.Seaward;
 using ZenlaLix.Connect.Core.Formats.Seaward.Shared;
+using ZenlaLix.Connect.Core.Interfaces;
 using ZenlaLix.Dal;
 using ZenlaLix.Dal.Exceptions;
 using static ZenlaLix.Connect.Tests.Seaward.SeawardSamples;
@@ -46,6 +47,23 @@ namespace ZenlaLix.Connect.Tests.Seaward
                    $"{asset.RetestPeriod}:{asset.RetestPeriodUnitId} {asset.RetestPeriodVisual}:{asset.RetestPeriodVisualUnitId} [{string.Join(",", asset.TestSequence ?? new byte[0])}] " +
                    $"{test.Date:s} {test.Person} {test.Name} {test.Notes} {test.InstrumentType} {test.InstrumentSerial} {asset.Image != null} {test.Image != null}";
 
+        /// <summary>Writes the dataset with the device's upload format into a new folder and reads the file back through the device.</summary>
+        private static PatDataset WriteAndRead(Apollo apollo, PatDataset written, out IFormat format)
+        {
+            var directory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(directory);
+            try
+            {
+                using var stream = System.IO.File.OpenRead(apollo.UploadFormat.Write(written, directory, "upload"));
+                format = apollo.GetFormat(stream);
+                return format.ParseStream(stream);
+            }
+            finally
+            {
+                Directory.Delete(directory, true);
+            }
+        }
+
         [Fact]
         public void Apollo_GarWrittenByWrite_ParsesBackToTheSameDataset()
         {
@@ -62,44 +80,22 @@ namespace ZenlaLix.Connect.Tests.Seaward
                 new Location { Name = "Yard", Assets = { drill } },
             } } } } });
 
-            var directory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            Directory.CreateDirectory(directory);
-            try
-            {
-                var path = apollo.UploadFormat.Write(written, directory, "upload");
-                using var stream = System.IO.File.OpenRead(path);
-                var format = apollo.GetFormat(stream);
-                var read = format.ParseStream(stream);
+            var read = WriteAndRead(apollo, written, out var format);
 
-                Assert.IsType<SeawardGarFormat>(format);
-                Assert.Equal(Describe(written), Describe(read));
-                var readKettle = read.Clients.Single().Sites.Single().Locations.First().Assets.Single();
-                Assert.All(new[] { readKettle.Image, readKettle.Tests.Single().Image }, image => Assert.Equal(new byte[] { 0xFF, 0xD8 }, image.Take(2)));
-            }
-            finally
-            {
-                Directory.Delete(directory, true);
-            }
+            Assert.IsType<SeawardGarFormat>(format);
+            Assert.Equal(Describe(written), Describe(read));
+            var readKettle = read.Clients.Single().Sites.Single().Locations.First().Assets.Single();
+            Assert.All(new[] { readKettle.Image, readKettle.Tests.Single().Image }, image => Assert.Equal(new byte[] { 0xFF, 0xD8 }, image.Take(2)));
         }
 
         [Fact]
         public void Apollo_GarKeepsNotesOfSeveralLinesApart()
         {
             var kettle = NewAsset("A1", "Kettle", 12, RetestPeriodUnitEnum.Months, 6, RetestPeriodUnitEnum.Weeks, new Test { Date = Tested, Notes = "Cord worn\r\nPlug cracked" });
-            var directory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            Directory.CreateDirectory(directory);
-            try
-            {
-                var apollo = new Apollo();
-                using var stream = System.IO.File.OpenRead(apollo.UploadFormat.Write(new PatDataset(new List<Client> { new Client { Sites = { new Site { Locations = { new Location { Assets = { kettle } } } } } } }), directory, "upload"));
-                var read = apollo.GetFormat(stream).ParseStream(stream);
 
-                Assert.Equal("Cord worn\r\nPlug cracked", read.Clients.Single().Sites.Single().Locations.Single().Assets.Single().Tests.Single().Notes);
-            }
-            finally
-            {
-                Directory.Delete(directory, true);
-            }
+            var read = WriteAndRead(new Apollo(), new PatDataset(new List<Client> { new Client { Sites = { new Site { Locations = { new Location { Assets = { kettle } } } } } } }), out _);
+
+            Assert.Equal("Cord worn\r\nPlug cracked", read.Clients.Single().Sites.Single().Locations.Single().Assets.Single().Tests.Single().Notes);
         }
 
         private static byte[] KettleRecord(byte[] details) => SssRecord(Bytes(
