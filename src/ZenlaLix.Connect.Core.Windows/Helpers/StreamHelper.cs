@@ -6,13 +6,13 @@ namespace ZenlaLix.Connect.Core.Windows.Helpers
     {
         public static byte[] ReadSource(string file)
         {           
-            using (FileStream file1 = new FileStream(file, FileMode.Open, FileAccess.Read))
+            using (FileStream fileStream = new FileStream(file, FileMode.Open, FileAccess.Read))
             {
-                byte[] bytes = new byte[file1.Length];
-                for (int index = 0; (long)index < file1.Length; ++index)
-                    bytes[index] = (byte)file1.ReadByte();
+                byte[] bytes = new byte[fileStream.Length];
+                for (int index = 0; index < fileStream.Length; ++index)
+                    bytes[index] = (byte)fileStream.ReadByte();
 
-                file1.Close();
+                fileStream.Close();
                 return bytes;
             }
         }

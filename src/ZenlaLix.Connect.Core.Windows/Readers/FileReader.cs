@@ -22,9 +22,7 @@ namespace ZenlaLix.Connect.Core.Windows.Readers
         public void ReadStreamAsync(CancellationToken cancellationToken = default(CancellationToken))
         {
             // read source file data
-            byte[] srcStream = StreamHelper.ReadSource(file);
-
-            deviceStream = new MemoryStream(srcStream);
+            deviceStream = new MemoryStream(StreamHelper.ReadSource(file));
 
             if (deviceStream != null)
             {
