@@ -148,12 +148,12 @@ namespace ZenlaLix.ConnectWin.GUI.UiHandler
                 ConnectionTestResult result = null;
                 string resultMessage = null;
 
-                TestingDialog td = new TestingDialog();
-                td.Show();
+                TestingDialog testingDialog = new TestingDialog();
+                testingDialog.Show();
 
                 Task<ConnectionTestResult> testConnectionTask = Task<ConnectionTestResult>.Factory.StartNew(() =>
                 {
-                    return td.Test(username, password);
+                    return testingDialog.Test(username, password);
                 }); 
                 try
                 {
@@ -161,7 +161,7 @@ namespace ZenlaLix.ConnectWin.GUI.UiHandler
                 }
                 catch { }
                 
-                td.Hide();
+                testingDialog.Hide();
 
                 if (testConnectionTask.IsFaulted || !result.TestResult)
                 {

@@ -9,7 +9,7 @@ namespace ZenlaLix.ConnectWin.GUI.UiHandler
     {
         private static readonly Logger logger = LogManager.GetCurrentClassLogger();
 
-        public void SetDevice(IDevice d)
+        public void SetDevice(IDevice device)
         {
             var deviceStatus = Program.Device.Manufacturer + " " + Program.Device.Desc;
             logger.Info("Device is: "  + deviceStatus);

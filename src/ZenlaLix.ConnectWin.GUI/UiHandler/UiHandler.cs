@@ -89,7 +89,7 @@ namespace ZenlaLix.ConnectWin.GUI.UiHandler
 
         private void OpenFileClick()
         {
-            OpenFileDialog open = new OpenFileDialog();
+            OpenFileDialog dialog = new OpenFileDialog();
             string filters = string.Join(";", Program.Device.Formats.Where(f =>
                     f is IFileFormat)
                 .Select(f =>
@@ -97,18 +97,18 @@ namespace ZenlaLix.ConnectWin.GUI.UiHandler
                 .Select(e =>
                     "*." + e));
 
-            open.Filter = Program.Device.Desc + " files|" + filters + "|" + (Program.ForceFileMode ? "Streams|*.stream|" : "") + "All Files|*.*";
+            dialog.Filter = Program.Device.Desc + " files|" + filters + "|" + (Program.ForceFileMode ? "Streams|*.stream|" : "") + "All Files|*.*";
 
-            if (open.ShowDialog() == true)
+            if (dialog.ShowDialog() == true)
             {
                 CursorHelper.SetWait();
 
-                FileReader fr = new FileReader(Program.Device, open.FileName);
+                FileReader fileReader = new FileReader(Program.Device, dialog.FileName);
 
                 try
                 {
-                    fr.ReadStreamAsync(default(CancellationToken));
-                    Program.DeviceStream = fr.DeviceStream;
+                    fileReader.ReadStreamAsync(default(CancellationToken));
+                    Program.DeviceStream = fileReader.DeviceStream;
                     Program.ParseStream(StreamParseProgressEvent);
                 }
                 catch (Exception e)
@@ -265,9 +265,9 @@ namespace ZenlaLix.ConnectWin.GUI.UiHandler
                 }
                 catch (Exception e)
                 {
-                    var eMes = Settings.Default.COMPort + " could not be opened. Check connection or select a different port.";
-                    NLog.LogManager.GetCurrentClassLogger().Warn(e, eMes);
-                    SetUIError(connectRow, eMes);
+                    var message = Settings.Default.COMPort + " could not be opened. Check connection or select a different port.";
+                    NLog.LogManager.GetCurrentClassLogger().Warn(e, message);
+                    SetUIError(connectRow, message);
                     return;
                 }
 

@@ -164,8 +164,8 @@ namespace ZenlaLix.ConnectWin.GUI.UserControls
 
         private void TestPhoto_ButtonDown()
         {
-            var image = new ImageWindow(Test.Image);
-            image.Show();
+            var imageWindow = new ImageWindow(Test.Image);
+            imageWindow.Show();
             Program.PageSwitcher.Hide();
         }
 
