@@ -146,7 +146,6 @@ namespace ZenlaLix.ConnectWin.GUI.UiHandler
                 }
 
                 ConnectionTestResult result = null;
-                string resultMessage = null;
 
                 TestingDialog testingDialog = new TestingDialog();
                 testingDialog.Show();
@@ -167,8 +166,7 @@ namespace ZenlaLix.ConnectWin.GUI.UiHandler
                 {
                     username = null;
                     password = null;
-                    resultMessage = result?.ErrorMessage ?? testConnectionTask.Exception?.Message ?? "Unknown error";
-                    MessageBox.Show(resultMessage, "Error");
+                    MessageBox.Show(result?.ErrorMessage ?? testConnectionTask.Exception?.Message ?? "Unknown error", "Error");
                 }
                 //Save the login if requested, once it is valid
                 else if (dialog.Remember)

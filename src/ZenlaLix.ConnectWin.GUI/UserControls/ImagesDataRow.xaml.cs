@@ -114,12 +114,10 @@ namespace ZenlaLix.ConnectWin.GUI.UserControls
             var dialog = new Microsoft.Win32.OpenFileDialog();
             dialog.Filter = "Images|*.jpg;*.jpeg;*.png";
 
-            bool? result = dialog.ShowDialog();
-
-            if (result == true)
+            if (dialog.ShowDialog() == true)
             {
                 System.IO.FileInfo fileInfo = new System.IO.FileInfo(dialog.FileName);
-                if (fileInfo.Length > (512000))
+                if (fileInfo.Length > 512000)
                 {
                     MessageBox.Show("File cannot be over 500KB. Please make it smaller or compress it.", "File Warning");
                     return;
