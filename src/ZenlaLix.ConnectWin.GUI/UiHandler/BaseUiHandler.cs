@@ -146,14 +146,13 @@ namespace ZenlaLix.ConnectWin.GUI.UiHandler
                 }
 
                 ConnectionTestResult result = null;
-                string resultMessage = null;
 
-                TestingDialog td = new TestingDialog();
-                td.Show();
+                TestingDialog testingDialog = new TestingDialog();
+                testingDialog.Show();
 
                 Task<ConnectionTestResult> testConnectionTask = Task<ConnectionTestResult>.Factory.StartNew(() =>
                 {
-                    return td.Test(username, password);
+                    return testingDialog.Test(username, password);
                 }); 
                 try
                 {
@@ -161,14 +160,13 @@ namespace ZenlaLix.ConnectWin.GUI.UiHandler
                 }
                 catch { }
                 
-                td.Hide();
+                testingDialog.Hide();
 
                 if (testConnectionTask.IsFaulted || !result.TestResult)
                 {
                     username = null;
                     password = null;
-                    resultMessage = result?.ErrorMessage ?? testConnectionTask.Exception?.Message ?? "Unknown error";
-                    MessageBox.Show(resultMessage, "Error");
+                    MessageBox.Show(result?.ErrorMessage ?? testConnectionTask.Exception?.Message ?? "Unknown error", "Error");
                 }
                 //Save the login if requested, once it is valid
                 else if (dialog.Remember)
