@@ -142,11 +142,11 @@ namespace ZenlaLix.Dal
             {
                 switch (child)
                 {
-                    case Test childType:
-                        Tests.Add(childType);
+                    case Test test:
+                        Tests.Add(test);
                         break;
-                    case Repair childType:
-                        Repairs.Add(childType);
+                    case Repair repair:
+                        Repairs.Add(repair);
                         break;
                     default:
                         throw new Exception("Unrecognised child type.");
@@ -166,11 +166,11 @@ namespace ZenlaLix.Dal
             {
                 switch (child)
                 {
-                    case Test childType:
-                        Tests.Remove(childType);
+                    case Test test:
+                        Tests.Remove(test);
                         break;
-                    case Repair childType:
-                        Repairs.Remove(childType);
+                    case Repair repair:
+                        Repairs.Remove(repair);
                         break;
                     default:
                         throw new Exception("Unrecognised child type.");

@@ -309,16 +309,16 @@ namespace ZenlaLix.Dal
 
         public string GetSummaryDescription(string separator = "\r")
         {
-            var types = this.GetItemCounts();
+            var itemCounts = this.GetItemCounts();
             return String.Format("{0} Clients{1}{2} Sites{3}{4} Locations{5}{6} Assets{7}{8} Tests{9}{10} Test Results",
-                new object[] { types["Client"], separator, types["Site"], separator, types["Location"], separator, types["Asset"], separator, types["Test"], separator, types["TestResult"] });
+                new object[] { itemCounts["Client"], separator, itemCounts["Site"], separator, itemCounts["Location"], separator, itemCounts["Asset"], separator, itemCounts["Test"], separator, itemCounts["TestResult"] });
         }
 
         public string GetSummaryDescriptionHtml()
         {
-            var types = this.GetItemCounts();
+            var itemCounts = this.GetItemCounts();
             return string.Format("{0} Clients<br/>{1} Sites<br/>{2} Locations<br/>{3} Assets<br/>{4} Tests<br/>{5} Test Results",
-                new object[] { types["Client"], types["Site"], types["Location"], types["Asset"], types["Test"], types["TestResult"] });
+                new object[] { itemCounts["Client"], itemCounts["Site"], itemCounts["Location"], itemCounts["Asset"], itemCounts["Test"], itemCounts["TestResult"] });
         }
 
         public Dictionary<string, int> GetItemCounts()
