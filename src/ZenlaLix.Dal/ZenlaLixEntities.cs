@@ -647,8 +647,8 @@ namespace ZenlaLix.Dal
                 baseClass.ModifiedDate = CurrentUtcNow ?? DateTime.UtcNow;
                 baseClass.ModifiedBy = CurrentUserDescription;
             }
-            var defericeDbEntityValidationExceptions = ChangeTracker.Entries().Any( e => e.State == EntityState.Deleted);
-            if ( defericeDbEntityValidationExceptions )
+            var hasDeletedEntities = ChangeTracker.Entries().Any( e => e.State == EntityState.Deleted);
+            if ( hasDeletedEntities )
             {
                 var username = CurrentUserDescription ?? (object)DBNull.Value;
                 // https://dba.stackexchange.com/questions/17027/how-to-choose-appropriate-username-key-and-value-for-sys-sp-set-session-context

@@ -23,14 +23,14 @@ namespace ZenlaLix.Dal.Infrastructure
 		{
 			#region Test Code
 
-			string MthdName(MethodBase mb)
+			string MethodName(MethodBase mb)
 			{
 				return mb?.DeclaringType?.FullName + "." + mb.Name;
 			}
 
-			var str = new StackTrace();
-			var mth = str.GetFrame(1)?.GetMethod();
-			Trace.WriteLine("Db.Get() - " + MthdName(mth));
+			var stackTrace = new StackTrace();
+			var caller = stackTrace.GetFrame(1)?.GetMethod();
+			Trace.WriteLine("Db.Get() - " + MethodName(caller));
 
 			#endregion
 
