@@ -56,8 +56,8 @@ namespace ZenlaLix.Connect.Core.Devices.Megger
                 do
                 {
                     byte[] buffer = inputStream.ReadToEnd();
-                    string @string = Encoding.UTF8.GetString(buffer, 0, buffer.Length);
-                    builder.Append(@string);
+                    string text = Encoding.UTF8.GetString(buffer, 0, buffer.Length);
+                    builder.Append(text);
                 }
                 while (!builder.ToString().EndsWith("\r\n") && (builder.ToString() != "~") && !cancellationToken.IsCancellationRequested);
 

@@ -37,8 +37,8 @@ namespace ZenlaLix.Connect.Core.Devices.Metrel
                 SendMR1(resultNumber, outputStream);
                 do
                 {
-                    var x = inputStream.ReadToEnd();
-                    data.AddRange(x);
+                    var bytes = inputStream.ReadToEnd();
+                    data.AddRange(bytes);
                     result = System.Text.Encoding.UTF8.GetString(data.ToArray(), 0, data.Count);
                 } while (!(result.EndsWith("SER\r") || cancellationToken.IsCancellationRequested));
 

@@ -37,8 +37,8 @@ namespace ZenlaLix.Connect.Core.Devices.Metrel
                 SendMR1(resultNumber, outputStream);
                 do
                 {
-                    var x = inputStream.ReadToEnd();
-                    var resultString = Encoding.UTF8.GetString(x, 0, x.Length);
+                    var bytes = inputStream.ReadToEnd();
+                    var resultString = Encoding.UTF8.GetString(bytes, 0, bytes.Length);
                     data.Append(resultString);
                 } while (!(data.ToString().EndsWith("SER\r") || cancellationToken.IsCancellationRequested));
 

@@ -74,13 +74,13 @@ namespace ZenlaLix.Connect.Core.Formats.Shared
             );
             while (i < result.Tables[0].Rows.Count)
             {
-                var str = new List<string>();
+                var fields = new List<string>();
 
                 for (var j = 0; j < result.Tables[0].Columns.Count; j++)
                 {
                     if (result.Tables[0].Rows[i].IsNull(j))
                     {
-                        str.Add(string.Empty);
+                        fields.Add(string.Empty);
                     }
                     else
                     {
@@ -89,16 +89,16 @@ namespace ZenlaLix.Connect.Core.Formats.Shared
                         {
                             if (result.Tables[0].Rows[i][j] is DateTime dt)
                             {
-                                str.Add(dt.ToString("yyyy-MM-dd HH:mm:ss").ToCsvField());
+                                fields.Add(dt.ToString("yyyy-MM-dd HH:mm:ss").ToCsvField());
                                 continue;
                             }
                             LogManager.GetCurrentClassLogger().Warn("Expecting value {0} in column {1} to be date", result.Tables[0].Rows[i][j], col.ColumnName);
                         }
-                        str.Add(result.Tables[0].Rows[i][j].ToString().ToCsvField());
+                        fields.Add(result.Tables[0].Rows[i][j].ToString().ToCsvField());
                     }
                 }
                 ++i;
-                stringBuilder.AppendLine(string.Join(",", str));
+                stringBuilder.AppendLine(string.Join(",", fields));
                 
             }
             using var streamWriter = new StreamWriter(targetStream, Encoding.UTF8, 512, true);

@@ -81,7 +81,7 @@ namespace ZenlaLix.Connect.Core.Models.Seaward
             
             foreach (var testDetail in seawardTest.TestDetails)
             {
-                var to_add = new TestResult
+                var testResult = new TestResult
                 {
                     Description = testDetail.TestType,
                     Result = testDetail.Result,
@@ -90,7 +90,7 @@ namespace ZenlaLix.Connect.Core.Models.Seaward
                     Limit = Testcode.GetLimit(testDetail.TestType, testCode),
                 };
 
-                newTest.TestResults.Add(to_add);
+                newTest.TestResults.Add(testResult);
             }
 
             if (newTest.Date != default(DateTime))
