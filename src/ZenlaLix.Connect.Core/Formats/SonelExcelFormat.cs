@@ -43,9 +43,9 @@ namespace ZenlaLix.Connect.Core.Formats
                 }
             };
             DataTable table = SharedExcel.GetDataTableFromXlsSheet(stream, "PAT Export", config);
-            List<Client> parseStack = Parse(table);
+            List<Client> clients = Parse(table);
             logger.Info("Finish read.");
-            return new PatDataset(parseStack);
+            return new PatDataset(clients);
         }
 
         private List<Client> Parse(DataTable table)

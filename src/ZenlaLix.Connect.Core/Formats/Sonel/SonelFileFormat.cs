@@ -81,15 +81,15 @@ namespace ZenlaLix.Connect.Core.Formats.Sonel
                         long id = rdr.GetInt64(0);
                         long parentId = rdr.GetInt64(1);
                         SonelSqliteElementType elementType = (SonelSqliteElementType)rdr.GetInt64(2);
-                        string text1 = rdr.GetString(4);
-                        string text2 = null;
-                        if (!rdr.IsDBNull(5)) text2 = rdr.GetString(5);
-                        if (string.IsNullOrWhiteSpace(text2) || text2 == "Object") text2 = text1;
+                        string shortName = rdr.GetString(4);
+                        string elementName = null;
+                        if (!rdr.IsDBNull(5)) elementName = rdr.GetString(5);
+                        if (string.IsNullOrWhiteSpace(elementName) || elementName == "Object") elementName = shortName;
 
                         switch (elementType)
                         {
                            case SonelSqliteElementType.Root:
-                              Client client = new Client { Name = text2, Address = (rdr.IsDBNull(7) ? "" : rdr.GetString(7) + ", ") + (rdr.IsDBNull(9) ? "" : rdr.GetString(9) + " ") + (rdr.IsDBNull(8) ? "" : rdr.GetString(8)), Phone = rdr.IsDBNull(10) ? null : rdr.GetString(10), Email = rdr.IsDBNull(11) ? null : rdr.GetString(11), ContactName = rdr.IsDBNull(12) ? null : rdr.GetString(12) };
+                              Client client = new Client { Name = elementName, Address = (rdr.IsDBNull(7) ? "" : rdr.GetString(7) + ", ") + (rdr.IsDBNull(9) ? "" : rdr.GetString(9) + " ") + (rdr.IsDBNull(8) ? "" : rdr.GetString(8)), Phone = rdr.IsDBNull(10) ? null : rdr.GetString(10), Email = rdr.IsDBNull(11) ? null : rdr.GetString(11), ContactName = rdr.IsDBNull(12) ? null : rdr.GetString(12) };
                               idToElement.Add(id, client);
                               clients.Add(client);
                               break;
@@ -99,19 +99,19 @@ namespace ZenlaLix.Connect.Core.Formats.Sonel
                               switch (parent)
                               {
                                  case Client pc:
-                                    EnsureUniqueName(text2, parent, pc.Name + " / " + text2, typeof(Site));
-                                    Site site = new Site { Name = text2, Client = pc };
+                                    EnsureUniqueName(elementName, parent, pc.Name + " / " + elementName, typeof(Site));
+                                    Site site = new Site { Name = elementName, Client = pc };
                                     pc.Sites.Add(site);
                                     idToElement.Add(id, site);
                                     break;
                                  case Site ps:
-                                    EnsureUniqueName(text2, parent, ps.Client.Name + " / " + ps.Name + " / " + text2, typeof(Location));
-                                    Location location = new Location { Name = text2, Site = ps };
+                                    EnsureUniqueName(elementName, parent, ps.Client.Name + " / " + ps.Name + " / " + elementName, typeof(Location));
+                                    Location location = new Location { Name = elementName, Site = ps };
                                     ps.Locations.Add(location);
                                     idToElement.Add(id, location);
                                     break;
                                  case Location pl:
-                                    string name = pl.Name + " / " + text2;
+                                    string name = pl.Name + " / " + elementName;
                                     EnsureUniqueName(name, parent, pl.Site.Client.Name + " / " + pl.Site.Name + " / " + name, typeof(Asset));
                                     Location subLocation = new Location { Name = name, Site = pl.Site };
                                     pl.Site.Locations.Add(subLocation);
@@ -121,21 +121,21 @@ namespace ZenlaLix.Connect.Core.Formats.Sonel
                               break;
 
                            case SonelSqliteElementType.Leaf:
-                              IHierarchyNode parent2 = idToElement[parentId];
-                              Location pal;
-                              switch (parent2)
+                              IHierarchyNode leafParent = idToElement[parentId];
+                              Location assetLocation;
+                              switch (leafParent)
                               {
                                  case Client pac:
-                                    Site pac_DefS = GetOrCreateDefaultSite(pac);
-                                    pal = GetOrCreateDefaultLocation(pac_DefS);
+                                    Site defaultSite = GetOrCreateDefaultSite(pac);
+                                    assetLocation = GetOrCreateDefaultLocation(defaultSite);
                                     break;
 
                                  case Site pas:
-                                    pal = GetOrCreateDefaultLocation(pas);
+                                    assetLocation = GetOrCreateDefaultLocation(pas);
                                     break;
 
                                  case Location l:
-                                    pal = l;
+                                    assetLocation = l;
                                     break;
 
                                  default:
@@ -144,9 +144,9 @@ namespace ZenlaLix.Connect.Core.Formats.Sonel
 
                               Asset asset = new Asset
                               {
-                                 AssetId = text1,
-                                 Description = text2,
-                                 Location = pal,
+                                 AssetId = shortName,
+                                 Description = elementName,
+                                 Location = assetLocation,
                                  SerialNumber = rdr.GetString(8),
                                  Make = (rdr.GetString(9) + " " + rdr.GetString(10)).Trim(),
                                  RetestPeriodUnitId = 1
@@ -162,7 +162,7 @@ namespace ZenlaLix.Connect.Core.Formats.Sonel
                                              rdr.GetString(20) + "\r\n" +
                                              rdr.GetString(21) + "\r\n" +
                                              rdr.GetString(22)).Trim();
-                              pal.Assets.Add(asset);
+                              assetLocation.Assets.Add(asset);
                               idToElement.Add(id, asset);
                               break;
 

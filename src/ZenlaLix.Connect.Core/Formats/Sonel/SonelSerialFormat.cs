@@ -64,7 +64,7 @@ namespace ZenlaLix.Connect.Core.Formats.Sonel
             var dummyLocation = new Location();
             var dummySite = new Site();
             var dummyClient = new Client();
-            var dataset = new List<Client>() { dummyClient };
+            var clients = new List<Client>() { dummyClient };
             dummyClient.Sites.Add(dummySite);
             dummySite.Locations.Add(dummyLocation);
 
@@ -84,7 +84,7 @@ namespace ZenlaLix.Connect.Core.Formats.Sonel
                 dummyLocation.Assets.Add(newAsset);
             }
 
-            return new PatDataset(dataset);
+            return new PatDataset(clients);
 
         }
 
