@@ -100,8 +100,8 @@ namespace ZenlaLix.Connect.Core.Formats.Seaward
 
 		private void AddImages(PatDataset dataSet, List<DeviceDataFile> deviceFiles)
 		{
-			foreach (var client in dataSet.Clients.SelectMany(c => c.Sites))
-				AddImages(client, deviceFiles);
+			foreach (var site in dataSet.Clients.SelectMany(c => c.Sites))
+				AddImages(site, deviceFiles);
 		}
 
 		private void AddImages(Site site, List<DeviceDataFile> deviceFiles)

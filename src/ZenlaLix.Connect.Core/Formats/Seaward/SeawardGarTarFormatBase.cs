@@ -159,19 +159,19 @@ namespace ZenlaLix.Connect.Core.Formats.Seaward
 				}
 				else if (responseRecord is not null)
 				{
-					SeawardTest sT = (SeawardTest)responseRecord;
+					SeawardTest seawardTest = (SeawardTest)responseRecord;
 
-					sT.TestInstrumentType = testerInfo.InstrumentType;
-					sT.TestInstrumentSerialNumber = testerInfo.InstrumentSerialNumber;
+					seawardTest.TestInstrumentType = testerInfo.InstrumentType;
+					seawardTest.TestInstrumentSerialNumber = testerInfo.InstrumentSerialNumber;
 
-					if (sT.TestName == "Visual Only")
+					if (seawardTest.TestName == "Visual Only")
 					{
-						sT.FullOrVisual = Models.FullOrVisual.Visual;
-						sT.RetestIntervalFull.Unit = RetestPeriodUnitEnum.Visual;
-						sT.RetestIntervalVisual.Unit = RetestPeriodUnitEnum.Visual;
+						seawardTest.FullOrVisual = Models.FullOrVisual.Visual;
+						seawardTest.RetestIntervalFull.Unit = RetestPeriodUnitEnum.Visual;
+						seawardTest.RetestIntervalVisual.Unit = RetestPeriodUnitEnum.Visual;
 					}
 
-					tests.Add(sT);
+					tests.Add(seawardTest);
 				}
 			}
 

@@ -90,10 +90,10 @@ namespace ZenlaLix.Connect.Core.Formats.Seaward
             var records = GetRecords(rawRecords);
 
             var tests = new List<SeawardTest>();
-            var c = 0;
+            var recordNumber = 0;
             foreach(var r in records)
             {
-                c++;
+                recordNumber++;
                 var recordStream = new DataStream(r);
                 var rtest = ParseRecordStream(recordStream);
 
@@ -101,7 +101,7 @@ namespace ZenlaLix.Connect.Core.Formats.Seaward
 
                 streamParseProgressEvent?.Invoke(this, new StreamParseProgressEventArgs
                 {
-                    currentRecord = c,
+                    currentRecord = recordNumber,
                     totalRecords = records.Count
                 });
             }
@@ -222,8 +222,8 @@ namespace ZenlaLix.Connect.Core.Formats.Seaward
                             case 0x00:
                                 if (length >= 1)
                                 {
-                                    var tripCurrent = stream.ReadByte();
-                                    SetIntervalsFromSingleInterval(test, tripCurrent, RetestPeriodUnitEnum.Decades);
+                                    var retestInterval = stream.ReadByte();
+                                    SetIntervalsFromSingleInterval(test, retestInterval, RetestPeriodUnitEnum.Decades);
                                     if (length > 1) stream.ReadBytes(length - 1);
                                 }
                                 break;
@@ -251,11 +251,11 @@ namespace ZenlaLix.Connect.Core.Formats.Seaward
                         test.TestDetails.Add(Read3BytesTest(TestType.Earth, stream, "Ohm", testcode.GetFriendlyEarthBondLimit()));
                         break;
                     case 0xF3: //so far 'bottom 1 bit is live/neutral swap' - both set for nEXT PAT
-                        var unk2 = stream.ReadByte();
-                        var subType = stream.ReadByte();
-                        var unk3 = stream.ReadByte();
+                        var statusAndComparisonByte = stream.ReadByte();
+                        var scaleAndUpperValueByte = stream.ReadByte();
+                        var lowerValueByte = stream.ReadByte();
 
-                        test.TestDetails.Add(Read3BytesTest(TestType.Insulation, unk2, unk3, subType, "MOhm", testcode.GetFriendlyInsulationLimit()));
+                        test.TestDetails.Add(Read3BytesTest(TestType.Insulation, statusAndComparisonByte, lowerValueByte, scaleAndUpperValueByte, "MOhm", testcode.GetFriendlyInsulationLimit()));
                         break;
                     case 0xF4:
                         test.TestDetails.Add(Read3BytesTest(TestType.SubstituteLeakage, stream, "mA", testcode.GetFriendlySubstituteLeakageLimit()));
@@ -316,7 +316,7 @@ namespace ZenlaLix.Connect.Core.Formats.Seaward
 
         private static void AddEarthCurrent(SeawardTest test, byte index)
         {
-             var (v, u) = index switch
+             var (value, unit) = index switch
             {
                 0x00 => ( "4", "A" ),
                 0x01 => ( "10", "A" ),
@@ -328,8 +328,8 @@ namespace ZenlaLix.Connect.Core.Formats.Seaward
                 _ => ( (string?) null, (string?) null)
             };
 
-            if (v != null)
-                test.TestDetails.Add(new TestDetail(TestType.EarthCurrent, TestStatus.Information, v, u, null));
+            if (value != null)
+                test.TestDetails.Add(new TestDetail(TestType.EarthCurrent, TestStatus.Information, value, unit, null));
         }
 
         private static UInt16 ReadBigEndianUInt16(DataStream stream)
@@ -349,7 +349,7 @@ namespace ZenlaLix.Connect.Core.Formats.Seaward
                 var result = stream.ReadByte();
 
                 // 2 bytes: Trip-Time
-                var val = ReadBigEndianUInt16(stream);
+                var tripTime = ReadBigEndianUInt16(stream);
 
                 var status = result switch
                 {
@@ -358,7 +358,7 @@ namespace ZenlaLix.Connect.Core.Formats.Seaward
                     _ => TestStatus.Information
                 };
 
-                test.TestDetails.Add(new TestDetail(TestType.RCDTripTimeTypeA, status, val >= 9999 ? "No Trip" : val.ToString(), "ms", testcode.GetFriendlyRcdTripTimeLimit()));
+                test.TestDetails.Add(new TestDetail(TestType.RCDTripTimeTypeA, status, tripTime >= 9999 ? "No Trip" : tripTime.ToString(), "ms", testcode.GetFriendlyRcdTripTimeLimit()));
 
                 if (length > 3) stream.ReadBytes(length - 3);
             }

@@ -310,10 +310,10 @@ namespace ZenlaLix.Connect.Core.Formats.Seaward.Shared
 						break;
 					case 0x9B:
 						{
-							byte[] lowerHalfByte = stream.ReadBytes(3);
-							results.Add(Read3BytesTest(TestType.RCDTripTimeCurrentFixed.ToString(), lowerHalfByte[2], lowerHalfByte[0], lowerHalfByte[1], "mA"));
+							byte[] threeByteEncoded = stream.ReadBytes(3);
+							results.Add(Read3BytesTest(TestType.RCDTripTimeCurrentFixed.ToString(), threeByteEncoded[2], threeByteEncoded[0], threeByteEncoded[1], "mA"));
 							string rcdAngle;
-							switch (lowerHalfByte[2].LowerHalfByte() >> 2)
+							switch (threeByteEncoded[2].LowerHalfByte() >> 2)
 							{
 								case 0x00:
 									rcdAngle = "0";
@@ -329,8 +329,8 @@ namespace ZenlaLix.Connect.Core.Formats.Seaward.Shared
 						}
 					case 0x9C:
 						{
-							var lowerHalfByte = GetStatus(stream.ReadByte());
-							results.Add(new TestDetail(TestType.SocketTest, lowerHalfByte));
+							var status = GetStatus(stream.ReadByte());
+							results.Add(new TestDetail(TestType.SocketTest, status));
 							break;
 						}
 					case 0xC0:
@@ -406,15 +406,15 @@ namespace ZenlaLix.Connect.Core.Formats.Seaward.Shared
 
 			float value = ParseFloatValue(lowerValueByte, scaleAndUpperValueByte);
 			string comparison = GetComparison(statusAndComparisonByte.UpperHalfByte());
-			string limit2 = comparison + value;
+			string result = comparison + value;
 
 			if (statusAndComparisonByte.LowerHalfByte() == 0x04)
 			{
 				if (value == 0)
-					limit2 = null;
+					result = null;
 			}
 
-			return new TestDetail(testType, status, limit2, unit, limit);
+			return new TestDetail(testType, status, result, unit, limit);
 		}
 
 		public static float ReadFloatValue(DataStream stream)
