@@ -333,8 +333,8 @@ namespace ZenlaLix.Connect.Core.Formats
                                             data.RetestPeriod = RetestPeriodUnitEnum.Month;
                                             data.RetestPeriodVisual = RetestPeriodUnitEnum.Month;
                                             //We must have numeric value here
-                                            if (double.TryParse(valueString, out var @double))
-                                                data.RetestMonths = Convert.ToInt32(@double);
+                                            if (double.TryParse(valueString, out var retestMonths))
+                                                data.RetestMonths = Convert.ToInt32(retestMonths);
 
                                             data.TestResultDesc = @"Visual";
                                             break;

@@ -183,11 +183,11 @@ namespace ZenlaLix.Connect.Core.Formats
                         if (idCell == null)
                             break;
                         var dateCell = testSheet.Cells[currentLine, 4].Value;
-                        var testtestDate = dateCell != null ? (DateTime)dateCell : (DateTime)testSheet.Cells[currentLine, 19].Value;
+                        var testDate = dateCell != null ? (DateTime)dateCell : (DateTime)testSheet.Cells[currentLine, 19].Value;
 
                         var tempTest = new Test()
                         {
-                            Date = testtestDate,
+                            Date = testDate,
                             TestTag = testSheet.Cells[currentLine, 5].Value?.ToString(),
                             Notes = testSheet.Cells[currentLine, 8].Value?.ToString(),
                             InstrumentSerial = testSheet.Cells[currentLine, 11].Value?.ToString(),

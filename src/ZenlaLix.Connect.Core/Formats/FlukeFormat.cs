@@ -73,18 +73,18 @@ namespace ZenlaLix.Connect.Core.Formats
                 {
                     nextLineNumber++;
                 }
-                string intUnit = "";
-                if (TryReadLine(e, nextLineNumber, "INS 1", ref intUnit))
+                string insulation1 = "";
+                if (TryReadLine(e, nextLineNumber, "INS 1", ref insulation1))
                 {
-                    test.TestResults.Add(GetInsulationTestResult(e, nextLineNumber, intUnit, outputInsulation));
+                    test.TestResults.Add(GetInsulationTestResult(e, nextLineNumber, insulation1, outputInsulation));
                     nextLineNumber += 2;
                 }
                 var hvLocation = "Unknown Location";
                 var hvComment = "";
-                string intUnit2 = "";
-                if (TryReadLine(e, nextLineNumber, "INS 2", ref intUnit2))
+                string insulation2 = "";
+                if (TryReadLine(e, nextLineNumber, "INS 2", ref insulation2))
                 {
-                    test.TestResults.Add(GetInsulationTestResult(e, nextLineNumber, intUnit2, outputInsulation));
+                    test.TestResults.Add(GetInsulationTestResult(e, nextLineNumber, insulation2, outputInsulation));
                     nextLineNumber += 2;
                 }
                 TryReadSimpleTestResult("PN CONTINUITY", "PN Continuity", e, test, ref nextLineNumber);

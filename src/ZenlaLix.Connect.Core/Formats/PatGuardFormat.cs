@@ -258,8 +258,8 @@ namespace ZenlaLix.Connect.Core.Formats
                         // - store the others in Files!
                         byte[]? image = (format.HasImages && reader["ImageData"] != DBNull.Value ? ((byte[])reader["ImageData"]) : null);
                         bool? isDefault = format.HasImages ? reader["Default"] as bool? : null;
-                        var assKey = reader["Asset Key"].ToString();
-                        if (assets.TryGetValue(assKey, out var existingAsset))
+                        var assetKey = reader["Asset Key"].ToString();
+                        if (assets.TryGetValue(assetKey, out var existingAsset))
                         {
                             UpdateImage(reader, existingAsset, image, isDefault ?? false);
                         }
@@ -267,7 +267,7 @@ namespace ZenlaLix.Connect.Core.Formats
                         {
                             UpdateImage(reader, asset, image, isDefault ?? false);
 
-                            assets.Add(assKey, asset);
+                            assets.Add(assetKey, asset);
                             if (reader["Recycle"] == DBNull.Value)
                             {
                                 Location location;
@@ -540,11 +540,11 @@ namespace ZenlaLix.Connect.Core.Formats
                             break;
                         }
 
-                        ZenlaLix.Dal.Test? testDetail = tests[testId];
+                        ZenlaLix.Dal.Test? test = tests[testId];
                         Testcode? testcode;
-                        if (testDetail!.TestCode1 == "" && testDetail!.TestCode2 == "")
+                        if (test!.TestCode1 == "" && test!.TestCode2 == "")
                             testcode = null;
-                        else if (testDetail!.TestCode1.Length != 10 || testDetail!.TestCode2.Length != 10)
+                        else if (test!.TestCode1.Length != 10 || test!.TestCode2.Length != 10)
                         {
                             // TestCodes are not an empty string, they are some bunk that we don't recognise...
                             testcode = null;
@@ -553,7 +553,7 @@ namespace ZenlaLix.Connect.Core.Formats
                         {
                             try
                             {
-                                testcode = new Testcode(testDetail.TestCode1, testDetail.TestCode2);
+                                testcode = new Testcode(test.TestCode1, test.TestCode2);
                             }
                             catch (Exception)
                             {
@@ -585,7 +585,7 @@ namespace ZenlaLix.Connect.Core.Formats
                                 Limit = Testcode.GetLimit(reader["Test Type"].ToString(), testcode),
                             };
                         }
-                        testDetail!.TestResults.Add(testResult);
+                        test!.TestResults.Add(testResult);
                     }
                     return;
                 }

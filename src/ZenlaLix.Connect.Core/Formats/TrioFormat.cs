@@ -59,7 +59,7 @@ namespace ZenlaLix.Connect.Core.Formats
                 string assetId = row[8].Trim() == "0" ? string.Empty : row[8].Trim();
                 string visualCheckResult = row[9].Trim();
                 string testTag = row[10].Trim();
-                float earthLeadageCurrent = float.Parse(row[11].Trim());
+                float earthBondCurrent = float.Parse(row[11].Trim());
                 DeviceTestType testType = DeviceTestType.GetByCode(int.Parse(row[12].Trim()));
                 TestStatus overallResult;
                 switch (row[13].Trim())
@@ -79,8 +79,8 @@ namespace ZenlaLix.Connect.Core.Formats
                 float insulationResistance = float.Parse(row[14].Trim());
                 float testFuseSizeLoadingCurrent = float.Parse(row[15].Trim());
                 float earthBondingResistance = float.Parse(row[16].Trim());
-                float trip_mA_RCD_Current = float.Parse(row[18].Trim());
-                float triptime_ms_NotAt30MA = float.Parse(row[19].Trim());
+                float rcdTripTime0Deg = float.Parse(row[18].Trim());
+                float rcdTripTime180Deg = float.Parse(row[19].Trim());
                 string notes = row[20].Trim();
                 string instrumentType = row[21];
                 string instrumentSerial = row[22];
@@ -125,12 +125,12 @@ namespace ZenlaLix.Connect.Core.Formats
                     }
                     test.TestResults.Add(new TestResult { Description = "Visual", StatusId = visualTcStatusId, Result = visualCheckResult });
                 }
-                if (earthLeadageCurrent > 0) test.TestResults.Add(CreateTestResult("Earth Bond Current", earthLeadageCurrent, null, null));
+                if (earthBondCurrent > 0) test.TestResults.Add(CreateTestResult("Earth Bond Current", earthBondCurrent, null, null));
                 if (insulationResistance > 0) test.TestResults.Add(CreateTestResult("Insulation Resistance", insulationResistance, "MOhm", testType.LimitInsulationResistance));
                 if (testFuseSizeLoadingCurrent > 0) test.TestResults.Add(CreateTestResult("Leakage Current", testFuseSizeLoadingCurrent, "mA", testType.LimitLeakageCurrent));
                 if (earthBondingResistance > 0) test.TestResults.Add(CreateTestResult("Earth Resistance", earthBondingResistance, "Ohm", testType.LimitEarthContinuity));
-                if (trip_mA_RCD_Current > 0) test.TestResults.Add(CreateTestResult("Trip time RCD 0°", trip_mA_RCD_Current, "ms", testType.LimitRcdTripTime));
-                if (triptime_ms_NotAt30MA > 0) test.TestResults.Add(CreateTestResult("Trip time RCD 180°", triptime_ms_NotAt30MA, "ms", testType.LimitRcdTripTime));
+                if (rcdTripTime0Deg > 0) test.TestResults.Add(CreateTestResult("Trip time RCD 0°", rcdTripTime0Deg, "ms", testType.LimitRcdTripTime));
+                if (rcdTripTime180Deg > 0) test.TestResults.Add(CreateTestResult("Trip time RCD 180°", rcdTripTime180Deg, "ms", testType.LimitRcdTripTime));
             }
             return new PatDataset(clients);
         }

@@ -76,9 +76,9 @@ namespace ZenlaLix.Connect.Core.Formats
             for (int i = 0; i < rows.Count; ++i)
             {
                 var row = rows[i];
-                string line = Regex.Match(row[0], @"^([A-Za-z]+)").Value.ToUpperInvariant();
+                string rowType = Regex.Match(row[0], @"^([A-Za-z]+)").Value.ToUpperInvariant();
 
-                switch (line)
+                switch (rowType)
                 {
                     case "GSN":
                         serialNumber = row[1];
@@ -171,7 +171,7 @@ namespace ZenlaLix.Connect.Core.Formats
             }
 
             // create asset
-            var item = new Asset
+            var asset = new Asset
             {
                 AssetId = row[2],
                 Description = row[4],
@@ -183,7 +183,7 @@ namespace ZenlaLix.Connect.Core.Formats
             };
 
             // add asset to location
-            locations[locAssetKey].Assets.Add(item);
+            locations[locAssetKey].Assets.Add(asset);
 
             for (int i = 13; i < row.Length; ++i)
             {
@@ -215,7 +215,7 @@ namespace ZenlaLix.Connect.Core.Formats
                         Person = tester
                     };
 
-                    item.Tests.Add(test);
+                    asset.Tests.Add(test);
 
                     // visual pass/fail
                     AddTestDetailSimple(test, "Visual", results[1] == "1");
@@ -255,11 +255,11 @@ namespace ZenlaLix.Connect.Core.Formats
             // parse the results
             string[] individual = tempResults.Substring(index + 1).Split(new char[] { '#' });
 
-            foreach (string t in individual)
+            foreach (string testText in individual)
             {
-                string[] i = t.Split(new char[] { ' ' });
+                string[] parts = testText.Split(new char[] { ' ' });
 
-                string testCode = i[0];
+                string testCode = parts[0];
 
                 bool pass = true;
 
@@ -272,9 +272,9 @@ namespace ZenlaLix.Connect.Core.Formats
                     case "TNT_EARTH":
 
                         unit = "Ohm";
-                        result = FormatResult(i[1], 2);
-                        limit = FormatResult(i[2], 2);
-                        pass = PassFail(i[1], i[2], "upper");
+                        result = FormatResult(parts[1], 2);
+                        limit = FormatResult(parts[2], 2);
+                        pass = PassFail(parts[1], parts[2], "upper");
 
                         AddTestDetail(test, "Earth", pass, result, unit, limit);
 
@@ -283,27 +283,27 @@ namespace ZenlaLix.Connect.Core.Formats
                     case "TNT_INSULATION":
 
                         unit = "KOhm";
-                        result = FormatResult(i[1], 0);
-                        limit = FormatResult(i[2], 0);
-                        pass = PassFail(i[1], i[2], "lower");
+                        result = FormatResult(parts[1], 0);
+                        limit = FormatResult(parts[2], 0);
+                        pass = PassFail(parts[1], parts[2], "lower");
 
-                        AddTestDetail(test, "Insulation " + i[3], pass, result, unit, limit);
+                        AddTestDetail(test, "Insulation " + parts[3], pass, result, unit, limit);
 
                         break;
 
                     case "TNT_POLARITY":
 
-                        if (i[2] != "1") // the second part seems to be an ignore flag
-                            AddTestDetailSimple(test, "Polarity", i[1] == "2");
+                        if (parts[2] != "1") // the second part seems to be an ignore flag
+                            AddTestDetailSimple(test, "Polarity", parts[1] == "2");
 
                         break;
 
                     case "TNT_LEAKAGE":
 
                         unit = "mA";
-                        result = FormatResult(i[1], 2);
-                        limit = FormatResult(i[2], 2);
-                        pass = PassFail(i[1], i[2], "upper");
+                        result = FormatResult(parts[1], 2);
+                        limit = FormatResult(parts[2], 2);
+                        pass = PassFail(parts[1], parts[2], "upper");
 
                         AddTestDetail(test, "Leakage", pass, result, unit, limit);
 
@@ -312,15 +312,15 @@ namespace ZenlaLix.Connect.Core.Formats
                     case "TNT_POWER_TEST":
 
                         unit = "V";
-                        result = FormatResult(i[1], 1);
+                        result = FormatResult(parts[1], 1);
                         AddTestDetailInfo(test, "Power Measurement Voltage", result, unit);
 
                         unit = "A";
-                        result = FormatResult(i[2], 3);
+                        result = FormatResult(parts[2], 3);
                         AddTestDetailInfo(test, "Power Measurement Current", result, unit);
 
                         unit = "PF";
-                        result = FormatResult(i[3], 3);
+                        result = FormatResult(parts[3], 3);
                         AddTestDetailInfo(test, "Power Measurement Factor", result, unit);
 
                         break;
@@ -330,13 +330,13 @@ namespace ZenlaLix.Connect.Core.Formats
                     case "TNT_RCD_TRIP_TM":
 
                         unit = "mS";
-                        result = FormatResult(i[1], 1);
+                        result = FormatResult(parts[1], 1);
                         limit = "300";
                         pass = PassFail(result, limit, "upper");
 
                         AddTestDetail(test, "RCD Trip Time", pass, result, unit, limit);
 
-                        result = FormatResult(i[2], 0);
+                        result = FormatResult(parts[2], 0);
                         unit = "mA";
 
                         AddTestDetailInfo(test, "RCD Trip Current", result, unit);
@@ -346,9 +346,9 @@ namespace ZenlaLix.Connect.Core.Formats
                     case "TNT_RCD_CUR_RMP":
 
                         unit = "mA";
-                        result = FormatResult(i[1], 0);
+                        result = FormatResult(parts[1], 0);
                         limit = "499";
-                        pass = PassFail(i[1], limit, "upper");
+                        pass = PassFail(parts[1], limit, "upper");
 
                         AddTestDetail(test, "RCD Ramp Test", pass, result, unit, limit);
 

@@ -74,7 +74,7 @@ namespace ZenlaLix.Connect.Core.Formats
         {
             string filePath = Path.Combine(directory, fileNameBase + "." + FileExtension);
 
-            string s = JsonConvert.SerializeObject(dataSet);
+            string json = JsonConvert.SerializeObject(dataSet);
 
             using (var ms = new MemoryStream())
             {
@@ -86,7 +86,7 @@ namespace ZenlaLix.Connect.Core.Formats
                     {
                         using (var writer = new StreamWriter(entryStream))
                         {
-                            writer.Write(s);
+                            writer.Write(json);
                         }
                     }
                 }
