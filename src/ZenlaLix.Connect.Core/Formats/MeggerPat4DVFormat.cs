@@ -44,7 +44,7 @@ namespace ZenlaLix.Connect.Core.Formats
             var items = new Dictionary<string, Asset>(); //keyed on $"{id}"
             var itemRemarks = new Dictionary<string, string[]>(); //keyed on $"{id}"
             var groupDefaults = new Dictionary<string, GroupInfo>(); //keyed on GroupInfo: $"{name}"
-            var items2 = new Dictionary<string, string[]>(); //keyed on $"{id}"
+            var itemRows = new Dictionary<string, string[]>(); //keyed on $"{id}"
             var currentRecord = 0;
             foreach (var row in data)
             {
@@ -82,7 +82,7 @@ namespace ZenlaLix.Connect.Core.Formats
                             sites[siteId].Locations.Add(loc);
                         }
 
-                        var g = groupDefaults[row[4]];
+                        var assetGroup = groupDefaults[row[4]];
                         var fuseCode = (byte)((byte.Parse(row[12]) & Convert.ToByte("11100000", 2)) >> 5);
                         var asset = new Asset()
                         {
@@ -92,19 +92,19 @@ namespace ZenlaLix.Connect.Core.Formats
                             RetestPeriod = int.Parse(row[10]),
                             RetestPeriodUnitId = 1,
                             Fuse = FuseFromCode(fuseCode),
-                            ClassId = g.ClassId
+                            ClassId = assetGroup.ClassId
                         };
                         items.Add(row[1], asset);
-                        items2.Add(row[1], row);
+                        itemRows.Add(row[1], row);
                         locations[locKey].Assets.Add(asset);
                         break;
                     case "A":
-                        var itemRow = items2[row[1]];
-                        var g2 = groupDefaults[itemRow[4]];
+                        var itemRow = itemRows[row[1]];
+                        var itemGroup = groupDefaults[itemRow[4]];
                         var test = new Test()
                         {
                             Date = DateTime.ParseExact(row[2] + "," + row[3], "ddMMyy,HHmm", System.Globalization.CultureInfo.InvariantCulture),
-                            TestCode1 = g2.Name,
+                            TestCode1 = itemGroup.Name,
                             Person = itemRemarks[row[4]][2]
                         };
 
@@ -114,12 +114,12 @@ namespace ZenlaLix.Connect.Core.Formats
                         AddTestDetailPolarity(test, polarity);
 
                         var cResult = LastNonSkipped(new[] { row[7], row[8], row[9] });
-                        var cTestLimitCorrected = g2.HasTestEarthBond ? g2.EarthBondLimitMaxOhm : g2.ContinuityLimitMaxOhm;
+                        var cTestLimitCorrected = itemGroup.HasTestEarthBond ? itemGroup.EarthBondLimitMaxOhm : itemGroup.ContinuityLimitMaxOhm;
                         AddTestDetail(test, TestType.Continuity, (cResult == "-") || ((cResult != ">") && (float.Parse(cResult) <= cTestLimitCorrected)), cResult, "Ohm", cTestLimitCorrected, TestForMaxOrMin.TestForMaximum);
 
-                        AddTestDetail(test, TestType.Insulation, maskedResults.Bit(3), row[10], "MOhm", g2.InsulationLimitMinMOhm, TestForMaxOrMin.TestForMinimum);
-                        AddTestDetail(test, TestType.Load, maskedResults.Bit(4), row[11], "KVA", g2.OperationLimitMaxVA, TestForMaxOrMin.TestForMaximum);
-                        AddTestDetail(test, TestType.Leakage, maskedResults.Bit(5), row[12], "mA", g2.EarthLeakLimitMaxmA, TestForMaxOrMin.TestForMaximum);
+                        AddTestDetail(test, TestType.Insulation, maskedResults.Bit(3), row[10], "MOhm", itemGroup.InsulationLimitMinMOhm, TestForMaxOrMin.TestForMinimum);
+                        AddTestDetail(test, TestType.Load, maskedResults.Bit(4), row[11], "KVA", itemGroup.OperationLimitMaxVA, TestForMaxOrMin.TestForMaximum);
+                        AddTestDetail(test, TestType.Leakage, maskedResults.Bit(5), row[12], "mA", itemGroup.EarthLeakLimitMaxmA, TestForMaxOrMin.TestForMaximum);
 
                         if (row[6] != "-")
                         {
@@ -195,23 +195,23 @@ namespace ZenlaLix.Connect.Core.Formats
         {
             if (result != "-")
             {
-                string result2;
+                string formattedResult;
                 if (float.TryParse(result, out float f))
                 {
                     if (f == 0.0f)
-                        result2 = "0";
+                        formattedResult = "0";
                     else
-                        result2 = float.Parse(result).ToString("#.####");
+                        formattedResult = float.Parse(result).ToString("#.####");
                 }
                 else if (result == ">")
-                    result2 = GetRangeExceededDesc(testType, testForMaxOrMin, passed);
+                    formattedResult = GetRangeExceededDesc(testType, testForMaxOrMin, passed);
                 else
-                    result2 = result;
+                    formattedResult = result;
 
                 test.TestResults.Add(new TestResult
                 {
                     Description = testType.ToString(),
-                    Result = result2,
+                    Result = formattedResult,
                     Unit = unit,
                     StatusId = passed ? "P" : "F",
                     Limit = limit > 10 ? limit.ToString() : limit.ToString("0.00")

@@ -229,29 +229,29 @@ namespace ZenlaLix.Connect.Core.Formats.Megger
         {
             //Some results have units attached, some don't
             string strippedResult = "";
-            string strippedResult2 = result.Substring(0, result.Length - stripUOM);
+            string resultWithoutUnit = result.Substring(0, result.Length - stripUOM);
 
-            float first;
-            if (float.TryParse(strippedResult2, out first))
+            float value;
+            if (float.TryParse(resultWithoutUnit, out value))
             {
                 //If result is a zero in one format, it's a zero in all. Save with a single 0
-                if (first == 0)
+                if (value == 0)
                 {
                     strippedResult = "0";
                 }
                 else if (testType.ToString() == TestType.PAT410_Load.ToString())
                 {
                     // VA also requires /1000
-                    float first2 = float.Parse(strippedResult2) / 1000f;
-                    strippedResult = first2.ToString("#.####");
+                    float scaledValue = float.Parse(resultWithoutUnit) / 1000f;
+                    strippedResult = scaledValue.ToString("#.####");
                 }
                 else 
                 {
-                    float first2 = float.Parse(strippedResult2);
-                    strippedResult = first2.ToString("#.####");
+                    float scaledValue = float.Parse(resultWithoutUnit);
+                    strippedResult = scaledValue.ToString("#.####");
                 }
             }
-            else strippedResult = strippedResult2;
+            else strippedResult = resultWithoutUnit;
 
             test.TestResults.Add(new TestResult() { Description = testType.ToString(), StatusId = passed ? "P" : "F", Result = strippedResult, Limit = limit.HasValue ? (limit.Value > 10f ? limit.ToString() : ((float)limit.Value).ToString("0.00")) : null, Unit = unit });
         }

@@ -38,7 +38,7 @@ namespace ZenlaLix.Connect.Core.Formats.Megger
         private PatDataset ParseFile(string filename)
         {
             logger.Info("Begin read");
-            var dataset = new List<Client>();
+            var clients = new List<Client>();
             using (var conn = new System.Data.OleDb.OleDbConnection($"Provider=Microsoft.ACE.OLEDB.16.0;Data Source={filename}"))
             {
                 conn.Open();
@@ -48,20 +48,20 @@ namespace ZenlaLix.Connect.Core.Formats.Megger
                 var tree = ReadTree(conn);
                 // Move all the clients out to be the root clients of the data. Named sites need extra work to make
                 // sure they are unique.
-                foreach (var i in tree.Select(i => i.Value))
+                foreach (var entry in tree.Select(i => i.Value))
                 {
-                    if (i.Item1 is Client c)
+                    if (entry.Item1 is Client c)
                     {
-                        dataset.Add(c);
+                        clients.Add(c);
                     }
-                    else if (i.Item1 is Site s)
+                    else if (entry.Item1 is Site s)
                     {
-                        var item = tree[i.Item2];
+                        var item = tree[entry.Item2];
                         var names = new List<string> { s.Name };
-                        while (item.Item1 is Site getParentSite)
+                        while (item.Item1 is Site parentSite)
                         {
                             // It pretty much always has to be a site, but if something is modified in the DB it may mean a client has a named site as a parent.
-                            names.Add(getParentSite.Name);
+                            names.Add(parentSite.Name);
                             item = tree[item.Item2];
                         }
                         names.Reverse();
@@ -170,7 +170,7 @@ namespace ZenlaLix.Connect.Core.Formats.Megger
 
                 logger.Info($"Finish read.");
 
-                return new PatDataset(dataset);
+                return new PatDataset(clients);
 
             }
 
