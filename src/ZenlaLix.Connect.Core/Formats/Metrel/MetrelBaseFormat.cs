@@ -40,8 +40,8 @@ namespace ZenlaLix.Connect.Core.Formats.Metrel
             TextParseSettings settings = new TextParseSettings(StreamType);
             foreach (var textStream in textStreams)
                 tests.AddRange(ParseTextStream(textStream, settings));
-            var sites = Mapper.Map(tests, attachments);
-            return new PatDataset(sites);
+            var clients = Mapper.Map(tests, attachments);
+            return new PatDataset(clients);
         }
 
         private List<MetrelTest> ParseTextStream(Stream textStream, TextParseSettings textParseSettings,
@@ -171,11 +171,11 @@ namespace ZenlaLix.Connect.Core.Formats.Metrel
                         test.TestDetails.AddRange(TestDetailFromFGroup(testRecord));
                         break;
                     case "R": //Inspection frequency
-                        int inspMonths;
-                        if (int.TryParse(testRecord[1], out inspMonths))
+                        int nextInspDay;
+                        if (int.TryParse(testRecord[1], out nextInspDay))
                         {
                             var nextInspDate = new DateTime(int.Parse(testRecord[3]), int.Parse(testRecord[2]),
-                                inspMonths);
+                                nextInspDay);
                             var daysDiff = (nextInspDate - test.Date).Days;
                             var monthsDiff =
                                 ((double) daysDiff / 30); //Metrel doesn't account for day correctly, always 30 days

@@ -47,10 +47,10 @@ namespace ZenlaLix.Connect.Core.Formats.Metrel
                     var firstRead = streamReader.ReadToEnd();
 
                     // Remove null bytes in e.g. degree symbols from a Latin-1 file format exported on Dutch Windows
-                    var bytesStreamReader = firstRead.Replace("\0", string.Empty);
+                    var csvText = firstRead.Replace("\0", string.Empty);
 
                     // Read the CSV file into MetrelPatLinkRecord objects
-                    using (var csvStringReader = new System.IO.StringReader(bytesStreamReader))
+                    using (var csvStringReader = new System.IO.StringReader(csvText))
                     using (var csv = new CsvReader(csvStringReader, CultureInfo.InvariantCulture))
                     {
                         csv.Configuration.RegisterClassMap<MetrelPatLinkRecordClassMap>();
