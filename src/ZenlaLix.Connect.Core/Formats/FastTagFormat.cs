@@ -172,7 +172,7 @@ namespace ZenlaLix.Connect.Core.Formats
 
                         ((Location)parent).Assets.Add(tempAsset);
 
-                        nodeDictionary.Add((Guid)itemInfo.Id!, tempAsset);
+                        nodeDictionary.Add(itemInfo.Id, tempAsset);
                     }
                     currentSheet = "Tests";
 

@@ -84,7 +84,7 @@ namespace ZenlaLix.Connect.Core.Formats
                 string notes = row[20].Trim();
                 string instrumentType = row[21];
                 string instrumentSerial = row[22];
-                int? retestPeriod = string.IsNullOrEmpty(row[23]?.Trim()) || row[23]?.Trim() == "N/A" ? (int?)null : (int?)int.Parse(row[23]?.Trim());
+                int? retestPeriod = string.IsNullOrEmpty(row[23]?.Trim()) || row[23]?.Trim() == "N/A" ? (int?)null : int.Parse(row[23]?.Trim());
                 DateTime? nextTestDate = string.IsNullOrEmpty(row[24]?.Trim()) || row[24]?.Trim() == "N/A" ? (DateTime?)null : dateTimeParser.Parse(row[24]?.Trim(), true);
                 string substituteItem = row.Length > 25 ? row[25] : null;
 

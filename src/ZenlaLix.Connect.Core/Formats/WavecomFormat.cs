@@ -124,7 +124,7 @@ namespace ZenlaLix.Connect.Core.Formats
                         {
                             if (row[u + 1] != "" && row[u + 1] != "$")
                             {
-                                usersRaw.Add(u.ToString(), row[u + 1].ToString());
+                                usersRaw.Add(u.ToString(), row[u + 1]);
                             }
                         }
                         break;
@@ -364,7 +364,7 @@ namespace ZenlaLix.Connect.Core.Formats
         {
             test.TestResults.Add(new TestResult
             {
-                Description = testType.ToString(),
+                Description = testType,
                 StatusId = passed ? "P" : "F"
             });
 
@@ -374,7 +374,7 @@ namespace ZenlaLix.Connect.Core.Formats
         {
             test.TestResults.Add(new TestResult
             {
-                Description = testType.ToString(),
+                Description = testType,
                 Result = result,
                 Unit = unit,
                 StatusId = "I"
@@ -385,7 +385,7 @@ namespace ZenlaLix.Connect.Core.Formats
         {
             var td = new TestResult
             {
-                Description = testType.ToString(),
+                Description = testType,
                 Result = result,
                 Unit = unit,
                 StatusId = passed ? "P" : "F",

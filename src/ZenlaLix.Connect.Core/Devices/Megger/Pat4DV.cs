@@ -62,12 +62,12 @@ namespace ZenlaLix.Connect.Core.Devices.Megger
                 while (!builder.ToString().EndsWith("\r\n") && (builder.ToString() != "~") && !cancellationToken.IsCancellationRequested);
 
                 str = builder.ToString();
-                responseStream.WriteBytes(CommonStream.GetBytes(str.ToString()));
+                responseStream.WriteBytes(CommonStream.GetBytes(str));
                 if (StreamReadProgressEvent != null)
                 {
                     StreamReadProgressEvent(this, new StreamReadProgressEventArgs
                     {
-                        currentCount = new long?(responseStream.Position),
+                        currentCount = responseStream.Position,
                         unit = "Byte"
                     });
                 }

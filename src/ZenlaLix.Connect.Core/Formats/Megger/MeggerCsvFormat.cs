@@ -253,7 +253,7 @@ namespace ZenlaLix.Connect.Core.Formats.Megger
             }
             else strippedResult = resultWithoutUnit;
 
-            test.TestResults.Add(new TestResult() { Description = testType.ToString(), StatusId = passed ? "P" : "F", Result = strippedResult, Limit = limit.HasValue ? (limit.Value > 10f ? limit.ToString() : ((float)limit.Value).ToString("0.00")) : null, Unit = unit });
+            test.TestResults.Add(new TestResult() { Description = testType.ToString(), StatusId = passed ? "P" : "F", Result = strippedResult, Limit = limit.HasValue ? (limit.Value > 10f ? limit.ToString() : limit.Value.ToString("0.00")) : null, Unit = unit });
         }
 
         private static void AddTestDetailInformation(Test test, TestType testType, string result, string unit)

@@ -145,7 +145,7 @@ namespace ZenlaLix.Connect.Core.Formats.Megger
                     assetRegister.Add((assetNumber, asset, (int)reader["AssetTypeNumber"]));
                 });
 
-                var testTableNames = conn.Select("select distinct ResultsTable from TestTypes", r => (string)r.GetString(0)).Where(t => !string.IsNullOrWhiteSpace(t));
+                var testTableNames = conn.Select("select distinct ResultsTable from TestTypes", r => r.GetString(0)).Where(t => !string.IsNullOrWhiteSpace(t));
                 var testResultFieldGroups = testTableNames.ToDictionary(t => t, t => GetTestResultFieldGroups(conn, t));
 
                 var assetDict = assetRegister.ToDictionary(a => a.Item1, a => a.Item2);
