@@ -129,8 +129,8 @@ namespace ZenlaLix.Connect.Core.Formats
                     break;
                 case "Asset":
                     var tAsset = model as Asset;
-                    if (tAsset.RetestPeriod.HasValue && !tAsset.RetestPeriodUnitId.HasValue) tAsset.RetestPeriodUnitId = 1; // Days
-                    if (tAsset.RetestPeriodVisual.HasValue && !tAsset.RetestPeriodVisualUnitId.HasValue) tAsset.RetestPeriodVisualUnitId = 1; // Days
+                    if (tAsset.RetestPeriod.HasValue && !tAsset.RetestPeriodUnitId.HasValue) tAsset.RetestPeriodUnitId = (int)RetestPeriodUnitEnum.Months;
+                    if (tAsset.RetestPeriodVisual.HasValue && !tAsset.RetestPeriodVisualUnitId.HasValue) tAsset.RetestPeriodVisualUnitId = (int)RetestPeriodUnitEnum.Months;
                     if (tAsset.InspectionPeriod.HasValue && !tAsset.InspectionPeriodUnitId.HasValue) tAsset.InspectionPeriodUnitId = 1;
                     var aclientName = parentage["ClientName"];
                     if (string.IsNullOrWhiteSpace(aclientName)) aclientName = null;

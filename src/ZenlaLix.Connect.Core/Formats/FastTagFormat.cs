@@ -148,7 +148,7 @@ namespace ZenlaLix.Connect.Core.Formats
                                 itemInfo.EquipmentType.ToLowerInvariant().Contains("class ii") ? 2 :
                                 itemInfo.EquipmentType.ToLowerInvariant().Contains("class i") ? 1 : null,
                             RetestPeriod = itemInfo.TestInterval == null ? null : int.Parse(itemInfo.TestInterval.Substring(0, itemInfo.TestInterval.IndexOf(" "))),
-                            RetestPeriodUnitId = itemInfo.TestInterval == null ? null : 1,
+                            RetestPeriodUnitId = itemInfo.TestInterval == null ? null : (int)RetestPeriodUnitEnum.Months,
                         };
 
                         //Find or create the unnamed location below the owner's node

@@ -174,7 +174,7 @@ namespace ZenlaLix.Connect.Core.Formats
                     AssetId = data.AppNo,
                     Description = data.Description ?? "",
                     RetestPeriod = (data.Freq != null ? int.Parse(data.Freq) : (int?)null),
-                    RetestPeriodUnitId = 1
+                    RetestPeriodUnitId = (int)RetestPeriodUnitEnum.Months
                 };
                 assets.Add(data.Site + "_" + data.Location + "_" + data.AppNo, asset);
                 locations[data.Site + "_" + data.Location].Assets.Add(asset);

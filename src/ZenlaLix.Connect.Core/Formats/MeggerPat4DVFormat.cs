@@ -90,7 +90,7 @@ namespace ZenlaLix.Connect.Core.Formats
                             SerialNumber = row[5],
                             Description = row[6],
                             RetestPeriod = int.Parse(row[10]),
-                            RetestPeriodUnitId = 1,
+                            RetestPeriodUnitId = (int)RetestPeriodUnitEnum.Months,
                             Fuse = FuseFromCode(fuseCode),
                             ClassId = assetGroup.ClassId
                         };

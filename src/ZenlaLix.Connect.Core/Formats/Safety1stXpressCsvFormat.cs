@@ -81,7 +81,7 @@ namespace ZenlaLix.Connect.Core.Formats
                             SerialNumber = record.SerialNumber,
                             Notes = string.Join("\r\n", new[]{ record.AssetStatus, record.Category, string.IsNullOrWhiteSpace(record.Reference) ? null : $"Reference: {record.Reference}" , string.IsNullOrWhiteSpace(record.LinkedTo) ? null : $"Linked to: {record.LinkedTo}"  }.Where(i => !string.IsNullOrWhiteSpace(i))),
                             RetestPeriod = retestPeriodMonths,
-                            RetestPeriodUnitId = 1, // months
+                            RetestPeriodUnitId = (int)RetestPeriodUnitEnum.Months,
                             Tests = new List<Test>()
 
                         };

@@ -154,12 +154,12 @@ namespace ZenlaLix.Connect.Core.Formats
                         {
                             // Less than 1 month, measured in weeks
                             asset.RetestPeriod = (int)(retestPeriod * 4);
-                            asset.RetestPeriodUnitId = 2;
+                            asset.RetestPeriodUnitId = (int)RetestPeriodUnitEnum.Weeks;
                         }
                         else
                         {
                             asset.RetestPeriod = (int)retestPeriod;
-                            asset.RetestPeriodUnitId = 1;
+                            asset.RetestPeriodUnitId = (int)RetestPeriodUnitEnum.Months;
                         }
 
                         // Visual Retest
@@ -168,12 +168,12 @@ namespace ZenlaLix.Connect.Core.Formats
                         {
                             // Less than 1 month, measured in weeks
                             asset.RetestPeriodVisual = (int)(visualRetestPeriod * 4);
-                            asset.RetestPeriodVisualUnitId = 2;
+                            asset.RetestPeriodVisualUnitId = (int)RetestPeriodUnitEnum.Weeks;
                         }
                         else
                         {
                             asset.RetestPeriodVisual = (int)visualRetestPeriod;
-                            asset.RetestPeriodVisualUnitId = 1;
+                            asset.RetestPeriodVisualUnitId = (int)RetestPeriodUnitEnum.Months;
                         }
 
                         // Details

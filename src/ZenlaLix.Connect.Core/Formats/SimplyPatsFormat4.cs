@@ -155,9 +155,9 @@ namespace ZenlaLix.Connect.Core.Formats
                 SerialNumber = record.AppSerial,
                 Description = record.AppDescription,
                 RetestPeriod = Convert.ToInt32(record.RetestPeriod),
-                RetestPeriodUnitId = 1,
+                RetestPeriodUnitId = (int)RetestPeriodUnitEnum.Months,
                 RetestPeriodVisual = Convert.ToInt32(record.RetestPeriodVisual),
-                RetestPeriodVisualUnitId = 1,
+                RetestPeriodVisualUnitId = (int)RetestPeriodUnitEnum.Months,
                 ClassId = ClassIdFromSimplyPats(record.Class),
                 Fuse = FuseFromRecord(record.Fuse)
             };

@@ -101,7 +101,7 @@ namespace ZenlaLix.Connect.Core.Formats
                     test.Asset.Make = ((GetRowValue(row, "Manufacturer") ?? "") + " " + (GetRowValue(row, "Model") ?? "")).Trim();
                     if (byte.TryParse(GetRowValue(row, "Class"), out byte classVal))
                         test.Asset.ClassId = classVal;
-                    test.Asset.RetestPeriodUnitId = 1; // months
+                    test.Asset.RetestPeriodUnitId = (int)RetestPeriodUnitEnum.Months;
                     if (int.TryParse(GetRowValue(row, "Cycle"), out int retestVal))
                         test.Asset.RetestPeriod = retestVal;
                     string yom = GetRowValue(row, "Year of manufacture");

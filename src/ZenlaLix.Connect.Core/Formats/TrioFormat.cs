@@ -91,7 +91,7 @@ namespace ZenlaLix.Connect.Core.Formats
                 Asset asset = GetOrAddAssetToHierarchy(clients, customer, site, locationName, !string.IsNullOrWhiteSpace(assetId) ? assetId : description);
                 asset.Description = description;
                 asset.RetestPeriod = retestPeriod;
-                asset.RetestPeriodUnitId = retestPeriod.HasValue ? (int?)1 : null;
+                asset.RetestPeriodUnitId = retestPeriod.HasValue ? (int?)RetestPeriodUnitEnum.Months : null;
 
                 Test test = new Test
                 {

@@ -222,15 +222,15 @@ namespace ZenlaLix.Connect.Core.Formats
             switch (unitPart.ToLowerInvariant())
             {
                 case "y":
-                    retestPeriodUnitId = 1;
+                    retestPeriodUnitId = (int)RetestPeriodUnitEnum.Months;
                     retestPeriod = intPart * 12;
                     break;
                 case "m":
-                    retestPeriodUnitId = 1;
+                    retestPeriodUnitId = (int)RetestPeriodUnitEnum.Months;
                     retestPeriod = intPart;
                     break;
                 case "w":
-                    retestPeriodUnitId = 2;
+                    retestPeriodUnitId = (int)RetestPeriodUnitEnum.Weeks;
                     retestPeriod = intPart;
                     break;
                 default:

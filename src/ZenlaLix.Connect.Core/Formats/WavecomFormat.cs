@@ -179,7 +179,7 @@ namespace ZenlaLix.Connect.Core.Formats
                 SerialNumber = row[7],
                 Notes = row[9],
                 RetestPeriod = Int32.Parse(row[10]),
-                RetestPeriodUnitId = 1 // Days
+                RetestPeriodUnitId = (int)RetestPeriodUnitEnum.Months
             };
 
             // add asset to location

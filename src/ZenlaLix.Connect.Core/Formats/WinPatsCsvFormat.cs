@@ -111,15 +111,15 @@ namespace ZenlaLix.Connect.Core.Formats
             switch (unitLetter.ToLowerInvariant())
             {
                 case "y":
-                    retestPeriodUnitId = 1;
+                    retestPeriodUnitId = (int)RetestPeriodUnitEnum.Months;
                     retestPeriod = 12 * quantity;
                     break;
                 case "m":
-                    retestPeriodUnitId = 1;
+                    retestPeriodUnitId = (int)RetestPeriodUnitEnum.Months;
                     retestPeriod = quantity;
                     break;
                 case "w":
-                    retestPeriodUnitId = 2;
+                    retestPeriodUnitId = (int)RetestPeriodUnitEnum.Weeks;
                     retestPeriod = quantity;
                     break;
                 default:

@@ -91,19 +91,19 @@ namespace ZenlaLix.Connect.Core.Formats.Megger
 
                 if (newLocation || !assetDictionary.ContainsKey(record.ClientName + "^" + record.LocationName + "^" + record.AssetRoomID + "^" + record.AssetID))
                 {
-                    int visualRetestFrequencyUnitId = 0;
+                    int visualRetestFrequencyUnitId = (int)RetestPeriodUnitEnum.NONE;
 
                     switch (record.AssetVisualRetestFrequencyUnit.ToUpper())
                     {
                         case "M":
-                            visualRetestFrequencyUnitId = 1;
+                            visualRetestFrequencyUnitId = (int)RetestPeriodUnitEnum.Months;
                             break;
                         case "W":
-                            visualRetestFrequencyUnitId = 2;
+                            visualRetestFrequencyUnitId = (int)RetestPeriodUnitEnum.Weeks;
                             break;
                     }
 
-                    Asset asset = new Asset() { AssetId = record.AssetID, Description = record.AssetDescription, RetestPeriod = record.AssetRetestFrequency== "" ? (int?)null : int.Parse(record.AssetRetestFrequency), RetestPeriodUnitId = record.AssetRetestFrequency=="" ? 0 : 1, RetestPeriodVisual = record.AssetVisualRetestFrequency == "" ? (int?)null : int.Parse(record.AssetVisualRetestFrequency), RetestPeriodVisualUnitId = record.AssetVisualRetestFrequency == "" ? 0 : visualRetestFrequencyUnitId, SerialNumber = record.AssetSerialNumber, ClassId = int.Parse(record.GroupClass), Fuse = int.Parse(record.AssetFuseRating) };
+                    Asset asset = new Asset() { AssetId = record.AssetID, Description = record.AssetDescription, RetestPeriod = record.AssetRetestFrequency== "" ? (int?)null : int.Parse(record.AssetRetestFrequency), RetestPeriodUnitId = record.AssetRetestFrequency=="" ? (int)RetestPeriodUnitEnum.NONE : (int)RetestPeriodUnitEnum.Months, RetestPeriodVisual = record.AssetVisualRetestFrequency == "" ? (int?)null : int.Parse(record.AssetVisualRetestFrequency), RetestPeriodVisualUnitId = record.AssetVisualRetestFrequency == "" ? (int)RetestPeriodUnitEnum.NONE : visualRetestFrequencyUnitId, SerialNumber = record.AssetSerialNumber, ClassId = int.Parse(record.GroupClass), Fuse = int.Parse(record.AssetFuseRating) };
                     assetDictionary.Add(record.ClientName + "^" + record.LocationName + "^" + record.AssetRoomID + "^" + record.AssetID, asset);
                     locationDictionary[record.ClientName + "^" + record.LocationName + "^" + record.AssetRoomID].Assets.Add(asset);
                 }

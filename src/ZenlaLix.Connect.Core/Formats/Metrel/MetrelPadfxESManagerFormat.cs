@@ -259,7 +259,7 @@ namespace ZenlaLix.Connect.Core.Formats.Metrel
                 AssetId = structureObject.ParameterValue("Inventary_No_of_appliance") ?? structureObject.Name ?? structureObject.Id,
                 Description = structureObject.ParameterValue("Appliance_name") ?? structureObject.Name,
                 RetestPeriod = retestPeriodMonths,
-                RetestPeriodUnitId = retestPeriodMonths != 0 ? (int?)1 : null,
+                RetestPeriodUnitId = retestPeriodMonths != 0 ? (int?)RetestPeriodUnitEnum.Months : null,
                 Notes = structureObject.Comment?.Value,
             };
 

@@ -70,8 +70,8 @@ namespace ZenlaLix.Connect.Core.Formats.Metrel
         private const string MetrelDateFormat = "dd.MM.yyyy HH:mm:ss";
 
         private static DateTime? NextTestDate(Asset a) =>
-            (a.RetestPeriodUnitId == 1 && a.RetestPeriod > 0) ? a.LatestTest?.Date.AddMonths(a.RetestPeriod.Value) :
-            (a.RetestPeriodUnitId == 2 && a.RetestPeriod > 0) ? a.LatestTest?.Date.AddDays(a.RetestPeriod.Value * 7) :
+            (a.RetestPeriodUnitId == (int)RetestPeriodUnitEnum.Months && a.RetestPeriod > 0) ? a.LatestTest?.Date.AddMonths(a.RetestPeriod.Value) :
+            (a.RetestPeriodUnitId == (int)RetestPeriodUnitEnum.Weeks && a.RetestPeriod > 0) ? a.LatestTest?.Date.AddDays(a.RetestPeriod.Value * 7) :
             (null as DateTime?);
 
         [ThreadStatic] internal static Random _randomValue;
@@ -189,8 +189,8 @@ namespace ZenlaLix.Connect.Core.Formats.Metrel
         }
 
         private static object GetRetestPeriodMonths(Asset a) => 
-            (a.RetestPeriodUnitId == 1 && a.RetestPeriod > 0) ? a.RetestPeriod.Value :
-            (a.RetestPeriodUnitId == 2 && a.RetestPeriod > 0) ? (a.RetestPeriod.Value * 12.0) / 52.0 :
+            (a.RetestPeriodUnitId == (int)RetestPeriodUnitEnum.Months && a.RetestPeriod > 0) ? a.RetestPeriod.Value :
+            (a.RetestPeriodUnitId == (int)RetestPeriodUnitEnum.Weeks && a.RetestPeriod > 0) ? (a.RetestPeriod.Value * 12.0) / 52.0 :
             (null as object);
 
         private static void GetCommonAncestor(PatDataset dataset, out IHierarchyNode commonAncestor, out string commonAncestorName)

@@ -149,7 +149,7 @@ namespace ZenlaLix.Connect.Core.Formats.Sonel
                                  Location = assetLocation,
                                  SerialNumber = rdr.GetString(8),
                                  Make = (rdr.GetString(9) + " " + rdr.GetString(10)).Trim(),
-                                 RetestPeriodUnitId = 1
+                                 RetestPeriodUnitId = (int)RetestPeriodUnitEnum.Months
                               };
                               if (byte.TryParse(rdr.GetString(12), out byte classValue) &&
                                   (classValue == 1 || classValue == 2)) asset.ClassId = classValue;

@@ -132,7 +132,7 @@ namespace ZenlaLix.Connect.Core.Formats.Sonel
             var isAutotest = resultFlags.SingleOrDefault(r => r.Name == "AUTOTEST");
 
             asset.AssetId = $"Bank {bank}, cell {cell}";
-            asset.RetestPeriodUnitId = 1;
+            asset.RetestPeriodUnitId = (int)RetestPeriodUnitEnum.Months;
             asset.RetestPeriod = retestPeriod;
 
             var test = new Test()
