@@ -25,16 +25,12 @@ namespace ZenlaLix.Connect.Core.Helpers
 
         public static byte[] Compress(byte[] inputBuffer)
         {
-            byte[] compressedBuffer;
-            compressedBuffer = Ionic.Zlib.ZlibStream.CompressBuffer(inputBuffer);
-            return compressedBuffer;
+            return Ionic.Zlib.ZlibStream.CompressBuffer(inputBuffer);
         }
 
         public static byte[] DeCompress(byte[] zippedBuffer)
         {
-            byte[] decompressedBytes;
-            decompressedBytes = Ionic.Zlib.ZlibStream.UncompressBuffer(zippedBuffer);
-            return decompressedBytes;
+            return Ionic.Zlib.ZlibStream.UncompressBuffer(zippedBuffer);
         }
     }
 }

@@ -396,14 +396,10 @@ namespace ZenlaLix.Connect.Core.Formats.Seaward
 
 		public Marsaglia_xorshift_128(uint x = 123456789U, uint y = 362436069U, uint z = 521288629U, uint w = 88675123U)
 		{
-			var x_built = x;
-			var y_built = y;
-			var z_built = z;
-			var w_built = w;
-			this.x = x_built;
-			this.y = y_built;
-			this.z = z_built;
-			this.w = w_built;
+			this.x = x;
+			this.y = y;
+			this.z = z;
+			this.w = w;
 		}
 
 		public uint Next()
