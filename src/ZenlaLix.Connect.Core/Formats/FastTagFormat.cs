@@ -148,7 +148,7 @@ namespace ZenlaLix.Connect.Core.Formats
                                 itemInfo.EquipmentType.ToLowerInvariant().Contains("class ii") ? 2 :
                                 itemInfo.EquipmentType.ToLowerInvariant().Contains("class i") ? 1 : null,
                             RetestPeriod = itemInfo.TestInterval == null ? null : int.Parse(itemInfo.TestInterval.Substring(0, itemInfo.TestInterval.IndexOf(" "))),
-                            RetestPeriodUnitId = itemInfo.TestInterval == null ? null : 1,
+                            RetestPeriodUnitId = itemInfo.TestInterval == null ? null : (int)RetestPeriodUnitEnum.Months,
                         };
 
                         //Find or create the unnamed location below the owner's node
@@ -172,7 +172,7 @@ namespace ZenlaLix.Connect.Core.Formats
 
                         ((Location)parent).Assets.Add(tempAsset);
 
-                        nodeDictionary.Add((Guid)itemInfo.Id!, tempAsset);
+                        nodeDictionary.Add(itemInfo.Id, tempAsset);
                     }
                     currentSheet = "Tests";
 
@@ -183,11 +183,11 @@ namespace ZenlaLix.Connect.Core.Formats
                         if (idCell == null)
                             break;
                         var dateCell = testSheet.Cells[currentLine, 4].Value;
-                        var testtestDate = dateCell != null ? (DateTime)dateCell : (DateTime)testSheet.Cells[currentLine, 19].Value;
+                        var testDate = dateCell != null ? (DateTime)dateCell : (DateTime)testSheet.Cells[currentLine, 19].Value;
 
                         var tempTest = new Test()
                         {
-                            Date = testtestDate,
+                            Date = testDate,
                             TestTag = testSheet.Cells[currentLine, 5].Value?.ToString(),
                             Notes = testSheet.Cells[currentLine, 8].Value?.ToString(),
                             InstrumentSerial = testSheet.Cells[currentLine, 11].Value?.ToString(),

@@ -43,9 +43,9 @@ namespace ZenlaLix.Connect.Core.Formats
                 }
             };
             DataTable table = SharedExcel.GetDataTableFromXlsSheet(stream, "PAT Export", config);
-            List<Client> parseStack = Parse(table);
+            List<Client> clients = Parse(table);
             logger.Info("Finish read.");
-            return new PatDataset(parseStack);
+            return new PatDataset(clients);
         }
 
         private List<Client> Parse(DataTable table)
@@ -101,7 +101,7 @@ namespace ZenlaLix.Connect.Core.Formats
                     test.Asset.Make = ((GetRowValue(row, "Manufacturer") ?? "") + " " + (GetRowValue(row, "Model") ?? "")).Trim();
                     if (byte.TryParse(GetRowValue(row, "Class"), out byte classVal))
                         test.Asset.ClassId = classVal;
-                    test.Asset.RetestPeriodUnitId = 1; // months
+                    test.Asset.RetestPeriodUnitId = (int)RetestPeriodUnitEnum.Months;
                     if (int.TryParse(GetRowValue(row, "Cycle"), out int retestVal))
                         test.Asset.RetestPeriod = retestVal;
                     string yom = GetRowValue(row, "Year of manufacture");

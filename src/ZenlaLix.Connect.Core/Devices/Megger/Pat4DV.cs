@@ -56,18 +56,18 @@ namespace ZenlaLix.Connect.Core.Devices.Megger
                 do
                 {
                     byte[] buffer = inputStream.ReadToEnd();
-                    string @string = Encoding.UTF8.GetString(buffer, 0, buffer.Length);
-                    builder.Append(@string);
+                    string text = Encoding.UTF8.GetString(buffer, 0, buffer.Length);
+                    builder.Append(text);
                 }
                 while (!builder.ToString().EndsWith("\r\n") && (builder.ToString() != "~") && !cancellationToken.IsCancellationRequested);
 
                 str = builder.ToString();
-                responseStream.WriteBytes(CommonStream.GetBytes(str.ToString()));
+                responseStream.WriteBytes(CommonStream.GetBytes(str));
                 if (StreamReadProgressEvent != null)
                 {
                     StreamReadProgressEvent(this, new StreamReadProgressEventArgs
                     {
-                        currentCount = new long?(responseStream.Position),
+                        currentCount = responseStream.Position,
                         unit = "Byte"
                     });
                 }

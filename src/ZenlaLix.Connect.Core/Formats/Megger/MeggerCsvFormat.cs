@@ -91,19 +91,19 @@ namespace ZenlaLix.Connect.Core.Formats.Megger
 
                 if (newLocation || !assetDictionary.ContainsKey(record.ClientName + "^" + record.LocationName + "^" + record.AssetRoomID + "^" + record.AssetID))
                 {
-                    int visualRetestFrequencyUnitId = 0;
+                    int visualRetestFrequencyUnitId = (int)RetestPeriodUnitEnum.NONE;
 
                     switch (record.AssetVisualRetestFrequencyUnit.ToUpper())
                     {
                         case "M":
-                            visualRetestFrequencyUnitId = 1;
+                            visualRetestFrequencyUnitId = (int)RetestPeriodUnitEnum.Months;
                             break;
                         case "W":
-                            visualRetestFrequencyUnitId = 2;
+                            visualRetestFrequencyUnitId = (int)RetestPeriodUnitEnum.Weeks;
                             break;
                     }
 
-                    Asset asset = new Asset() { AssetId = record.AssetID, Description = record.AssetDescription, RetestPeriod = record.AssetRetestFrequency== "" ? (int?)null : int.Parse(record.AssetRetestFrequency), RetestPeriodUnitId = record.AssetRetestFrequency=="" ? 0 : 1, RetestPeriodVisual = record.AssetVisualRetestFrequency == "" ? (int?)null : int.Parse(record.AssetVisualRetestFrequency), RetestPeriodVisualUnitId = record.AssetVisualRetestFrequency == "" ? 0 : visualRetestFrequencyUnitId, SerialNumber = record.AssetSerialNumber, ClassId = int.Parse(record.GroupClass), Fuse = int.Parse(record.AssetFuseRating) };
+                    Asset asset = new Asset() { AssetId = record.AssetID, Description = record.AssetDescription, RetestPeriod = record.AssetRetestFrequency== "" ? (int?)null : int.Parse(record.AssetRetestFrequency), RetestPeriodUnitId = record.AssetRetestFrequency=="" ? (int)RetestPeriodUnitEnum.NONE : (int)RetestPeriodUnitEnum.Months, RetestPeriodVisual = record.AssetVisualRetestFrequency == "" ? (int?)null : int.Parse(record.AssetVisualRetestFrequency), RetestPeriodVisualUnitId = record.AssetVisualRetestFrequency == "" ? (int)RetestPeriodUnitEnum.NONE : visualRetestFrequencyUnitId, SerialNumber = record.AssetSerialNumber, ClassId = int.Parse(record.GroupClass), Fuse = int.Parse(record.AssetFuseRating) };
                     assetDictionary.Add(record.ClientName + "^" + record.LocationName + "^" + record.AssetRoomID + "^" + record.AssetID, asset);
                     locationDictionary[record.ClientName + "^" + record.LocationName + "^" + record.AssetRoomID].Assets.Add(asset);
                 }
@@ -229,31 +229,31 @@ namespace ZenlaLix.Connect.Core.Formats.Megger
         {
             //Some results have units attached, some don't
             string strippedResult = "";
-            string strippedResult2 = result.Substring(0, result.Length - stripUOM);
+            string resultWithoutUnit = result.Substring(0, result.Length - stripUOM);
 
-            float first;
-            if (float.TryParse(strippedResult2, out first))
+            float value;
+            if (float.TryParse(resultWithoutUnit, out value))
             {
                 //If result is a zero in one format, it's a zero in all. Save with a single 0
-                if (first == 0)
+                if (value == 0)
                 {
                     strippedResult = "0";
                 }
                 else if (testType.ToString() == TestType.PAT410_Load.ToString())
                 {
                     // VA also requires /1000
-                    float first2 = float.Parse(strippedResult2) / 1000f;
-                    strippedResult = first2.ToString("#.####");
+                    float scaledValue = float.Parse(resultWithoutUnit) / 1000f;
+                    strippedResult = scaledValue.ToString("#.####");
                 }
                 else 
                 {
-                    float first2 = float.Parse(strippedResult2);
-                    strippedResult = first2.ToString("#.####");
+                    float scaledValue = float.Parse(resultWithoutUnit);
+                    strippedResult = scaledValue.ToString("#.####");
                 }
             }
-            else strippedResult = strippedResult2;
+            else strippedResult = resultWithoutUnit;
 
-            test.TestResults.Add(new TestResult() { Description = testType.ToString(), StatusId = passed ? "P" : "F", Result = strippedResult, Limit = limit.HasValue ? (limit.Value > 10f ? limit.ToString() : ((float)limit.Value).ToString("0.00")) : null, Unit = unit });
+            test.TestResults.Add(new TestResult() { Description = testType.ToString(), StatusId = passed ? "P" : "F", Result = strippedResult, Limit = limit.HasValue ? (limit.Value > 10f ? limit.ToString() : limit.Value.ToString("0.00")) : null, Unit = unit });
         }
 
         private static void AddTestDetailInformation(Test test, TestType testType, string result, string unit)
