@@ -192,12 +192,12 @@ namespace ZenlaLix.Connect.Core.Formats.Sonel
                         string[] testTypes = rdr.GetString(7).Split(';');
                         foreach (string testType in testTypes)
                         {
-                           ArgumentException ue = new ArgumentException($"Unhandled test \"{testType}\".");
-                           if (!new[] { "ValueVisualInspection", "ValueIdelta", "ValueRISO", "ValueRPE", "ValueIEC", "ValueRCD", "ValueIPE", "ValueRCDIEC", "ValueIt" }.Contains(testType)) throw ue;
+                           ArgumentException unhandledTest = new ArgumentException($"Unhandled test \"{testType}\".");
+                           if (!new[] { "ValueVisualInspection", "ValueIdelta", "ValueRISO", "ValueRPE", "ValueIEC", "ValueRCD", "ValueIPE", "ValueRCDIEC", "ValueIt" }.Contains(testType)) throw unhandledTest;
                            using (SQLiteCommand sqliteCommandB = new SQLiteCommand($@"SELECT * FROM {testType} WHERE TES_ID = {id}", sqliteConnectionB))
-                              using (SQLiteDataReader tessetrdr = sqliteCommandB.ExecuteReader())
+                              using (SQLiteDataReader resultReader = sqliteCommandB.ExecuteReader())
                               {
-                                 if (!tessetrdr.Read()) throw new Exception($"No {testType} result for test {id} found.");
+                                 if (!resultReader.Read()) throw new Exception($"No {testType} result for test {id} found.");
                                  do
                                  {
                                     TestResult testResult;
@@ -207,44 +207,44 @@ namespace ZenlaLix.Connect.Core.Formats.Sonel
                                           testResult = new TestResult
                                           {
                                              Description = "Visual",
-                                             StatusId = ParseStatusId(tessetrdr, 2)
+                                             StatusId = ParseStatusId(resultReader, 2)
                                           };
                                           break;
 
                                        case "ValueIdelta":
-                                          Measurement i1 = ParseMeasurement(tessetrdr.GetString(3));
+                                          Measurement idelta = ParseMeasurement(resultReader.GetString(3));
                                           testResult = new TestResult
                                           {
                                              Description = "IDelta",
-                                             StatusId = ParseStatusId(tessetrdr, 2),
-                                             Result = i1.Result,
-                                             Unit = i1.Unit,
-                                             Limit = tessetrdr.GetString(4)
+                                             StatusId = ParseStatusId(resultReader, 2),
+                                             Result = idelta.Result,
+                                             Unit = idelta.Unit,
+                                             Limit = resultReader.GetString(4)
                                           };
                                           break;
 
                                        case "ValueRISO":
-                                          Measurement i2 = ParseMeasurement(tessetrdr.GetString(3));
+                                          Measurement riso = ParseMeasurement(resultReader.GetString(3));
                                           testResult = new TestResult
                                           {
                                              Description = "RISO",
-                                             StatusId = ParseStatusId(tessetrdr, 2),
-                                             Result = i2.Result,
-                                             Unit = i2.Unit,
-                                             Limit = tessetrdr.GetString(4),
-                                             Output = tessetrdr.GetString(7)
+                                             StatusId = ParseStatusId(resultReader, 2),
+                                             Result = riso.Result,
+                                             Unit = riso.Unit,
+                                             Limit = resultReader.GetString(4),
+                                             Output = resultReader.GetString(7)
                                           };
                                           break;
 
                                        case "ValueRPE":
-                                          Measurement i3 = ParseMeasurement(tessetrdr.GetString(3));
+                                          Measurement rpe = ParseMeasurement(resultReader.GetString(3));
                                           testResult = new TestResult
                                           {
                                              Description = "RPE",
-                                             StatusId = ParseStatusId(tessetrdr, 2),
-                                             Result = i3.Result,
-                                             Unit = i3.Unit,
-                                             Limit = tessetrdr.GetString(4)
+                                             StatusId = ParseStatusId(resultReader, 2),
+                                             Result = rpe.Result,
+                                             Unit = rpe.Unit,
+                                             Limit = resultReader.GetString(4)
                                           };
                                           break;
 
@@ -252,31 +252,31 @@ namespace ZenlaLix.Connect.Core.Formats.Sonel
                                           testResult = new TestResult
                                           {
                                              Description = "IEC",
-                                             StatusId = ParseStatusId(tessetrdr, 2)
+                                             StatusId = ParseStatusId(resultReader, 2)
                                           };
                                           break;
 
                                        case "ValueRCD":
-                                          Measurement i4 = ParseMeasurement(tessetrdr.IsDBNull(7) ? null : tessetrdr.GetString(7));
+                                          Measurement rcd = ParseMeasurement(resultReader.IsDBNull(7) ? null : resultReader.GetString(7));
                                           testResult = new TestResult
                                           {
                                              Description = "RCD",
-                                             StatusId = ParseStatusId(tessetrdr, 2),
-                                             Result = i4.Result,
-                                             Unit = i4.Unit,
-                                             Output = tessetrdr.GetString(15),
+                                             StatusId = ParseStatusId(resultReader, 2),
+                                             Result = rcd.Result,
+                                             Unit = rcd.Unit,
+                                             Output = resultReader.GetString(15),
                                           };
                                           break;
 
                                        case "ValueIPE":
-                                          Measurement i5 = ParseMeasurement(tessetrdr.GetString(3));
+                                          Measurement ipe = ParseMeasurement(resultReader.GetString(3));
                                           testResult = new TestResult
                                           {
                                              Description = "IPE",
-                                             StatusId = ParseStatusId(tessetrdr, 2),
-                                             Result = i5.Result,
-                                             Unit = i5.Unit,
-                                             Limit = tessetrdr.GetString(4)
+                                             StatusId = ParseStatusId(resultReader, 2),
+                                             Result = ipe.Result,
+                                             Unit = ipe.Unit,
+                                             Limit = resultReader.GetString(4)
                                           };
                                           break;
 
@@ -284,27 +284,27 @@ namespace ZenlaLix.Connect.Core.Formats.Sonel
                                           testResult = new TestResult
                                           {
                                              Description = "RCD IEC",
-                                             StatusId = ParseStatusId(tessetrdr, 2),
-                                             Output = tessetrdr.GetString(14),
+                                             StatusId = ParseStatusId(resultReader, 2),
+                                             Output = resultReader.GetString(14),
                                           };
                                           break;
 
                                        case "ValueIt":
-                                          Measurement i6 = ParseMeasurement(tessetrdr.GetString(3));
+                                          Measurement it = ParseMeasurement(resultReader.GetString(3));
                                           testResult = new TestResult
                                           {
                                              Description = "It",
-                                             StatusId = ParseStatusId(tessetrdr, 2),
-                                             Result = i6.Result,
-                                             Unit = i6.Unit,
-                                             Limit = tessetrdr.GetString(4)
+                                             StatusId = ParseStatusId(resultReader, 2),
+                                             Result = it.Result,
+                                             Unit = it.Unit,
+                                             Limit = resultReader.GetString(4)
                                           };
                                           break;
                                        default:
-                                          throw ue;
+                                          throw unhandledTest;
                                     }
                                     test.TestResults.Add(testResult);
-                                 } while (tessetrdr.Read());
+                                 } while (resultReader.Read());
                               }
                         }
                      }
