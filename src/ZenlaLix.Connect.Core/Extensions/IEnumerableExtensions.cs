@@ -43,8 +43,7 @@ namespace ZenlaLix.Connect.Core.Extensions
                 csvBuilder.AppendLine(line);
             }
 
-            var csvString = csvBuilder.ToString();
-            return csvString;
+            return csvBuilder.ToString();
         }
 
         public static string ToCsvFromDynamic(this IEnumerable<Dictionary<string, object>> items, string[] fields)
@@ -60,8 +59,7 @@ namespace ZenlaLix.Connect.Core.Extensions
                 csvBuilder.AppendLine(line);
             }
 
-            var csvString = csvBuilder.ToString();
-            return csvString;
+            return csvBuilder.ToString();
         }
     }
 

@@ -161,8 +161,7 @@ namespace ZenlaLix.Connect.Core.Formats
                         throw new FriendlyException("File is missing required headers", LogLevel.Warn);
                     throw new FriendlyException($"Error when reading row {i}.", innerException, LogLevel.Error);
                 }
-                var dataset = new PatDataset(clients);
-                return dataset;
+                return new PatDataset(clients);
             }
         }
     }

@@ -151,8 +151,7 @@ namespace ZenlaLix.Connect.Core.Formats
                 PopulateModel(cells);
             }
             _logger.Info("Finish read of stream.");
-            var dataset = new PatDataset(_clients.Values.ToList()) { AssetIdChanges = _assetIdChanges };
-            return dataset;
+            return new PatDataset(_clients.Values.ToList()) { AssetIdChanges = _assetIdChanges };
         }
 
         private static TestResultFieldsGroup CreateResultFieldGroup(string resultName)

@@ -106,8 +106,7 @@ namespace ZenlaLix.Connect.Core.Formats
                 }
             }
 
-            var dataset = new PatDataset(clients);
-            return dataset;
+            return new PatDataset(clients);
         }
     }
 

@@ -203,8 +203,7 @@ namespace ZenlaLix.Connect.Core.Formats
                     throw new FriendlyException("Error when reading line {0}.", i, ex, LogLevel.Error);
                 }
             }
-            PatDataset pd = new PatDataset(clients);
-            return pd;
+            return new PatDataset(clients);
         }
 
         private static string ReadField(CsvReader csvReader, Dictionary<string, int> fields, string fieldName, bool isOptional = false)

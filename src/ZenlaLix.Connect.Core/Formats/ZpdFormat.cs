@@ -34,8 +34,7 @@ namespace ZenlaLix.Connect.Core.Formats
                     {
                         var serialiser = new JsonSerializer();
                         serialiser.ObjectCreationHandling = ObjectCreationHandling.Replace;
-                        var patDataset = (PatDataset)serialiser.Deserialize(streamReader, typeof(PatDataset));
-                        return patDataset;
+                        return (PatDataset)serialiser.Deserialize(streamReader, typeof(PatDataset));
                     }
                 }
             }

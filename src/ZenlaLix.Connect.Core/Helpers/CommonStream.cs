@@ -183,8 +183,7 @@ namespace ZenlaLix.Connect.Core.Helpers
 
         public byte ReadExpectedByte(byte expectedValue, string comment = null)
         {
-            var observedValue = ReadByte();
-            return observedValue;
+            return ReadByte();
         }
         public byte ReadByte(string comment = null)
         {
@@ -239,43 +238,42 @@ namespace ZenlaLix.Connect.Core.Helpers
 
     public static class LeadResistanceHelper
     {
-        private static Dictionary<double, double> _dictionary;
+        private static Dictionary<double, double> _ohmsPerKmByCrossSection;
 
         static LeadResistanceHelper()
         {
-            _dictionary = new Dictionary<double, double>();
-            _dictionary.Add(0.14, 138);
-            _dictionary.Add(0.25, 79);
-            _dictionary.Add(0.34, 57);
-            _dictionary.Add(0.50, 39.0);
-            _dictionary.Add(0.75, 26.0);
-            _dictionary.Add(1.0, 19.5);
-            _dictionary.Add(1.5, 13.3);
-            _dictionary.Add(2.5, 7.98);
-            _dictionary.Add(4.0, 4.95);
-            _dictionary.Add(6.0, 3.3);
-            _dictionary.Add(10.0, 1.91);
-            _dictionary.Add(16.0, 1.21);
-            _dictionary.Add(25.0, 0.78);
-            _dictionary.Add(35.0, 0.554);
-            _dictionary.Add(50.0, 0.386);
-            _dictionary.Add(70.0, 0.272);
-            _dictionary.Add(95.0, 0.206);
-            _dictionary.Add(120.0, 0.161);
-            _dictionary.Add(150.0, 0.129);
-            _dictionary.Add(185.0, 0.106);
-            _dictionary.Add(240.0, 0.081);
+            _ohmsPerKmByCrossSection = new Dictionary<double, double>();
+            _ohmsPerKmByCrossSection.Add(0.14, 138);
+            _ohmsPerKmByCrossSection.Add(0.25, 79);
+            _ohmsPerKmByCrossSection.Add(0.34, 57);
+            _ohmsPerKmByCrossSection.Add(0.50, 39.0);
+            _ohmsPerKmByCrossSection.Add(0.75, 26.0);
+            _ohmsPerKmByCrossSection.Add(1.0, 19.5);
+            _ohmsPerKmByCrossSection.Add(1.5, 13.3);
+            _ohmsPerKmByCrossSection.Add(2.5, 7.98);
+            _ohmsPerKmByCrossSection.Add(4.0, 4.95);
+            _ohmsPerKmByCrossSection.Add(6.0, 3.3);
+            _ohmsPerKmByCrossSection.Add(10.0, 1.91);
+            _ohmsPerKmByCrossSection.Add(16.0, 1.21);
+            _ohmsPerKmByCrossSection.Add(25.0, 0.78);
+            _ohmsPerKmByCrossSection.Add(35.0, 0.554);
+            _ohmsPerKmByCrossSection.Add(50.0, 0.386);
+            _ohmsPerKmByCrossSection.Add(70.0, 0.272);
+            _ohmsPerKmByCrossSection.Add(95.0, 0.206);
+            _ohmsPerKmByCrossSection.Add(120.0, 0.161);
+            _ohmsPerKmByCrossSection.Add(150.0, 0.129);
+            _ohmsPerKmByCrossSection.Add(185.0, 0.106);
+            _ohmsPerKmByCrossSection.Add(240.0, 0.081);
         }
 
         public static IList<double> GetKeys()
         {
-            return _dictionary.Keys.ToList();
+            return _ohmsPerKmByCrossSection.Keys.ToList();
         }
 
         public static double GetResistance(double key, double lengthInMetres)
         {
-            var returned = ((_dictionary[key] * lengthInMetres) / 1000 + 0.1);
-            return Math.Round(returned, 2);
+            return Math.Round(_ohmsPerKmByCrossSection[key] * lengthInMetres / 1000 + 0.1, 2);
         }
 
     }

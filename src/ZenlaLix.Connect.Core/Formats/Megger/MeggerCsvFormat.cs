@@ -190,9 +190,7 @@ namespace ZenlaLix.Connect.Core.Formats.Megger
             }
 
 
-            var dataSet = new PatDataset(clientDictionary.Values.ToList());
-            
-            return dataSet;
+            return new PatDataset(clientDictionary.Values.ToList());
         }
 
         private static bool HasResult(string field)

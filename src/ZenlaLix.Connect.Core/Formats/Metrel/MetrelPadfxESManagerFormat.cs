@@ -97,9 +97,7 @@ namespace ZenlaLix.Connect.Core.Formats.Metrel
             var path = new List<string>();
             var assetPaths = GetAssetPaths(root, path);
 
-            var patDataset = MapToPatDataset(root, assetPaths);
-
-            return patDataset;
+            return MapToPatDataset(root, assetPaths);
         }
 
         private Xml.StructureObject ReadAssetTree(Database database)

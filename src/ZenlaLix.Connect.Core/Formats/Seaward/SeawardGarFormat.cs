@@ -360,9 +360,7 @@ namespace ZenlaLix.Connect.Core.Formats.Seaward
 			deflater.Write(buffer, 0, buffer.Length);
 			deflater.Flush();
 			deflater.Finish();
-			var bytes = stream.ToArray();
-
-			return bytes;
+			return stream.ToArray();
 		}
 
 		#endregion

@@ -175,9 +175,7 @@ namespace ZenlaLix.Connect.Core.Formats.Seaward
 				}
 			}
 
-			var clients = Mapper.Map(tests);
-
-			return clients;
+			return Mapper.Map(tests);
 		}
 
 		private object? ParseRecordStream(DataStream stream)
@@ -263,9 +261,7 @@ namespace ZenlaLix.Connect.Core.Formats.Seaward
 				}
 			}
 
-			var dataSet = new PatDataset(clients);
-
-			return dataSet;
+			return new PatDataset(clients);
 		}
 
 		private readonly DateTimeParserHelper DateTimeParser = new(new List<string>

@@ -188,9 +188,7 @@ namespace ZenlaLix.Connect.Core.Formats.Seaward.Shared
 			int recordLength2 = stream.ReadByte();
 
 			int recordLength = recordLength1 + (recordLength2 * 256);
-			int numberOfBytes = recordLength;
-			var testSequence = stream.ReadBytes(numberOfBytes);
-			return testSequence;
+			return stream.ReadBytes(recordLength);
 		}
 
 		protected void SetIntervalsFromSingleInterval(SeawardTest test, int? testInterval, RetestPeriodUnitEnum testIntervalType)
