@@ -6,7 +6,7 @@ namespace ZenlaLix.Dal
     {
         public static Int64 ShiftAndWrap(Int64 value, int positions)
         {
-            positions = positions & 0x1F;
+            positions = positions & 0x3F;
             // Save the existing bit pattern, but interpret it as an unsigned integer.
             UInt64 number = BitConverter.ToUInt64(BitConverter.GetBytes(value), 0);
             // Preserve the bits to be discarded.

@@ -207,6 +207,7 @@ namespace ZenlaLix.Connect.Tests
         [InlineData("0.12 ohms", "", 0.12, "Ohm", "0.12Ohm")]
         [InlineData("1.5 kVA", "", 1.5, "KVA", "1.5KVA")]
         [InlineData("20 ms", "", 20, "ms", "20ms")]
+        [InlineData("0.3 s", "", 0.3, "s", "0.3s")]
         [InlineData("230 V ac", "", 230, "V", "230V")]
         public void Measurement_SplitsComparerValueAndUnit(string text, string comparer, double value, string unit, string shown)
         {

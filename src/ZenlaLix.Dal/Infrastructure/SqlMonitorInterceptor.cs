@@ -13,14 +13,13 @@ namespace ZenlaLix.Dal.Infrastructure
 	public class SqlMonitorInterceptor : IDbCommandInterceptor
 	{
 		private static Logger logger = LogManager.GetCurrentClassLogger();
-		private readonly Stopwatch _stopwatch = new Stopwatch();
 		private static readonly int sqlWarningThresholdMs = 750;
 		[ThreadStatic]
 		public static double LastTotalMilliseconds;
 
 		public void NonQueryExecuting(DbCommand command, DbCommandInterceptionContext<int> interceptionContext)
 		{
-			CommandExecuting();
+			CommandExecuting(interceptionContext);
 		}
 
 		public void NonQueryExecuted(DbCommand command, DbCommandInterceptionContext<int> interceptionContext)
@@ -30,7 +29,7 @@ namespace ZenlaLix.Dal.Infrastructure
 
 		public void ReaderExecuting(DbCommand command, DbCommandInterceptionContext<DbDataReader> interceptionContext)
 		{
-			CommandExecuting();
+			CommandExecuting(interceptionContext);
 		}
 
 		public void ReaderExecuted(DbCommand command, DbCommandInterceptionContext<DbDataReader> interceptionContext)
@@ -50,7 +49,7 @@ namespace ZenlaLix.Dal.Infrastructure
 
 		public void ScalarExecuting(DbCommand command, DbCommandInterceptionContext<object> interceptionContext)
 		{
-			CommandExecuting();
+			CommandExecuting(interceptionContext);
 		}
 
 		public void ScalarExecuted(DbCommand command, DbCommandInterceptionContext<object> interceptionContext)
@@ -58,17 +57,18 @@ namespace ZenlaLix.Dal.Infrastructure
 			CommandExecuted(command, interceptionContext);
 		}
 
-		private void CommandExecuting()
+		private void CommandExecuting<TResult>(DbCommandInterceptionContext<TResult> interceptionContext)
 		{
-			_stopwatch.Restart();
+			interceptionContext.SetUserState(nameof(Stopwatch), Stopwatch.StartNew());
 		}
 
 		private void CommandExecuted<TResult>(DbCommand command, DbCommandInterceptionContext<TResult> interceptionContext)
 		{
-			_stopwatch.Stop();
-			LastTotalMilliseconds = _stopwatch.ElapsedMilliseconds;
+			var stopwatch = (Stopwatch)interceptionContext.FindUserState(nameof(Stopwatch));
+			stopwatch.Stop();
+			LastTotalMilliseconds = stopwatch.ElapsedMilliseconds;
 			LogIfError(command, interceptionContext);
-			LogIfTooSlow(command, _stopwatch.Elapsed);
+			LogIfTooSlow(command, stopwatch.Elapsed);
 		}
 
 		private void LogIfError<TResult>(DbCommand command, DbCommandInterceptionContext<TResult> interceptionContext)
