@@ -15,7 +15,7 @@ namespace ZenlaLix.ConnectWin.GUI.Helpers
 
         public static void SetArrow()
         {
-            Set(Cursors.Arrow);
+            Set(null);
         }
 
         private static void Set(Cursor cursor)

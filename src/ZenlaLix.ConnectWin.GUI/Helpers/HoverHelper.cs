@@ -17,7 +17,7 @@ namespace ZenlaLix.ConnectWin.GUI.Helpers
         public static void MouseLeave(UIElement element)
         {
             element.Opacity = 1;
-            Mouse.OverrideCursor = Cursors.Arrow;
+            Mouse.OverrideCursor = null;
         }
     }
 }

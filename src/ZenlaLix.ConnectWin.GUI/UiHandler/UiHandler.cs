@@ -114,6 +114,7 @@ namespace ZenlaLix.ConnectWin.GUI.UiHandler
                 catch (Exception e)
                 {
                     HandleStepError(e, openFileRow);
+                    CursorHelper.SetArrow();
                     return;
                 }
 

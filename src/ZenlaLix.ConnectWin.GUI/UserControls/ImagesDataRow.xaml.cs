@@ -124,10 +124,10 @@ namespace ZenlaLix.ConnectWin.GUI.UserControls
                 }
 
                 Mouse.OverrideCursor = Cursors.Wait;
-                Test.Image = Connect.Core.Windows.Helpers.StreamHelper.ReadSource(dialog.FileName);
                 try
                 {
                     TestPhoto.Source = BitmapHelper.GetLocalImage(dialog.FileName, false);
+                    Test.Image = Connect.Core.Windows.Helpers.StreamHelper.ReadSource(dialog.FileName);
                     AttachImageButton.Visibility = Visibility.Hidden;
                     TestPhoto.Visibility = Visibility.Visible;
                     DeleteButton.Visibility = Visibility.Visible;
@@ -136,7 +136,10 @@ namespace ZenlaLix.ConnectWin.GUI.UserControls
                 {
                     MessageBox.Show("There was an error loading this file.", "File Error");
                 }
-                Mouse.OverrideCursor = Cursors.Arrow;
+                finally
+                {
+                    Mouse.OverrideCursor = null;
+                }
             }
         }
 

@@ -15,7 +15,7 @@ namespace ZenlaLix.ConnectWin.GUI.UserControls
         }
 
         private static Cursor _hoverCursor = Cursors.Hand;
-        private static Cursor _normalCursor = Cursors.Arrow;
+        private static Cursor _normalCursor = null;
         private SolidColorBrush _backgroundColour = new SolidColorBrush(Color.FromRgb(255, 255, 255));
         private SolidColorBrush _hoverColour = new SolidColorBrush(Color.FromRgb(224, 224, 224));
 
