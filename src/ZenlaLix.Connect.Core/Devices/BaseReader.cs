@@ -15,7 +15,10 @@ namespace ZenlaLix.Connect.Core.Devices
             {
                 try
                 {
-                    byte data = Convert.ToByte(deviceStream.ReadByte());
+                    int value = deviceStream.ReadByte();
+                    if (value < 0)
+                        break;
+                    byte data = Convert.ToByte(value);
                     memory.WriteByte(data);
 
                     if (memory.Position % 100 == 0 || !started)

@@ -9,7 +9,7 @@ namespace ZenlaLix.Connect.Core.Extensions
 {
     public static partial class IEnumerableExtensions
     {
-        public static string ToCsv<T>(this IEnumerable<T> items, string[] includeFields = null, string ignoreFields = null,
+        public static string ToCsv<T>(this IEnumerable<T> items, string[] includeFields = null, string[] ignoreFields = null,
             List<TextReplacement> headerTextReplacements = null)
                 where T : class
         {

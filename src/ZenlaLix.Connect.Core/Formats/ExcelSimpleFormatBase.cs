@@ -135,7 +135,7 @@ namespace ZenlaLix.Connect.Core.Formats
                         {
                             for (var c = 0; c < csv.Context.HeaderRecord.Length; c++)
                             {
-                                cells[r, c] = rows[r][c];
+                                cells[r, c] = rows[r].ElementAtOrDefault(c);
                             }
                         }
                     }
@@ -477,7 +477,7 @@ namespace ZenlaLix.Connect.Core.Formats
                 }
                 catch (Exception ex)
                 {
-                    throw new FriendlyException("There was a problem in row {0}.", r, ex, LogLevel.Fatal);
+                    throw new FriendlyException("There was a problem in row {0}.", r + 1, ex, LogLevel.Fatal);
                 }
             }
         }
@@ -594,7 +594,7 @@ namespace ZenlaLix.Connect.Core.Formats
             if (string.IsNullOrWhiteSpace(valueVal) && string.IsNullOrWhiteSpace(unitVal) && string.IsNullOrWhiteSpace(resultVal))
                 return null; //Empty row
 
-            var statusId = resultVal.Substring(0, 1).ToUpperInvariant();
+            var statusId = string.IsNullOrEmpty(resultVal) ? resultVal : resultVal.Substring(0, 1).ToUpperInvariant();
 
             if (!new[] { "P", "F", "I", "S" }.Contains(statusId)) //Skip can be omitted
                 throw new FriendlyException("Value {0} must start with P, F, I or S (for Pass, Fail, Ignore and Skip).", resultVal, LogLevel.Error);
@@ -662,8 +662,8 @@ namespace ZenlaLix.Connect.Core.Formats
                     Description = data.AssetDescription == "" ? data.AssetId : data.AssetDescription,
                     RetestPeriod = data.RetestMonths == null ? (int?)null : data.RetestMonths,
                     RetestPeriodUnitId = data.RetestMonths == null ? (int?)null : (int)data.RetestPeriod,
-                    RetestPeriodVisual = data.RetestMonths == null ? (int?)null : data.RetestVisualMonths,
-                    RetestPeriodVisualUnitId = data.RetestMonths == null ? (int?)null : (int)data.RetestPeriodVisual,
+                    RetestPeriodVisual = data.RetestMonths == null && data.RetestVisualMonths == null ? (int?)null : data.RetestVisualMonths,
+                    RetestPeriodVisualUnitId = data.RetestMonths == null && data.RetestVisualMonths == null ? (int?)null : (int)data.RetestPeriodVisual,
                     Make = (data.Make ?? "").Trim(),
                     Model = (data.Model ?? "").Trim(),
                     Notes = data.AssetNotes,

@@ -267,7 +267,7 @@ namespace ZenlaLix.Connect.Core.Formats
                 {
                     dictionary.Add(key, item);
                 }
-                catch (ArgumentException ae) when (ae.Message == "An item with the same key has already been added.")
+                catch (ArgumentException ae) when (dictionary.ContainsKey(key))
                 {
                     throw new FriendlyException("There is already a {0} with this id in one of the preceding rows.", item.TypeName, ae, LogLevel.Exception);
                 }

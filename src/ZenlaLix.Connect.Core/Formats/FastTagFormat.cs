@@ -54,7 +54,8 @@ namespace ZenlaLix.Connect.Core.Formats
             logger.Info("Read...");
             var results = new PatDataset();
             logger.Info("Read: Begin " + DateTime.Now.ToString());
-            using (var workbook = new ExcelPackage(stream).Workbook)
+            using (var package = new ExcelPackage(stream))
+            using (var workbook = package.Workbook)
             {
                 int currentLine = 0;
                 string currentSheet = null;

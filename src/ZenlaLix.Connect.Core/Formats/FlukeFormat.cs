@@ -153,6 +153,8 @@ namespace ZenlaLix.Connect.Core.Formats
 
                 newRecord.Add(line);
             }
+            if (newRecord.Count > 0)
+                records.Add(newRecord);
             return records;
         }
 

@@ -7,6 +7,7 @@ using ZenlaLix.Dal;
 using ZenlaLix.Connect.Core.Interfaces;
 using ZenlaLix.Connect.Core.Tools;
 using System.Collections.Generic;
+using System.Globalization;
 using ZenlaLix.Connect.Core.Attributes;
 using ZenlaLix.Connect.Core.Extensions;
 using NLog;
@@ -115,7 +116,7 @@ namespace ZenlaLix.Connect.Core.Formats
 
                         var cResult = LastNonSkipped(new[] { row[7], row[8], row[9] });
                         var cTestLimitCorrected = itemGroup.HasTestEarthBond ? itemGroup.EarthBondLimitMaxOhm : itemGroup.ContinuityLimitMaxOhm;
-                        AddTestDetail(test, TestType.Continuity, (cResult == "-") || ((cResult != ">") && (float.Parse(cResult) <= cTestLimitCorrected)), cResult, "Ohm", cTestLimitCorrected, TestForMaxOrMin.TestForMaximum);
+                        AddTestDetail(test, TestType.Continuity, (cResult == "-") || ((cResult != ">") && (float.Parse(cResult, CultureInfo.InvariantCulture) <= cTestLimitCorrected)), cResult, "Ohm", cTestLimitCorrected, TestForMaxOrMin.TestForMaximum);
 
                         AddTestDetail(test, TestType.Insulation, maskedResults.Bit(3), row[10], "MOhm", itemGroup.InsulationLimitMinMOhm, TestForMaxOrMin.TestForMinimum);
                         AddTestDetail(test, TestType.Load, maskedResults.Bit(4), row[11], "KVA", itemGroup.OperationLimitMaxVA, TestForMaxOrMin.TestForMaximum);
@@ -196,12 +197,12 @@ namespace ZenlaLix.Connect.Core.Formats
             if (result != "-")
             {
                 string formattedResult;
-                if (float.TryParse(result, out float f))
+                if (float.TryParse(result, NumberStyles.Float, CultureInfo.InvariantCulture, out float f))
                 {
                     if (f == 0.0f)
                         formattedResult = "0";
                     else
-                        formattedResult = float.Parse(result).ToString("#.####");
+                        formattedResult = float.Parse(result, CultureInfo.InvariantCulture).ToString("#.####", CultureInfo.InvariantCulture);
                 }
                 else if (result == ">")
                     formattedResult = GetRangeExceededDesc(testType, testForMaxOrMin, passed);
@@ -214,7 +215,7 @@ namespace ZenlaLix.Connect.Core.Formats
                     Result = formattedResult,
                     Unit = unit,
                     StatusId = passed ? "P" : "F",
-                    Limit = limit > 10 ? limit.ToString() : limit.ToString("0.00")
+                    Limit = limit > 10 ? limit.ToString(CultureInfo.InvariantCulture) : limit.ToString("0.00", CultureInfo.InvariantCulture)
                 });
             }
         }

@@ -91,7 +91,7 @@ namespace ZenlaLix.Connect.Core.Formats
                         var test = new Test { Date = lastDate, Name = record.LastTest };
                         asset.Tests.Add(test);
 
-                        test.TestResults.Add(new TestResult { StatusId = record.LastResult.Substring(0, 1).ToUpperInvariant(), Description = record.LastTest });
+                        test.TestResults.Add(new TestResult { StatusId = string.IsNullOrEmpty(record.LastResult) ? null : record.LastResult.Substring(0, 1).ToUpperInvariant(), Description = record.LastTest });
 
                     }
                 }

@@ -77,6 +77,8 @@ namespace ZenlaLix.Connect.Core.Formats
                             throw new ArgumentOutOfRangeException(nameof(Branding));
                     }
 
+                    if (csvReader.GetField<string>(0) != expectedVersionString)
+                        throw new FriendlyException("Cell A1 must be \"{0}\".", expectedVersionString, LogLevel.Error);
                     var version = csvReader.GetField<string>(1);
 
                     // Then name, address, contact details, etc

@@ -50,7 +50,7 @@ namespace ZenlaLix.Connect.Core.Formats {
         }
 
         public virtual PatDataset ParseStream(Stream stream, EventHandler<StreamParseProgressEventArgs> streamParseProgressEvent = null) {
-            return new SimplyPatsFormat4(_shiftUp).ParseStream(stream, null);
+            return new SimplyPatsFormat4(_shiftUp).ParseStream(stream, streamParseProgressEvent);
         }
 
         protected static string TestResultStatusFromSimplyPats(string code) {

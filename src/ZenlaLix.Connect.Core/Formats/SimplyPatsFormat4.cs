@@ -44,8 +44,12 @@ namespace ZenlaLix.Connect.Core.Formats
                 records = csvReader.GetRecords<SimplyPatsFormat4Record>().ToList();
             }
 
+            var recordNumber = 0;
             foreach (var record in records)
+            {
                 ParseRecord(record);
+                streamParseProgressEvent?.Invoke(this, new StreamParseProgressEventArgs { currentRecord = ++recordNumber, totalRecords = records.Count });
+            }
 
             return new PatDataset(clients.Values.ToList());
         }

@@ -37,10 +37,10 @@ namespace ZenlaLix.Connect.Core.Formats
                 {
                     cr.Read();
                     cr.Read(); // Skip first two rows.
-                    int fieldCount = cr.Context.Record.Length;
+                    int fieldCount = cr.Context.Record?.Length ?? 0;
                     while (cr.Read())
                         rows.Add(cr.Context.Record.ToArray());
-                    if (!rows.Any() && fieldCount < 25)
+                    if (fieldCount < 25)
                         throw new FriendlyException("Trio CSV file should have at least 25 columns", LogLevel.Warning);
                 }
             }

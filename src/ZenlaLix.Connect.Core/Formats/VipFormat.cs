@@ -71,7 +71,7 @@ namespace ZenlaLix.Connect.Core.Formats
             string assetClassCode = Field(CsvColumn.Class);
             if (!new[] { "*", "" }.Contains(assetClassCode))
                 asset.ClassId = int.Parse(assetClassCode);
-            asset.Notes = string.Join(", ", new[] { AppendUnit(Field(CsvColumn.Voltage), "V"), AppendUnit(Field(CsvColumn.Amps), "A"), AppendUnit(Field(CsvColumn.Wattage), "W") });
+            asset.Notes = string.Join(", ", new[] { AppendUnit(Field(CsvColumn.Voltage), "V"), AppendUnit(Field(CsvColumn.Amps), "A"), AppendUnit(Field(CsvColumn.Wattage), "W") }.Where(s => s.Length > 0));
 
             string testDateString = Field(CsvColumn.LastTestDate);
             if (string.IsNullOrWhiteSpace(testDateString))

@@ -44,7 +44,7 @@ namespace ZenlaLix.Connect.Tests.Files
             var kettle = Asset(data, "A1");
             Assert.Equal("Kettle|Swan K1|S1|1||230V, 13A, 3000W", Summary(kettle));
             Assert.Equal(("2024-03-01 00:00 : Test=:P; Earth=0.05:I; Insulation=299:I; Fuse=Pass:I; Visual=:F", "Tom"), (Summary(kettle.Tests.Single()), kettle.Tests.Single().Person));
-            Assert.True(Asset(data, "Ladder").ClassId == null && !Asset(data, "Ladder").Tests.Any());
+            Assert.True(Asset(data, "Ladder").ClassId == null && !Asset(data, "Ladder").Tests.Any() && Asset(data, "Ladder").Notes == "");
         }
 
         [Fact]
@@ -52,9 +52,11 @@ namespace ZenlaLix.Connect.Tests.Files
         {
             var data = Parse("Safety1stXpressCsvFormat", Lines(
                 "Site,Location,Asset Number,Description,Make & Model,Serial Number,Asset Type,Asset Status,Category,Last Test,Last Date,Last Result,Next Test,Next Date,Reference,LinkedTo,Class",
-                "Head Office,Kitchen,A1,Kettle,Swan K1,S1,Appliance,In Use,Kitchen,Full Test,2024-03-01,fail,Full Test,2024-09-01,R1,A0,II"));
+                "Head Office,Kitchen,A1,Kettle,Swan K1,S1,Appliance,In Use,Kitchen,Full Test,2024-03-01,fail,Full Test,2024-09-01,R1,A0,II",
+                "Head Office,Kitchen,A2,Lamp,,,,,,Visual,2024-03-01,,Visual,2025-03-01,,,I"));
 
-            Assert.Equal(new[] { "/Head Office/Kitchen/A1" }, Paths(data));
+            Assert.Equal(new[] { "/Head Office/Kitchen/A1", "/Head Office/Kitchen/A2" }, Paths(data));
+            Assert.Equal("2024-03-01 00:00 Visual: Visual=:", Summary(Asset(data, "A2").Tests.Single()));
             var kettle = Asset(data, "A1");
             Assert.Equal("Kettle|Swan K1|S1|2|6 months|In Use\r\nKitchen\r\nReference: R1\r\nLinked to: A0", Summary(kettle));
             Assert.Equal("2024-03-01 00:00 Full Test: Full Test=:F", Summary(kettle.Tests.Single()));
@@ -112,7 +114,10 @@ namespace ZenlaLix.Connect.Tests.Files
                     (50, "Shelf 2"), (51, "S1"), (52, "I"), (53, "13"), (65, "6"), (68, "N")),
                 SimplyPatsRow((0, "Drill"), (1, "A2"), (2, "#2024-03-02#"), (3, "24"), (6, "Annex"), (7, "Kitchen"), (10, "F"), (50, "Bin"), (52, "II"), (53, "NA"), (65, "0")));
 
-            var data = Parse("SimplyPatsFormat:ShiftUpFromField:", file);
+            var progress = 0;
+            var data = Core.DevicesAndFormatsManager.GetFormatFromFingerprint("SimplyPatsFormat:ShiftUpFromField:").ParseStream(new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(file)), (s, e) => progress++);
+
+            Assert.Equal(2, progress);
 
             Assert.Equal(new[] { "/Head Office/Kitchen/A1", "/Annex/Kitchen/A2" }, Paths(data));
             var kettle = Asset(data, "A1");
@@ -157,9 +162,10 @@ namespace ZenlaLix.Connect.Tests.Files
             var data = Parse("CsvSimpleFormat", Lines(
                 "Client Name,site,LOCATION NAME,Asset Id,Asset Description,Test Date,Pass/Fail,Retest (Months),Earth Continuity Value,Earth Continuity Unit,Earth Continuity Result,Test,Result,Unit,Status,cf_Colour",
                 "Acme,Head Office,Kitchen,A1,Kettle,01/03/2024,Pass,12,0.05,Ohm,Pass,Differential Leakage,0.21,mA,p,Red",
-                "Acme,Head Office,Kitchen,A2,,2024-03-02 10:15:00,Fail,,,,,Visual,,,F,"));
+                "Acme,Head Office,Kitchen,A2,,2024-03-02 10:15:00,Fail,,,,,Visual,,,F,",
+                "Acme,Head Office,Store,A3"));
 
-            Assert.Equal(new[] { "Acme/Head Office/Kitchen/A1", "Acme/Head Office/Kitchen/A2" }, Paths(data));
+            Assert.Equal(new[] { "Acme/Head Office/Kitchen/A1", "Acme/Head Office/Kitchen/A2", "Acme/Head Office/Store/A3" }, Paths(data));
             var kettle = (Dal.ImportAsset)Asset(data, "A1");
             Assert.Equal(("Kettle||||12 months|", "{\"CF_COLOUR\":\"Red\"}"), (Summary(kettle), kettle.CustomFieldValues));
             Assert.Equal("2024-03-01 00:00 : Earth Continuity=0.05 Ohm:P; Differential Leakage=0.21 mA:P", Summary(kettle.Tests.Single()));

@@ -77,6 +77,15 @@ namespace ZenlaLix.Connect.Tests.Files
         }
 
         [Fact]
+        public void ExcelSimple_KeepsAVisualPeriodWithoutATestPeriod_AndReadsASheetOfOnlyItsHeader()
+        {
+            var data = Parse("ExcelSimpleFormat", Xlsx(("PAT Export", new[] { Row("Asset Id", "Visual Period"), Row("A1", "6 Months") })));
+
+            Assert.Equal("A1|||| / 6 months|", Summary(Asset(data, "A1")));
+            Assert.Empty(Parse("ExcelSimpleFormat", Xlsx(("PAT Export", new[] { Row("Asset Id") }))).Clients);
+        }
+
+        [Fact]
         public void ExcelTemplate_ReadsEachLevelFromItsOwnSheet()
         {
             var file = Xlsx(
@@ -97,6 +106,8 @@ namespace ZenlaLix.Connect.Tests.Files
             var kettle = Asset(data, "A1");
             Assert.Equal(("Kettle||||12 months|", "Class I", "Appliance"), (Summary(kettle), kettle.AssetClass.Description, kettle.CustomerAssetType.Name));
             Assert.Equal(("2024-03-01 09:30 Full: Earth=0.05 Ohm:P; Visual=:P", "Tom"), (Summary(kettle.Tests.Single()), kettle.Tests.Single().Person));
+            var duplicate = Assert.Throws<Dal.Exceptions.FriendlyException>(() => Parse("ExcelTemplateFormat", Xlsx(("Clients", new[] { Row("Name"), Row("Acme"), Row("Acme") }))));
+            Assert.Equal("There is already a Client with this id in one of the preceding rows.", duplicate.InnerException.Message);
         }
 
         [Fact]

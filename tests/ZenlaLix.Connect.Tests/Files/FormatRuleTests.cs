@@ -30,6 +30,9 @@ namespace ZenlaLix.Connect.Tests.Files
             new object[] { "CsvSimpleFormat", Text("Asset,Test Date", "A1,01/03/2024"), "The first row must be a header row and must contain at least an \"Asset Id\" header." },
             new object[] { "CsvSimpleFormat", Text("Asset Id,Earth Value,Earth Result", "A1,0.1,Pass"), "The column Earth Value must be followed immediately by the column(s) Earth Unit & Earth Result." },
             new object[] { "TrioFormat", Text("TRIO PAT export", "Customer,Site,Location"), "Trio CSV file should have at least 25 columns" },
+            new object[] { "TrioFormat", Text("TRIO PAT export", "Customer,Site,Location", "Acme,Head Office,Kitchen"), "Trio CSV file should have at least 25 columns" },
+            new object[] { "TrioFormat", Text(""), "Trio CSV file should have at least 25 columns" },
+            new object[] { "CsvSimpleFormat", Text("Asset Id,Test Date,Earth Value,Earth Unit,Earth Result", "A1,01/03/2024,0.1,Ohm,"), "Value  must start with P, F, I or S (for Pass, Fail, Ignore and Skip)." },
             new object[] { "DraveNexCsvFormat:Csv", Text("Asset,Tested,Result", "G1,1/3/24,Pass"), "Asset Number cannot be blank." },
             new object[] { "FastTagFormat:IsInHouse:False", Xlsx(("Owners", new[] { new object[] { "Id" } }), ("Items", new[] { new object[] { "Id" } })), "FastTag xlsx files must have a sheet called Tests." },
             new object[] { "ExcelSimpleFormat", Xlsx(("Sheet1", new[] { new object[] { "Asset Id" } }), ("Sheet2", new[] { new object[] { "Asset Id" } })), "When the Excel workbook contains more than one worksheet, there must be exactly one with any of the following names: \"PAT Export\", \"ZenlaLix_Data\"." },
@@ -51,8 +54,8 @@ namespace ZenlaLix.Connect.Tests.Files
             new object[] { "VipFormat", Text("S,L,A1,Kettle,,,,1,,,,2024-03-01,PASS,Tom,EARTH,0.05,INSULATION >,299,P-N FUSE OK,Y,VISUAL CHECK OK,Y"), "Problem while reading row 1." },
             new object[] { "Safety1stXpressCsvFormat", Text(Safety1stHeader + ",Class", "S,L,A1,D,M,SN,T,St,C,Full,01/03/2024,Pass,Full,2025-03-01,,,I"), "Error when reading row 2." },
             new object[] { "WinPatsCsvFormat", Text(WinPatsHeader + ",User", "Acme,S,L,NA,,QR1,,,D,A1,S1,Pass,2024-03-01,1y,,Full,ok,Tom"), "Error when reading line 1." },
-            new object[] { "CsvSimpleFormat", Text("Asset Id,Test Date", "A1,2024.03.01"), "There was a problem in row 1." },
-            new object[] { "ExcelSimpleFormat", Xlsx(("PAT Export", new[] { new object[] { "Asset Id", "Test Date" }, new object[] { "A1", true } })), "There was a problem in row 1." },
+            new object[] { "CsvSimpleFormat", Text("Asset Id,Test Date", "A1,2024.03.01"), "There was a problem in row 2." },
+            new object[] { "ExcelSimpleFormat", Xlsx(("PAT Export", new[] { new object[] { "Asset Id", "Test Date" }, new object[] { "A1", true } })), "There was a problem in row 2." },
         };
 
         [Theory]
@@ -80,6 +83,7 @@ namespace ZenlaLix.Connect.Tests.Files
             Assert.Throws<HeaderException>(() => Parse("DraveNexCsvFormat:Xls", csv));
             // A CSV format refuses another format's CSV.
             Assert.Throws<FriendlyException>(() => Parse("SimplyPatsCsvFormat:SimplyPats", csv));
+            Assert.Equal("Cell A1 must be \"Kewtech App Version\".", Assert.Throws<FriendlyException>(() => Parse("SimplyPatsCsvFormat:KewTech", Text("SimplyPats App Version,2.1", "Acme", "Acme"))).InnerException.Message);
         }
     }
 }

@@ -150,6 +150,9 @@ namespace ZenlaLix.Connect.Tests.Megger
             Assert.Equal(new[] { "Polarity|F||||", "Load|F|>3000|KVA|3000|", "Leakage|F|>|mA|3.50|" }, asset.Tests.Last().TestResults.Select(R));
             var polarityAndInsulation = new Core.Models.Megger.GroupInfo("G,IT,2,Kettles,20,1,3,1,7,3".Split(','));
             Assert.Equal((true, true, false), (polarityAndInsulation.HasTestPolarity, polarityAndInsulation.HasTestInsulation, polarityAndInsulation.HasTestEarthLeak));
+
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            Assert.Equal(test.TestResults.Select(R), OnlyAsset(device.Formats.Single().ParseStream(new MemoryStream(stream.ToArray()))).Tests.First().TestResults.Select(R));
         }
 
         [Fact]
@@ -211,6 +214,7 @@ namespace ZenlaLix.Connect.Tests.Megger
         [InlineData(12, 1, null, null, 12, 12, null, 0)]   // months
         [InlineData(26, 2, null, null, 6, 6, null, 0)]     // weeks, written as months
         [InlineData(12, 1, 12, 1, 12, 12, null, 0)]       // a visual retest as often as the full one needs no code
+        [InlineData(26, 2, 26, 2, 6, 6, null, 0)]         // also in weeks
         [InlineData(12, 1, 3, 1, 216, 12, 3, 1)]          // full and visual retests in months
         public void RetestFrequency_IsEncodedAndDecodedThroughItsCodes(int period, int unit, int? visual, int? visualUnit, long code, int readPeriod, int? readVisual, int readVisualUnit)
         {

@@ -68,13 +68,14 @@ namespace ZenlaLix.Connect.Tests.Metrel
 <SO Id='s'><OID>37</OID><N>HQ</N><PID>r</PID><Ps/></SO><SO Id='f'><OID>37</OID><N>Floor 1</N><PID>s</PID><Ps/></SO>
 <SO Id='l'><OID>37</OID><N>Node</N><PID>f</PID><Ps/><C>Kitchen</C></SO><SO Id='x'><OID>37</OID><N>Lost</N><PID>none</PID><Ps/></SO>
 <SO Id='a1'><OID>42</OID><N>PC-001</N><PID>l</PID><Ps><P Id='261'><V>15.03.2024</V></P></Ps></SO>
-<SO Id='a2'><OID>43</OID><N>PC-001</N><PID>l</PID><Ps><P Id='261'><V>15.03.2025</V></P><P Id='259'><V>J. Smith</V></P></Ps></SO>
+<SO Id='a2'><OID>43</OID><N>PC-001</N><PID>l</PID><Ps><P Id='261'><V>15.03.2025</V></P><P Id='259'><V>J. Smith</V></P><P Id='215'><V>12</V></P></Ps></SO>
 <SO Id='a3'><OID>42</OID><N>PC-001</N><PID>l</PID><Ps/></SO></Data></Database>");
 
             var site = data.Clients.Single().Sites.Single();
             Assert.Equal("HQ", site.Name);
             var asset = site.Locations.Single(l => l.Name == "Floor 1 / Kitchen").Assets.Single();
             Assert.Equal(new[] { (new DateTime(2024, 3, 15), (string)null), (new DateTime(2025, 3, 15), "J. Smith") }, asset.Tests.Select(t => (t.Date, t.Person)));
+            Assert.Equal((12, 1), (asset.RetestPeriod, asset.RetestPeriodUnitId));
             Assert.DoesNotContain(site.Locations, l => l.Name == "Lost");
         }
     }

@@ -29,7 +29,8 @@ namespace ZenlaLix.Connect.Tests.Metrel
         [Fact]
         public void DeltaPAT_ReadsTheTestersPadfxIntoLocationsAssetsAndResults()
         {
-            var data = Format().ParseStream(Zip(("rawInstrumentData_1.txt", Header + Kettle + Heater), ("photo.jpg", "JPEG")));
+            var progress = 0;
+            var data = Format().ParseStream(Zip(("rawInstrumentData_1.txt", Header + Kettle + Heater), ("photo.jpg", "JPEG")), (s, e) => progress++);
 
             var site = data.Clients.Single().Sites.Single();
             Assert.Null(data.Clients.Single().Name);
@@ -47,6 +48,7 @@ namespace ZenlaLix.Connect.Tests.Metrel
             Assert.Equal(2, heater.ClassId);
             Assert.Null(heater.RetestPeriod);
             Assert.Equal("Sub Leakage:F:1.2A:0.75A | Sub Leakage Voltage:I:40V: | Overall:F::", Results(heater.Tests.Single()));
+            Assert.Equal(2, progress);
         }
 
         [Fact]

@@ -88,6 +88,7 @@ namespace ZenlaLix.Connect.Tests.Misc
             Assert.Equal(new[] { "Visual check P", "Earth Bond P 0.05 Ohm 0.10 200mA", "Insulation P >299 MOhm 1.0 500V",
                 "Leakage F 0.25 mA 0.20", "RCD Trip Time 180° P 18 ms 300" }, Results(test));
             Assert.Equal(new[] { "Visual check F" }, Results(Assets(data).Last().Tests.Single()));
+            Assert.Equal(Paths(data), Paths(ParseWithDevice("FLUKE", new MemoryStream(System.Text.Encoding.ASCII.GetBytes(string.Join("\r\n", Fluke))))));
         }
 
         [Theory]

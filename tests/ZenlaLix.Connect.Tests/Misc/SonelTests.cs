@@ -131,6 +131,8 @@ CREATE TABLE ValueIdelta {Values}; INSERT INTO ValueIdelta VALUES (1, 2, 0, '0.0
         [InlineData("UPDATE ValueIdelta SET Verdict = 2", "Value of verdict column 2 must be 1, 0 or -1 but is 2.")]
         [InlineData("UPDATE Tree SET TRE_ShortName = 'Kitchen', TRE_ParentID = 2 WHERE TREk_1_ID = 4",
             "Names of type Location must be unique within a parent of type Site. Found duplicate \"Acme Ltd / HQ / Kitchen\".")]
+        [InlineData("INSERT INTO Tree (TREk_1_ID, TRE_ParentID, TRE_ElementType, TRE_ShortName) VALUES (7, 3, 1, 'Shelf')",
+            "Names of type Location must be unique within a parent of type Site. Found duplicate \"Acme Ltd / HQ / Kitchen / Shelf\".")]
         public void SonelFile_RejectsWhatItCannotRead(string change, string message)
         {
             var ex = Assert.ThrowsAny<Exception>(() => ParseWithFingerprint("SonelFileFormat", change == null ? Text("SQLite format 2") : Database(ClientFile + change)));

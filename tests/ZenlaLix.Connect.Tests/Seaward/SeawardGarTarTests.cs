@@ -140,6 +140,29 @@ namespace ZenlaLix.Connect.Tests.Seaward
         }
 
         [Fact]
+        public void Tar_WarnsOfTheFilesItDoesNotRead()
+        {
+            var log = new NLog.Targets.MemoryTarget { Layout = "${message}" };
+            var config = new NLog.Config.LoggingConfiguration();
+            config.AddRuleForAllLevels(log);
+            NLog.LogManager.Configuration = config;
+            try
+            {
+                using var stream = Tar(new Dictionary<string, byte[]> { ["./data.sss"] = Bytes(SssHeader("Apollo 600", "AP1"), KettleRecord(KettleDetails), SssEnd), ["notes.txt"] = new byte[] { 1 } });
+                var device = new PrimeTestPro();
+                device.GetFormat(stream).ParseStream(stream);
+            }
+            finally
+            {
+                NLog.LogManager.Configuration = null;
+            }
+
+            var unhandled = Assert.Single(log.Logs, l => l.StartsWith("Device data contains files of unhandled type(s)"));
+            Assert.Contains("notes.txt", unhandled);
+            Assert.DoesNotContain("data.sss", unhandled);
+        }
+
+        [Fact]
         public void GetRecords_SkipsDamagedAndCutRecordsAndStopsAtTheEndOfData()
         {
             var header = SssHeader("Apollo 600", "AP1");

@@ -61,6 +61,7 @@ namespace ZenlaLix.Connect.Tests.Seaward
                 "Visual P ", "Earth Current I 4A", "Earth P <0.08Ohm", "Insulation P >99.9MOhm", "Class I Leakage P 0.21mA", "Polarity P ", "Leakage Voltage I 230V",
             });
             Assert.Equal("1mOhm", test.TestResults.First(r => r.Description == "Earth").Limit);
+            Assert.Single(test.TestResults, r => r.Description == "Earth Current");
         }
 
         [Fact]

@@ -79,6 +79,15 @@ namespace ZenlaLix.Connect.Tests.Serial
         }
 
         [Fact]
+        public void ReadStream_EndsWhereTheDevicesStreamEnds()
+        {
+            var bytes = new byte[] { 2, 65, 66 };
+
+            foreach (var id in new[] { "SEAWARD_PRIMETEST_300", "SEAWARD_EUROPA_PLUS" })
+                Assert.Equal(bytes, Device(id).ReadStream(new MemoryStream(bytes), new MemoryStream()).ToArray());
+        }
+
+        [Fact]
         public void Open_ThrowsForAPortThatDoesNotExist()
         {
             var reader = new COMReader(Device("SEAWARD_EUROPA_PLUS"), "/dev/ttyZenlaLixNone");

@@ -61,7 +61,10 @@ namespace ZenlaLix.Connect.Core.Devices.Seaward
             {
                 try
                 {
-                    readByte = Convert.ToByte(inputStream.ReadByte());
+                    int value = inputStream.ReadByte();
+                    if (value < 0)
+                        break;
+                    readByte = Convert.ToByte(value);
                     timeout = DateTime.Now.AddMilliseconds(msTimeout);
                     ms.WriteByte(readByte);
                     if (startByte == 0)

@@ -29,6 +29,7 @@ namespace ZenlaLix.Connect.Core.Formats.Megger
 
         public static int ToCode(int? period, RetestPeriodUnitEnum? periodUnit, int? visualPeriod, RetestPeriodUnitEnum? visualPeriodUnit)
         {
+            var visualIsFull = visualPeriod == period && visualPeriodUnit == periodUnit;
             if (!period.HasValue) period = 0;
             else switch (periodUnit)
                 {
@@ -48,7 +49,7 @@ namespace ZenlaLix.Connect.Core.Formats.Megger
             if (
                 (!visualPeriod.HasValue || visualPeriod == 0 ||
                   (visualPeriodUnit == null || visualPeriodUnit == RetestPeriodUnitEnum.NONE) ||
-                  (visualPeriod == period && visualPeriodUnit == periodUnit ))
+                  visualIsFull)
             )
             {
                 if (period > 199) throw new ArgumentOutOfRangeException("Cannot encode a retest period of greater than 199 months in a Megger .db file.");

@@ -39,7 +39,7 @@ namespace ZenlaLix.Connect.Core.Formats.Metrel
             var tests = new List<MetrelTest>();
             TextParseSettings settings = new TextParseSettings(StreamType);
             foreach (var textStream in textStreams)
-                tests.AddRange(ParseTextStream(textStream, settings));
+                tests.AddRange(ParseTextStream(textStream, settings, streamParseProgressEvent));
             var clients = Mapper.Map(tests, attachments);
             return new PatDataset(clients);
         }

@@ -151,7 +151,7 @@ namespace ZenlaLix.Connect.Core.Formats.Metrel
                     if (existingAsset != null)
                     {
                         if (existingAsset.RetestPeriod is null) existingAsset.RetestPeriod = asset.RetestPeriod;
-                        if (existingAsset.RetestPeriodUnit is null) existingAsset.RetestPeriodUnit = asset.RetestPeriodUnit;
+                        if (existingAsset.RetestPeriodUnitId is null) existingAsset.RetestPeriodUnitId = asset.RetestPeriodUnitId;
                         if (existingAsset.Description is null) existingAsset.Description = asset.Description;
                         if (asset.Tests.Any()) existingAsset.Tests.Add(asset.Tests.First());
                     }
@@ -256,7 +256,7 @@ namespace ZenlaLix.Connect.Core.Formats.Metrel
             {
                 AssetId = structureObject.ParameterValue("Inventary_No_of_appliance") ?? structureObject.Name ?? structureObject.Id,
                 Description = structureObject.ParameterValue("Appliance_name") ?? structureObject.Name,
-                RetestPeriod = retestPeriodMonths,
+                RetestPeriod = retestPeriodMonths != 0 ? retestPeriodMonths : (int?)null,
                 RetestPeriodUnitId = retestPeriodMonths != 0 ? (int?)RetestPeriodUnitEnum.Months : null,
                 Notes = structureObject.Comment?.Value,
             };

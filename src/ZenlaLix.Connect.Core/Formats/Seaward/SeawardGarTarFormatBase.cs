@@ -108,7 +108,7 @@ namespace ZenlaLix.Connect.Core.Formats.Seaward
 					}
 				}
 
-				var unhandledFiles = filesByType.Where(e => e.Key != DeviceDataFileTypeEnum.Unknown && e.Key != DeviceDataFileTypeEnum.Image);
+				var unhandledFiles = filesByType.Where(e => e.Key != DeviceDataFileTypeEnum.SSS && e.Key != DeviceDataFileTypeEnum.Image);
 				if (unhandledFiles.Any())
 					logger.Warn("Device data contains files of unhandled type(s): {0}", 
 						string.Join("\", \"", unhandledFiles.SelectMany(f => f)));
@@ -120,7 +120,7 @@ namespace ZenlaLix.Connect.Core.Formats.Seaward
 				throw new FriendlyException("Unable to import file. This file contains additional information that " +
 					"cannot be loaded - please get in touch with support.", ex, LogLevel.Error);
 			}
-			catch (Exception ex)
+			catch (Exception ex) when (!(ex is FriendlyException))
 			{
 				throw new FriendlyException("Unable to import file. Is this a valid *.tar or *.gar file?", ex, LogLevel.Error);
 			}

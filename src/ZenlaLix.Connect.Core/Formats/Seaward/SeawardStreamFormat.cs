@@ -166,7 +166,7 @@ namespace ZenlaLix.Connect.Core.Formats.Seaward
             var testcode = new Testcode(test.TestCode1, test.TestCode2);
 
 
-            if (test.TestDetails.Any(d => d.TestType == TestType.Earth.Name))
+            if (test.TestDetails.Any(d => d.TestType == TestType.Earth.Name) && !test.TestDetails.Any(d => d.TestType == TestType.EarthCurrent.Name))
                 test.TestDetails.Add(new TestDetail(TestType.EarthCurrent, TestStatus.Information, testcode.EarthBondCurrent.ToString(), testcode.EarthBondCurrentUnit, null));
             if (test.TestDetails.Any(d => d.TestType == TestType.Insulation.Name))
                 test.TestDetails.Add(new TestDetail(TestType.InsulationVoltage, TestStatus.Information, testcode.InsulationVoltageDC.ToString(), "V", null));

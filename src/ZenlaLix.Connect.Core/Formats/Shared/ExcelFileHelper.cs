@@ -56,13 +56,15 @@ namespace ZenlaLix.Connect.Core.Formats.Shared
             //This uses the first row of the spreadsheet as column headers.
             //If you instead prefer to refer to columns by A B C,
             //then remove the UseHeaderRow line.
-            var result = excelReader.AsDataSet(new ExcelDataSetConfiguration()
-            {
-                ConfigureDataTable = (tableReader) => new ExcelDataTableConfiguration()
+            DataSet result;
+            using (excelReader)
+                result = excelReader.AsDataSet(new ExcelDataSetConfiguration()
                 {
-                    UseHeaderRow = true
-                }
-            });
+                    ConfigureDataTable = (tableReader) => new ExcelDataTableConfiguration()
+                    {
+                        UseHeaderRow = true
+                    }
+                });
 
             //Take the first workbook if there are several: result.Tables[0]
             var stringBuilder = new StringBuilder();
@@ -137,6 +139,7 @@ namespace ZenlaLix.Connect.Core.Formats.Shared
 
         public static object[,] GetCellsFromXlsxSheet(ExcelPackage package, string[] worksheetNames)
         {
+            worksheetNames ??= new string[0];
             if (package.Workbook.Worksheets.Count == 0)
                 throw new FriendlyException("No worksheets found in imported Excel file.", LogLevel.Error);
 
@@ -157,7 +160,10 @@ namespace ZenlaLix.Connect.Core.Formats.Shared
                 worksheet = worksheets.Single();
             }
 
-            return (object[,])worksheet.Cells[worksheet.Dimension.ToString()].Value;
+            if (worksheet.Dimension == null)
+                return new object[0, 0];
+            var value = worksheet.Cells[worksheet.Dimension.ToString()].Value;
+            return value as object[,] ?? new object[,] { { value } };
         }
 
         /// <summary>

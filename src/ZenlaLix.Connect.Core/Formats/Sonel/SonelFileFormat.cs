@@ -112,7 +112,7 @@ namespace ZenlaLix.Connect.Core.Formats.Sonel
                                     break;
                                  case Location pl:
                                     string name = pl.Name + " / " + elementName;
-                                    EnsureUniqueName(name, parent, pl.Site.Client.Name + " / " + pl.Site.Name + " / " + name, typeof(Asset));
+                                    EnsureUniqueName(name, pl.Site, pl.Site.Client.Name + " / " + pl.Site.Name + " / " + name, typeof(Location));
                                     Location subLocation = new Location { Name = name, Site = pl.Site };
                                     pl.Site.Locations.Add(subLocation);
                                     idToElement.Add(id, subLocation);

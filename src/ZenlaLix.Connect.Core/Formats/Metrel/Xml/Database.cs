@@ -202,7 +202,7 @@ namespace ZenlaLix.Connect.Core.Formats.Metrel.Xml
         [XmlElement("GV")]
         public GValue GValue { get; set; }
 
-        public override string ToString() => $"{Id}: {Value.Val}";
+        public override string ToString() => $"{Id}: {Value?.Val}";
     }
 
     [XmlType("V")]
