@@ -63,7 +63,7 @@ namespace ZenlaLix.Dal
             Unit = temp.Substring(length);
 
             // Reformat units to discard plurals.
-            if (Unit.EndsWith("s") && Unit.Length > 2 && !Unit.ToLower().Equals("ms")) Unit = Unit.Substring(0, Unit.Length - 1);
+            if (Unit.EndsWith("s") && Unit.Length > 2) Unit = Unit.Substring(0, Unit.Length - 1);
             if (Unit.Equals("ohm")) Unit = "Ohm";
             if (Unit.Equals("kVA")) Unit = "KVA";
         }

@@ -662,7 +662,7 @@ namespace ZenlaLix.Connect.Core.Formats
                     Description = data.AssetDescription == "" ? data.AssetId : data.AssetDescription,
                     RetestPeriod = data.RetestMonths == null ? (int?)null : data.RetestMonths,
                     RetestPeriodUnitId = data.RetestMonths == null ? (int?)null : (int)data.RetestPeriod,
-                    RetestPeriodVisual = data.RetestMonths == null && data.RetestVisualMonths == null ? (int?)null : data.RetestVisualMonths,
+                    RetestPeriodVisual = data.RetestVisualMonths,
                     RetestPeriodVisualUnitId = data.RetestMonths == null && data.RetestVisualMonths == null ? (int?)null : (int)data.RetestPeriodVisual,
                     Make = (data.Make ?? "").Trim(),
                     Model = (data.Model ?? "").Trim(),

@@ -202,7 +202,7 @@ namespace ZenlaLix.Connect.Core.Formats
                     if (f == 0.0f)
                         formattedResult = "0";
                     else
-                        formattedResult = float.Parse(result, CultureInfo.InvariantCulture).ToString("#.####", CultureInfo.InvariantCulture);
+                        formattedResult = f.ToString("#.####", CultureInfo.InvariantCulture);
                 }
                 else if (result == ">")
                     formattedResult = GetRangeExceededDesc(testType, testForMaxOrMin, passed);
